@@ -1,0 +1,4 @@
+namespace LoteriasApp.Models.Api
+{
+    public interface IApiFailure { string Error { get; set; } }
+}

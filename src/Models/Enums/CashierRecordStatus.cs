@@ -1,0 +1,8 @@
+namespace LoteriasApp.Models.Enums
+{
+    public enum CashierRecordStatus
+    {
+        Active,
+        Cancelled
+    }
+}

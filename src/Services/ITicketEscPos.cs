@@ -1,0 +1,7 @@
+namespace LoteriasApp.Services
+{
+    public interface ITicketEscPos
+    {
+        byte[] Construir(string textoDelTicket, string? qr = null, byte[]? logo = null);
+    }
+}

@@ -1,0 +1,980 @@
+using CommunityToolkit.Maui.Views;
+using LoteriasApp.Models.Api;
+using LoteriasApp.Services;
+using LoteriasApp.ViewModels;
+using Microsoft.Maui.Controls.Shapes;
+using System.Diagnostics;
+
+namespace LoteriasApp.Views;
+
+public partial class LoteriasPage : ContentPage
+{
+    // Backoff para polling (segundos)
+    private static readonly int[] PollBackoffs = { 15, 15, 20, 25, 30, 40, 60 };
+    private int _pollAttempt;
+    private CancellationTokenSource? _pollCts;
+
+    public LoteriasPage(LoteriasViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+        viewModel.PreparationsUpdated += RenderPreparations;
+        viewModel.ResultsUpdated += RenderResults;
+        // Render inicial cuando Android ya midió el layout (más confiable que solo en Loaded)
+        DeviceDisplay.Current.MainDisplayInfoChanged += OnMainDisplayInfoChanged;
+        _ = TrackEventIfEnabled("Loterias");
+    }
+
+    private bool _initialRenderDone;
+
+    private void OnMainDisplayInfoChanged(object? sender, DisplayInfoChangedEventArgs e)
+    {
+        if (_initialRenderDone) return;
+        _initialRenderDone = true;
+        DeviceDisplay.Current.MainDisplayInfoChanged -= OnMainDisplayInfoChanged;
+        RenderClosedGames();
+    }
+
+    // ==================== PREPARATIONS TAB ====================
+
+    /// <summary>
+    /// Navigate to the QR scanner page.
+    /// </summary>
+    private async void OnScanClicked(object? sender, EventArgs e)
+    {
+        var scanner = new Views.ScannerPage();
+        await Navigation.PushAsync(scanner);
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        _pollAttempt = 0;
+
+        // Update date
+        if (DateLabel != null)
+        {
+            var now = DominicanTime.Now;
+            var dayNames = new[] { "Domingo", "Lunes", "Martes", "Miércoles", "Jueves", "Viernes", "Sábado" };
+            var monthNames = new[] { "", "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio", "Julio", "Agosto", "Septiembre", "Octubre", "Noviembre", "Diciembre" };
+            DateLabel.Text = $"{dayNames[(int)now.DayOfWeek]}, {now.Day} de {monthNames[now.Month]}";
+            _ = NotificationService.Instance.IsMuted().ContinueWith(t =>
+            {
+                MainThread.BeginInvokeOnMainThread(() => BellMute.IsVisible = t.Result == true);
+            });
+        }
+        if (BindingContext is LoteriasViewModel vm)
+        {
+            vm.CheckCloseTimers();
+            MainThread.BeginInvokeOnMainThread(() => RenderClosedGames());
+            _ = vm.FetchResultsAsync(); // refrescar preps + results del caché primero
+            StartPolling();
+        }
+    }
+    protected override void OnDisappearing()
+    {
+        StopPolling();
+        base.OnDisappearing();
+    }
+
+    private void StartPolling()
+    {
+        StopPolling();
+        _pollCts = new CancellationTokenSource();
+        _ = PollLoopAsync(_pollCts.Token);
+    }
+
+    private void StopPolling()
+    {
+        _pollCts?.Cancel();
+        _pollCts?.Dispose();
+        _pollCts = null;
+    }
+
+    private async Task PollLoopAsync(CancellationToken ct)
+    {
+        try
+        {
+            while (!ct.IsCancellationRequested)
+            {
+                int delay = PollBackoffs[Math.Min(_pollAttempt, PollBackoffs.Length - 1)];
+                _pollAttempt++;
+                await Task.Delay(TimeSpan.FromSeconds(delay), ct);
+                if (BindingContext is LoteriasViewModel vm)
+                    await vm.FetchResultsAsync();
+            }
+        }
+        catch (OperationCanceledException) { }
+    }
+
+    /// <summary>
+    /// Manual refresh button.
+    /// </summary>
+    private async void OnPrepRefreshClicked(object? sender, EventArgs e)
+    {
+        if (BindingContext is LoteriasViewModel vm)
+            await vm.FetchResultsAsync();
+    }
+
+    private void RenderClosedGames()
+    {
+        try
+        {
+            if (BindingContext is not LoteriasViewModel vm)
+            {
+                ClosedGamesList.Children.Clear();
+                return;
+            }
+
+            var closed = vm.ClosedGames;
+            ClosedGamesList.Children.Clear();
+
+            const double cardW = 160;
+            const double gap = 12;
+            double availableW = Width;
+            if (availableW <= 0) availableW = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density;
+            double totalW = closed.Count * cardW + (closed.Count - 1) * gap;
+            double leftMargin = closed.Count > 0 ? Math.Max(0, (availableW - totalW) / 2) : 0;
+
+            for (int i = 0; i < closed.Count; i++)
+            {
+                var game = closed[i];
+                ClosedGamesList.Children.Add(new Border
+                {
+                    WidthRequest = cardW,
+                    Padding = new Thickness(10, 10),
+                    Stroke = Color.FromArgb("#FF8C00"),
+                    StrokeThickness = 2,
+                    StrokeShape = new RoundRectangle { CornerRadius = 8 },
+                    BackgroundColor = Color.FromArgb("#16213E"),
+                    Margin = new Thickness(i == 0 ? leftMargin : 0, 0, gap, 0),
+                    Content = new Label
+                    {
+                        Text = $"🔴 {game.Name}  —  CERRADO",
+                        FontAttributes = FontAttributes.Bold,
+                        TextColor = Color.FromArgb("#FFC107"),
+                        FontSize = 11,
+                        LineBreakMode = LineBreakMode.TailTruncation,
+                        HorizontalTextAlignment = TextAlignment.Center
+                    }
+                });
+            }
+
+            ClosedGamesLabel.IsVisible = closed.Count > 0;
+            ClosedGamesScroll.IsVisible = closed.Count > 0;
+            UpdateScrollButtons();
+        }
+        catch (Exception ex)
+        {
+            Debug.WriteLine($"Nora debug: {ex}");
+        }
+    }
+
+    private void RenderPreparations()
+    {
+        try
+        {
+            if (BindingContext is not LoteriasViewModel vm)
+            {
+                return;
+            }
+
+            var preps = vm.Preparations;
+
+            // Clear grid
+            PrepsGrid.Children.Clear();
+            PrepsGrid.ColumnDefinitions.Clear();
+            PrepsGrid.RowDefinitions.Clear();
+
+            if (preps.Count == 0)
+            {
+                var emptyLabel = new Label
+                {
+                    Text = "No hay información de preparación disponible.",
+                    TextColor = new Color(0, 153, 153, 255),
+                    FontSize = 14,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    Margin = new Thickness(20, 30)
+                };
+                PrepsGrid.Children.Add(emptyLabel);
+                PrepsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+                return;
+            }
+
+            // Determine columns: number of preps + 1 for the time column
+            int colCount = preps.Count + 1;
+            for (int i = 0; i < colCount; i++)
+                PrepsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            var allDateLabels = preps.SelectMany(p => p.Rows.Select(r => r.DateLabel)).Distinct().OrderBy(t => t).ToList();
+            var hasDateLabels = allDateLabels.Count > 1; // only show when mixed (today/tomorrow/date)
+
+
+            // Deduplicate rows that show the same combined times (e.g. Anguila's
+            // 11am/10pm rows displaying the same Florida + Anguila mix).
+            var deduped = preps
+                .Select(p => new GameCloseTimeDto
+                {
+                    LotteryName = p.LotteryName,
+                    Rows = p.Rows
+                        .GroupBy(r => r.CombinedDisplay)
+                        .Select(g => new CloseTimeRow
+                        {
+                            TimeDisplay = string.Join(" / ", g.Select(r => r.TimeDisplay)),
+                            CombinedDisplay = g.Key,
+                            Draws = g.First().Draws,
+                            DateLabel = g.First().DateLabel,
+                            IsToday = g.First().IsToday
+                        })
+                        .ToList()
+                })
+                .ToList();
+
+            var uniqueTimes = deduped
+                .SelectMany(p => p.Rows.Select(r => r.TimeDisplay))
+                .Distinct().OrderBy(t => t).ToList();
+
+            // Rows: header + date-label row (if mixed) + time column headers + data rows
+            int rowCount = 1
+                         + (hasDateLabels ? 1 : 0)
+                         + uniqueTimes.Count;
+            for (int i = 0; i < rowCount; i++)
+                PrepsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+            int currentRow = 0;
+
+            // Header row
+            var timeHeader = MakeHeaderCell("🕐 Hora", Color.FromArgb("#0099CC"));
+            timeHeader.BackgroundColor = Color.FromArgb("#1A1A1A");
+            PrepsGrid.Add(timeHeader, 0, currentRow);
+
+            for (int g = 0; g < deduped.Count; g++)
+            {
+                var cell = MakeHeaderCell(deduped[g].LotteryName, Color.FromArgb("#FFC107"));
+                cell.BackgroundColor = Color.FromArgb("#1A1A1A");
+                PrepsGrid.Add(cell, g + 1, currentRow);
+            }
+            currentRow++;
+
+            // Date label row (only when prep games don't all share a single day)
+            if (hasDateLabels)
+            {
+                var dateCell = MakeCell("", Color.FromArgb("#999999"), center: true);
+                dateCell.BackgroundColor = Color.FromArgb("#181818");
+                dateCell.FontSize = 11;
+                PrepsGrid.Add(dateCell, 0, currentRow);
+                for (int g = 0; g < deduped.Count; g++)
+                {
+                    var dl = deduped[g].Rows.FirstOrDefault()?.DateLabel ?? "";
+                    var cell = MakeCell(dl, Color.FromArgb("#888888"), center: true);
+                    cell.BackgroundColor = Color.FromArgb("#181818");
+                    cell.FontSize = 10;
+                    PrepsGrid.Add(cell, g + 1, currentRow);
+                }
+
+                currentRow++;
+            }
+
+            // Data rows — one sorted list of all closing times grouped by time.
+            // Each column shows the number(s) for its game that closes at that time,
+            // (including combined rows like "1:15pm / 9:45pm" that already sort correctly).
+            for (int t = 0; t < uniqueTimes.Count; t++)
+            {
+                var time = uniqueTimes[t];
+                var bgColor = currentRow % 2 == 0 ? Color.FromArgb("#1A1A1A") : Color.FromArgb("#222222");
+
+                // This row's time label cell: spans the entire time window.
+                // Look for ANY prep game whose closeTime matches this key —
+                // uniqueTimes already has no suffixes, so use the key as-is.
+                var anyMatch = preps
+                    .SelectMany(p => p.Rows.Where(r => r.TimeDisplay == time))
+                    .FirstOrDefault();
+
+                int? windowStart = anyMatch?.Window?.Start;
+                int? windowEnd = anyMatch?.Window?.End;
+                var windowText = (windowStart != null && windowEnd != null)
+                    ? DominicanTime.FormatWindow(windowStart.Value, windowEnd.Value)
+                    : time;
+
+                var timeCell = new Label
+                {
+                    Text = windowText,
+                    TextColor = Color.FromArgb("#FFC107"),
+                    FontAttributes = FontAttributes.Bold,
+                    FontSize = 13,
+                    Padding = new Thickness(10, 10),
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    BackgroundColor = bgColor
+                };
+                PrepsGrid.Add(timeCell, 0, currentRow);
+
+                // Each column cell: find prep games whose closeTime includes this time.
+                // This naturally handles combined rows — e.g. "1:15pm" column for El Gringo
+                // contains "1:15pm / 9:45pm" from Anguila.
+                for (int g = 0; g < deduped.Count; g++)
+                {
+                    var prep = deduped[g];
+                    // Games with multiple close times:
+                    //   - Per-draw (alwaysShowAll): show ALL times with draw names attached.
+                    //   - MD+1 (gameSchedule): show only the CURRENT time.
+                    var cellRow = prep.Rows.FirstOrDefault(r => r.TimeDisplay == time);
+                    bool isPerDraw = cellRow?.Draws.Any(d => System.Text.RegularExpressions.Regex.IsMatch(d.Name, @"^(DR|LA)\s", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) == true;
+                    bool isMdPlusOne = cellRow?.Draws.Any(d => System.Text.RegularExpressions.Regex.IsMatch(d.Name, @"^(MD|PN)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) == true;
+
+                    string numbers;
+                    if (isPerDraw)
+                    {
+                        // Per-draw game — show ALL times with numbers per draw.
+                        var lines = prep.Rows.Select(r =>
+                        {
+                            var applied = DominicanTime.ApplyOffset(r.Draws.First().Time);
+                            var il = r.Draws.First().IsLive;
+                            var liveTag = il ? "🔴" : "";
+                            return $"{applied}{liveTag} {(r.Draws.FirstOrDefault()?.Number ?? 0)}";
+                        }).ToList();
+                        numbers = lines.Any() ? string.Join("\n", lines) : "—";
+                    }
+                    else if (isMdPlusOne)
+                    {
+                        var draws = prep.Rows.SelectMany(r => r.Draws).ToList();
+                        var lines = draws.Select(d =>
+                        {
+                            var applied = DominicanTime.ApplyOffset(d.Time);
+                            var il = d.IsLive;
+                            var liveTag = il ? "🔴" : "";
+                            return $"{applied}{liveTag} {d.Number}";
+                        }).ToList();
+                        numbers = lines.Any() ? string.Join("\n", lines) : "—";
+                    }
+                    else
+                    {
+                        // Regular game — use the cellRow directly
+                        var force = vm.QuickHotTimes.Contains(time);
+                        var appliedTime = force ? DominicanTime.ApplyOffset(cellRow?.Draws.FirstOrDefault()?.Time ?? "") : time;
+                        var liveTag = force ? "🔴" : "";
+                        numbers = cellRow is not null
+                            ? $"{appliedTime}{liveTag} {(cellRow.Draws.FirstOrDefault()?.Number ?? 0)}"
+                            : "—";
+                    }
+
+                    var cell = new Label
+                    {
+                        Text = numbers,
+                        TextColor = Color.FromArgb("#FFD700"),
+                        FontAttributes = cellRow != null ? FontAttributes.Bold : FontAttributes.None,
+                        FontSize = cellRow != null ? 26 : 11,
+                        Padding = new Thickness(8, 10),
+                        HorizontalTextAlignment = TextAlignment.Center,
+                        VerticalTextAlignment = TextAlignment.Center,
+                        BackgroundColor = bgColor
+                    };
+                    PrepsGrid.Add(cell, g + 1, currentRow);
+                }
+
+                currentRow++;
+            }
+        }
+        catch (Exception ex)
+        {
+            Debug.WriteLine($"Nora debug: {ex}");
+        }
+    }
+
+    private Label MakeHeaderCell(string text, Color? textColor = null)
+    {
+        return new Label
+        {
+            Text = text,
+            TextColor = textColor ?? Color.FromArgb("#000000FF"),
+            FontAttributes = FontAttributes.Bold,
+            FontSize = 12,
+            Padding = new Thickness(8, 10),
+            HorizontalTextAlignment = TextAlignment.Center,
+            VerticalTextAlignment = TextAlignment.Center,
+            LineBreakMode = LineBreakMode.TailTruncation
+        };
+    }
+
+    private Label MakeCell(string text, Color textColor, bool center = false)
+    {
+        return new Label
+        {
+            Text = text,
+            TextColor = textColor,
+            FontSize = 12,
+            Padding = new Thickness(10, 8),
+            HorizontalTextAlignment = center ? TextAlignment.Center : TextAlignment.Start,
+            VerticalTextAlignment = TextAlignment.Center
+        };
+    }
+
+    // ==================== RESULTS TAB ====================
+    private void RenderResults()
+    {
+        try
+        {
+            if (BindingContext is not LoteriasViewModel vm)
+            {
+                return;
+            }
+
+            var active = vm.ActiveDrawResults;
+            var history = vm.DrawHistory;
+
+            if (active.Count == 0 && history.Count == 0)
+            {
+                ResultsStack.IsVisible = false;
+                EmptyResultsLabel.IsVisible = true;
+                return;
+            }
+
+            ResultsStack.IsVisible = true;
+            EmptyResultsLabel.IsVisible = false;
+
+            // ---- Active tickers ----
+            ActiveTickersSection.IsVisible = active.Count > 0;
+            ActiveTickersStack.Children.Clear();
+
+            foreach (var result in active)
+            {
+                var isDR = result.LotteryName.Contains("DR", StringComparison.OrdinalIgnoreCase);
+                var bgColor = isDR ? Color.FromArgb("#1A0A2E")! : Color.FromArgb("#0A2E1A")!;
+                var accentColor = isDR ? Color.FromArgb("#9C27B0")! : Color.FromArgb("#4CAF50")!;
+
+                var tickerFrame = new Border
+                {
+                    Padding = new Thickness(10, 6, 10, 2),
+                    Margin = new Thickness(0, 0, 0, 2),
+                    StrokeShape = new RoundRectangle { CornerRadius = 8 },
+                    Stroke = accentColor,
+                    StrokeThickness = 1.5,
+                    BackgroundColor = bgColor
+                };
+
+                var horizontalRow = new Grid
+                {
+                    RowDefinitions = { new RowDefinition(GridLength.Auto) },
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition(GridLength.Auto),
+                        new ColumnDefinition(GridLength.Star),
+                        new ColumnDefinition(GridLength.Auto)
+                    },
+                    ColumnSpacing = 6
+                };
+
+                // Column 0: Name + draw label + time
+                if (result.IsPending)
+                {
+                    var dotLabel = new Label
+                    {
+                        Text = "🔴",
+                        FontSize = 8,
+                        VerticalTextAlignment = TextAlignment.Center,
+                        WidthRequest = 14
+                    };
+                    horizontalRow.Add(dotLabel, 0, 0);
+                }
+
+                var nameStack = new VerticalStackLayout
+                {
+                    Spacing = 0,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                nameStack.Add(new Label
+                {
+                    Text = result.LotteryName,
+                    TextColor = Color.FromArgb("#FFFFFF")!,
+                    FontAttributes = FontAttributes.Bold,
+                    FontSize = 12,
+                });
+                nameStack.Add(new Label
+                {
+                    Text = $"{result.DrawLabel} · {result.DisplayTime}",
+                    TextColor = accentColor,
+                    FontSize = 9,
+                    Margin = new Thickness(0, -2, 0, 0)
+                });
+
+                horizontalRow.Add(nameStack, result.IsPending ? 1 : 0, 0);
+                Grid.SetColumn(nameStack, result.IsPending ? 1 : 0);
+
+                // Column 2: Numbers (for pending: horizontal row) or first number huge (for completed)
+                if (result.IsPending)
+                {
+                    // Collect all numbers for this slot (including duplicates across games)
+                    var closingForSlot = vm.GetSlotNumbers(result.DisplayTime);
+
+                    var numbersRow = new HorizontalStackLayout
+                    {
+                        Spacing = 4,
+                        VerticalOptions = LayoutOptions.Center
+                    };
+
+                    foreach (var cr in closingForSlot)
+                    {
+                        foreach (var draw in cr.Result.Draws.OrderBy(d => d.Position))
+                        {
+                            var digitLabel = new Label
+                            {
+                                Text = draw.Number.ToString("D2"),
+                                TextColor = Color.FromArgb("#FFC107")!,
+                                FontAttributes = FontAttributes.Bold,
+                                FontSize = 14,
+                            };
+                            numbersRow.Add(digitLabel);
+                        }
+                    }
+
+                    if (result.IsUpNext)
+                    {
+                        var bellIcon = new Label
+                        {
+                            Text = "⏰",
+                            FontSize = 14,
+                            VerticalTextAlignment = TextAlignment.Center
+                        };
+                        numbersRow.Children.Insert(0, bellIcon);
+                    }
+
+                    horizontalRow.Add(numbersRow, 2, 0);
+                }
+                else
+                {
+                    // Completed draw: big standard badges like DrawResultPage
+                    var drawViews = result.Result.Draws.Select((d, i) =>
+                    {
+                        var fmtNum = d.Number.ToString("00");
+                        var winning = d.Position switch { 1 => "1er", 2 => "2do", 3 => "3er", _ => "" };
+                        var bg = d.IsLucky ? Color.FromArgb("#4CAF50") : (Color)Color.FromArgb("#FF9800");
+                        var label = new Label
+                        {
+                            Text = fmtNum,
+                            TextColor = Color.FromArgb("#FFFFFF"),
+                            FontAttributes = FontAttributes.Bold,
+                            FontSize = 28,
+                            HorizontalTextAlignment = TextAlignment.Center,
+                            VerticalTextAlignment = TextAlignment.Center,
+                        };
+                        var frame = new Frame
+                        {
+                            WidthRequest = 60, HeightRequest = 60,
+                            CornerRadius = 30,
+                            Padding = new Thickness(0),
+                            BackgroundColor = bg,
+                            HasShadow = false,
+                            BorderColor = Colors.Transparent,
+                            Content = label
+                        };
+                        if (d.Position <= 3)
+                        {
+                            return (View)new VerticalStackLayout
+                            {
+                                Spacing = -6,
+                                HorizontalOptions = LayoutOptions.Center,
+                                Children =
+                                {
+                                    new Label { Text = winning, TextColor = Color.FromArgb("#FFD700"), FontAttributes = FontAttributes.Bold, FontSize = 12, HorizontalOptions = LayoutOptions.Center },
+                                    frame
+                                }
+                            };
+                        }
+                        else
+                        {
+                            return (View)frame;
+                        }
+                    }).ToList();
+
+                    // Use a horizontal scroll with chips if more than 2
+                    if (drawViews.Count > 2)
+                    {
+                        var chipsRow = new HorizontalStackLayout
+                        {
+                            Spacing = 8
+                        };
+                        foreach (var drawView in drawViews)
+                            chipsRow.Add(drawView);
+
+                        var scroll = new ScrollView
+                        {
+                            Orientation = ScrollOrientation.Horizontal,
+                            Content = chipsRow,
+                            HorizontalScrollBarVisibility = ScrollBarVisibility.Never
+                        };
+
+                        horizontalRow.Add(scroll, 2, 0);
+                    }
+                    else
+                    {
+                        var badgeRow = new HorizontalStackLayout
+                        {
+                            Spacing = 8,
+                            HorizontalOptions = LayoutOptions.Center,
+                            VerticalOptions = LayoutOptions.Center,
+                            Children = { drawViews[0] }
+                        };
+                        horizontalRow.Add(badgeRow, 2, 0);
+                    }
+                }
+
+                tickerFrame.Content = horizontalRow;
+                ActiveTickersStack.Children.Add(tickerFrame);
+            }
+
+            // ---- Draw history cards (grouped by game, collapsible) ----
+            HistoryCardsStack.Children.Clear();
+
+            // Total count label
+            TotalResultsLabel.Text = $"{history.Count} resultados";
+
+            foreach (var group in history)
+            {
+                var isDR = group.LotteryName.Contains("DR", StringComparison.OrdinalIgnoreCase);
+                var accentColor = isDR ? Color.FromArgb("#9C27B0")! : Color.FromArgb("#FF9800")!;
+
+                var cardBorder = new Border
+                {
+                    Padding = 8,
+                    Margin = new Thickness(0, 0, 0, 6),
+                    StrokeShape = new RoundRectangle { CornerRadius = 8 },
+                    Stroke = accentColor,
+                    StrokeThickness = 1,
+                    BackgroundColor = Color.FromArgb("#1A1A1A")
+                };
+
+                var mainStack = new VerticalStackLayout { Spacing = 4 };
+
+                // Game header with collapse toggle: "Nombre de la lotería"
+                var headerStack = new HorizontalStackLayout { Spacing = 4 };
+                var toggleLabel = new Label
+                {
+                    Text = group.IsCollapsed ? "▸" : "▾",
+                    TextColor = Color.FromArgb("#FFC107")!,
+                    FontSize = 12,
+                    FontAttributes = FontAttributes.Bold,
+                    WidthRequest = 20
+                };
+                headerStack.Add(toggleLabel);
+                headerStack.Add(new Label
+                {
+                    Text = group.LotteryName,
+                    TextColor = Color.FromArgb("#FFC107")!,
+                    FontAttributes = FontAttributes.Bold,
+                    FontSize = 14
+                });
+                mainStack.Add(headerStack);
+
+                // Container for draw rows (shown/hidden)
+                var drawsContainer = new VerticalStackLayout { Spacing = 4 };
+
+                foreach (var drawResult in group.Results)
+                {
+                    // Subtitle: "Primera · 12:00 PM" in gray
+                    var subtitleText = $"{drawResult.CloseDraw.DrawName}";
+
+                    var resultRow = new HorizontalStackLayout { Spacing = 0, HorizontalOptions = LayoutOptions.Fill };
+                    var detailsStack = new VerticalStackLayout { Spacing = 2 };
+
+                    detailsStack.Children.Add(new Label
+                    {
+                        Text = subtitleText,
+                        TextColor = Color.FromArgb("#AAA"),
+                        FontAttributes = FontAttributes.Bold,
+                        FontSize = 12
+                    });
+
+                    // Numbers colors: gold → orange → red
+                    var numberColor2 = drawResult.Position == 0 ? Color.FromArgb("#FFD700")! :
+                                       drawResult.Position == 1 ? Color.FromArgb("#FFA500")! :
+                                       drawResult.Position == 2 ? Color.FromArgb("#FF4444")! :
+                                       Color.FromArgb("#FFFFFF");
+
+                    var numberString0 = drawResult.Result.Draws.Count > 0 ? drawResult.Result.Draws[0].Number.ToString("D2") : "—";
+                    var numberString1 = drawResult.Result.Draws.Count > 1 ? drawResult.Result.Draws[1].Number.ToString("D2") : "—";
+                    var numberString2 = drawResult.Result.Draws.Count > 2 ? drawResult.Result.Draws[2].Number.ToString("D2") : "—";
+
+                    var isHotTime = group.CurrentPreps?.Any(p => vm.QuickHotTimes.Contains(DominicanTime.ApplyOffset(p.PrepTime))) ?? false;
+
+                    if (drawResult.Position == 0)
+                    {
+                        var hotIcon = isHotTime ? "🔴" : "";
+                        resultRow.Add(new Label
+                        {
+                            Text = $"{hotIcon} {numberString0}      {numberString1}      {numberString2}",
+                            TextColor = numberColor2,
+                            FontAttributes = FontAttributes.Bold,
+                            FontSize = 20,
+                            HorizontalTextAlignment = TextAlignment.End,
+                            VerticalOptions = LayoutOptions.Center
+                        });
+                    }
+                    else
+                    {
+                        var padText = new string(' ', drawResult.Position * 6);
+                        var hotIcon = isHotTime ? "🔴" : "";
+                        resultRow.Add(new Label
+                        {
+                            Text = $"  {padText}{hotIcon} {numberString0}      {numberString1}      {numberString2}",
+                            TextColor = numberColor2,
+                            FontAttributes = FontAttributes.Bold,
+                            FontSize = 20,
+                            HorizontalTextAlignment = TextAlignment.End,
+                            VerticalOptions = LayoutOptions.Center
+                        });
+                    }
+
+                    detailsStack.Children.Add(resultRow);
+
+                    // "Próximo sorteo" sub-label (shown in gray under the result) for preps from open games
+                    if (group.CurrentPreps is not null && group.CurrentPreps.Count > 0)
+                    {
+                        var nextLine = vm.NextPrepLineForGame(group.CurrentPreps);
+                        if (nextLine is not null)
+                        {
+                            detailsStack.Children.Add(new Label
+                            {
+                                Text = nextLine,
+                                TextColor = Color.FromArgb("#AAA"),
+                                FontAttributes = FontAttributes.Bold,
+                                FontSize = 12
+                            });
+                        }
+                    }
+
+                    drawsContainer.Children.Add(detailsStack);
+                }
+
+                // Wrap in a ScrollView with explicit height so the
+                // individual result rows never disappear when the
+                // parent isn't tall enough.
+                var scrollContainer = new ScrollView
+                {
+                    Content = drawsContainer,
+                    HeightRequest = drawsContainer.Children.Count * 44,
+                    IsVisible = !group.IsCollapsed
+                };
+
+                mainStack.Add(scrollContainer);
+
+                // Tap toggle handler
+                var tapGesture = new TapGestureRecognizer();
+                tapGesture.Tapped += (s, e) =>
+                {
+                    group.IsCollapsed = !group.IsCollapsed;
+                    scrollContainer.IsVisible = !group.IsCollapsed;
+                    toggleLabel.Text = group.IsCollapsed ? "▸" : "▾";
+                };
+                mainStack.GestureRecognizers.Add(tapGesture);
+
+                cardBorder.Content = mainStack;
+                HistoryCardsStack.Children.Add(cardBorder);
+            }
+        }
+        catch (Exception ex)
+        {
+            Debug.WriteLine($"Nora debug: {ex}");
+        }
+    }
+
+    // ==================== LOTTERY LIST ITEM ====================
+
+    /// <summary>
+    /// Card template for a lottery list row: color bar, name with abbreviation chip, code and closing hour.
+    /// </summary>
+    private DataTemplate CreateLotteryItemTemplate()
+    {
+        return new DataTemplate(() =>
+        {
+            var colorBar = new Frame
+            {
+                WidthRequest = 8,
+                HeightRequest = 42,
+                CornerRadius = 4,
+                Padding = new Thickness(0),
+                BorderColor = Colors.Transparent,
+                HasShadow = false,
+                VerticalOptions = LayoutOptions.Center
+            };
+            colorBar.SetBinding(VisualElement.BackgroundColorProperty, nameof(LotteryListDto.ColorInHex));
+
+            var nameLabel = new Label
+            {
+                FontAttributes = FontAttributes.Bold,
+                FontSize = 15,
+                LineBreakMode = LineBreakMode.TailTruncation
+            };
+            nameLabel.SetBinding(Label.TextProperty, nameof(LotteryListDto.Name));
+
+            var abrLabel = new Label
+            {
+                FontSize = 11,
+                FontAttributes = FontAttributes.Bold
+            };
+            abrLabel.SetBinding(Label.TextProperty, nameof(LotteryListDto.Abr));
+            abrLabel.SetAppThemeColor(Label.TextColorProperty, ThemeColor("PrimaryDark"), ThemeColor("PrimaryLight"));
+
+            var abrChip = new Frame
+            {
+                Style = FindResource("ChipFrameStyle") as Style,
+                Padding = new Thickness(8, 2),
+                Content = abrLabel
+            };
+            abrChip.SetAppThemeColor(VisualElement.BackgroundColorProperty, ThemeColor("PrimarySoft"), ThemeColor("PrimarySoftDark"));
+
+            var titleRow = new Grid
+            {
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition(GridLength.Star),
+                    new ColumnDefinition(GridLength.Auto)
+                },
+                ColumnSpacing = 8
+            };
+            titleRow.Add(nameLabel, 0, 0);
+            titleRow.Add(abrChip, 1, 0);
+
+            var codeLabel = new Label { FontSize = 12 };
+            codeLabel.SetBinding(Label.TextProperty, nameof(LotteryListDto.Code));
+            codeLabel.SetAppThemeColor(Label.TextColorProperty, ThemeColor("LightTextSecondary"), ThemeColor("DarkTextSecondary"));
+
+            var infoStack = new VerticalStackLayout
+            {
+                Spacing = 3,
+                VerticalOptions = LayoutOptions.Center
+            };
+            infoStack.Add(titleRow);
+            infoStack.Add(codeLabel);
+
+            var clockIcon = new Label
+            {
+                Text = "\uF017",
+                FontFamily = "FontAwesomeSolid",
+                FontSize = 12,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            clockIcon.SetAppThemeColor(Label.TextColorProperty, ThemeColor("LightTextSecondary"), ThemeColor("DarkTextSecondary"));
+
+            var closeHourLabel = new Label
+            {
+                FontSize = 12,
+                FontAttributes = FontAttributes.Bold,
+                HorizontalOptions = LayoutOptions.Center
+            };
+            closeHourLabel.SetBinding(Label.TextProperty, nameof(LotteryListDto.CloseHourOfDay));
+
+            var closeStack = new VerticalStackLayout
+            {
+                VerticalOptions = LayoutOptions.Center,
+                Spacing = 2
+            };
+            closeStack.Add(clockIcon);
+            closeStack.Add(closeHourLabel);
+
+            var rowGrid = new Grid
+            {
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition(GridLength.Auto),
+                    new ColumnDefinition(GridLength.Star),
+                    new ColumnDefinition(GridLength.Auto)
+                },
+                ColumnSpacing = 12
+            };
+            rowGrid.Add(colorBar, 0, 0);
+            rowGrid.Add(infoStack, 1, 0);
+            rowGrid.Add(closeStack, 2, 0);
+
+            return new Frame
+            {
+                Style = FindResource("ListItemCardStyle") as Style,
+                Content = rowGrid
+            };
+        });
+    }
+
+    private object? FindResource(string key)
+    {
+        if (Resources.TryGetValue(key, out var value))
+            return value;
+        return Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
+    }
+
+    private Color ThemeColor(string key) => (Color)FindResource(key)!;
+
+    // ==================== EVENT HANDLERS ====================
+    private async void OnPrepsTabTapped(object? sender, EventArgs e)
+    {
+        if (PrepsTabBtn.BackgroundColor == Color.FromArgb("#0099CC"))
+            return;
+
+        PrepsTabBtn.BackgroundColor = Color.FromArgb("#0099CC")!;
+        ResultsTabBtn.BackgroundColor = Color.FromArgb("#000000")!;
+        PrepsTabBtn.TextColor = Color.FromArgb("#FFFFFF");
+        ResultsTabBtn.TextColor = Color.FromArgb("#9E9E9E");
+        ClosedGamesLabel.IsVisible = true;
+        ClosedGamesScroll.IsVisible = true;
+        MainScroll.ScrollToAsync(0, 0, false);
+
+        PrepsSection.IsVisible = true;
+        ResultsSection.IsVisible = false;
+
+    }
+
+    private async void OnResultsTabTapped(object? sender, EventArgs e)
+    {
+        if (ResultsTabBtn.BackgroundColor == Color.FromArgb("#0099CC"))
+            return;
+
+        ResultsTabBtn.BackgroundColor = Color.FromArgb("#0099CC")!;
+        PrepsTabBtn.BackgroundColor = Color.FromArgb("#000000")!;
+        ResultsTabBtn.TextColor = Color.FromArgb("#FFFFFF");
+        PrepsTabBtn.TextColor = Color.FromArgb("#9E9E9E");
+        ClosedGamesLabel.IsVisible = false;
+        ClosedGamesScroll.IsVisible = false;
+        MainScroll.ScrollToAsync(0, 0, false);
+
+        PrepsSection.IsVisible = false;
+        ResultsSection.IsVisible = true;
+
+        await Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Animates a row widget expanding (V shape) — scrolls left to reveal the hidden right part.
+    /// </summary>
+    private async Task AnimateRowExpand(Microsoft.Maui.Controls.View rowWidget)
+    {
+        try
+        {
+            // Fade in
+            ResultsStack.Opacity = 0;
+            ActiveTickersStack.Opacity = 0;
+            await Task.Delay(50);
+            await Task.WhenAll(
+                ResultsStack.FadeToAsync(1.0, 150, Easing.SinOut),
+                ActiveTickersStack.FadeToAsync(1.0, 150, Easing.SinOut)
+            );
+
+            // Scroll so the hidden right part of the widget becomes visible
+            await Task.Delay(80);
+            var widgetWidth = rowWidget.Width;
+            var scrollWidth = MainScroll.Width;
+            if (widgetWidth > scrollWidth * 0.5)
+            {
+                // Widget is bigger than half the scroll — scroll to show the expanded right part
+                var targetScroll = (widgetWidth - scrollWidth) + 10;
+                MainScroll.ScrollToAsync(targetScroll, 0, false);
+                await Task.Delay(200);
+                // Gently return to edge
+                await Task.Delay(200);
+                MainScroll.ScrollToAsync(0, 0, false);
+            }
+        }
+        catch (Exception ex)
+        {
+            Debug.WriteLine($"Nora debug: {ex}");
+        }
+    }
+}
