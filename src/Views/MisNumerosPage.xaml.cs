@@ -4,12 +4,6 @@ namespace LoteriasApp.Views;
 
 public partial class MisNumerosPage : ContentPage
 {
-	public MisNumerosPage(MisNumerosViewModel vm)
-	{
-		InitializeComponent();
-		BindingContext = vm;
-	}
-
 	private void InitializeComponent()
 	{
 		Title = "Numeros";

@@ -5,11 +5,6 @@ namespace LoteriasApp.Views
 {
     public partial class SalePage : ContentPage
     {
-        public SalePage(SaleViewModel vm)
-        {
-            InitializeComponent();
-        }
-
         private View CreateKeypadAndActions()
         {
             var keypad = new Grid
@@ -24,7 +19,7 @@ namespace LoteriasApp.Views
                 ColumnSpacing = 6
             };
 
-            string[] digits = { "4", "5", "6", "7", "8", "9" };
+            string[] digits = { "1", "2", "3", "4", "5", "6", "7", "8", "9" };
             for (int i = 0; i < digits.Length; i++)
             {
                 keypad.Add(CreateKeyButton(digits[i]), i % 3, i / 3);
@@ -32,13 +27,13 @@ namespace LoteriasApp.Views
 
             var deleteButton = new Button { Text = "Borrar" };
             deleteButton.SetBinding(Button.CommandProperty, nameof(SaleViewModel.BorrarCommand));
-            keypad.Add(deleteButton, 0, 2);
+            keypad.Add(deleteButton, 0, 3);
 
-            keypad.Add(CreateKeyButton("0"), 1, 2);
+            keypad.Add(CreateKeyButton("0"), 1, 3);
 
             var addButton = new Button { Text = "Agregar" };
             addButton.SetBinding(Button.CommandProperty, nameof(SaleViewModel.AddSaleItemCommand));
-            keypad.Add(addButton, 2, 2);
+            keypad.Add(addButton, 2, 3);
 
             var loadingIndicator = new ActivityIndicator();
             loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(SaleViewModel.IsLoading));

@@ -144,7 +144,7 @@ namespace LoteriasApp.Services
         /// Ingresos y egresos reales del día en CashierTransactions.
         /// Si IsIncome → ingreso, si no → egreso.
         /// </summary>
-        public async Task<(decimal income, decimal expenses)> GetDayTotalsAsync(DateTime date)
+        public async Task<(decimal Sales, decimal Prizes)> GetDayTotalsAsync(DateTime date)
         {
             var txs = await GetDayTransactionsAsync(date);
 

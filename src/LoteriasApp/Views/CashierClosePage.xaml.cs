@@ -31,6 +31,7 @@ public partial class CashierClosePage : ContentPage
     public CashierClosePage()
     {
         InitializeComponent();
+        BindingContext = AppServices.Services.GetService(typeof(CashierCloseViewModel));
     }
 
     private void InitializeComponent()
@@ -63,6 +64,7 @@ public partial class CashierClosePage : ContentPage
 
         var detailsLayout = new VerticalStackLayout { Spacing = 4 };
         detailsLayout.SetBinding(BindableLayout.ItemsSourceProperty, nameof(CashierCloseViewModel.LotteryDetails));
+        BindableLayout.SetItemTemplate(detailsLayout, CreateDetailRowTemplate());
 
         var summaryLayout = new VerticalStackLayout
         {

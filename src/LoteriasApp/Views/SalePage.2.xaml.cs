@@ -1,10 +1,5 @@
-using LoteriasApp.Data;
 using LoteriasApp.Services;
-using LoteriasApp.Models.Api.Results;
-using LoteriasApp.Models.Api.Requests;
 using LoteriasApp.Models.Views;
-using LoteriasApp.Interfaces;
-using LoteriasApp.Services.Base;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;

@@ -18,11 +18,9 @@ public partial class LoteriasPage : ContentPage
     {
         InitializeComponent();
         BindingContext = viewModel;
-        viewModel.PreparationsUpdated += RenderPreparations;
         viewModel.ResultsUpdated += RenderResults;
         // Render inicial cuando Android ya midió el layout (más confiable que solo en Loaded)
         DeviceDisplay.Current.MainDisplayInfoChanged += OnMainDisplayInfoChanged;
-        _ = TrackEventIfEnabled("Loterias");
     }
 
     private bool _initialRenderDone;
@@ -37,15 +35,6 @@ public partial class LoteriasPage : ContentPage
 
     // ==================== PREPARATIONS TAB ====================
 
-    /// <summary>
-    /// Navigate to the QR scanner page.
-    /// </summary>
-    private async void OnScanClicked(object? sender, EventArgs e)
-    {
-        var scanner = new Views.ScannerPage();
-        await Navigation.PushAsync(scanner);
-    }
-
     protected override void OnAppearing()
     {
         base.OnAppearing();
@@ -58,10 +47,6 @@ public partial class LoteriasPage : ContentPage
             var dayNames = new[] { "Domingo", "Lunes", "Martes", "Miércoles", "Jueves", "Viernes", "Sábado" };
             var monthNames = new[] { "", "Enero", "Febrero", "Marzo", "Abril", "Mayo", "Junio", "Julio", "Agosto", "Septiembre", "Octubre", "Noviembre", "Diciembre" };
             DateLabel.Text = $"{dayNames[(int)now.DayOfWeek]}, {now.Day} de {monthNames[now.Month]}";
-            _ = NotificationService.Instance.IsMuted().ContinueWith(t =>
-            {
-                MainThread.BeginInvokeOnMainThread(() => BellMute.IsVisible = t.Result == true);
-            });
         }
         if (BindingContext is LoteriasViewModel vm)
         {
@@ -162,252 +147,11 @@ public partial class LoteriasPage : ContentPage
 
             ClosedGamesLabel.IsVisible = closed.Count > 0;
             ClosedGamesScroll.IsVisible = closed.Count > 0;
-            UpdateScrollButtons();
         }
         catch (Exception ex)
         {
             Debug.WriteLine($"Nora debug: {ex}");
         }
-    }
-
-    private void RenderPreparations()
-    {
-        try
-        {
-            if (BindingContext is not LoteriasViewModel vm)
-            {
-                return;
-            }
-
-            var preps = vm.Preparations;
-
-            // Clear grid
-            PrepsGrid.Children.Clear();
-            PrepsGrid.ColumnDefinitions.Clear();
-            PrepsGrid.RowDefinitions.Clear();
-
-            if (preps.Count == 0)
-            {
-                var emptyLabel = new Label
-                {
-                    Text = "No hay información de preparación disponible.",
-                    TextColor = new Color(0, 153, 153, 255),
-                    FontSize = 14,
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    Margin = new Thickness(20, 30)
-                };
-                PrepsGrid.Children.Add(emptyLabel);
-                PrepsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-                return;
-            }
-
-            // Determine columns: number of preps + 1 for the time column
-            int colCount = preps.Count + 1;
-            for (int i = 0; i < colCount; i++)
-                PrepsGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-
-            var allDateLabels = preps.SelectMany(p => p.Rows.Select(r => r.DateLabel)).Distinct().OrderBy(t => t).ToList();
-            var hasDateLabels = allDateLabels.Count > 1; // only show when mixed (today/tomorrow/date)
-
-
-            // Deduplicate rows that show the same combined times (e.g. Anguila's
-            // 11am/10pm rows displaying the same Florida + Anguila mix).
-            var deduped = preps
-                .Select(p => new GameCloseTimeDto
-                {
-                    LotteryName = p.LotteryName,
-                    Rows = p.Rows
-                        .GroupBy(r => r.CombinedDisplay)
-                        .Select(g => new CloseTimeRow
-                        {
-                            TimeDisplay = string.Join(" / ", g.Select(r => r.TimeDisplay)),
-                            CombinedDisplay = g.Key,
-                            Draws = g.First().Draws,
-                            DateLabel = g.First().DateLabel,
-                            IsToday = g.First().IsToday
-                        })
-                        .ToList()
-                })
-                .ToList();
-
-            var uniqueTimes = deduped
-                .SelectMany(p => p.Rows.Select(r => r.TimeDisplay))
-                .Distinct().OrderBy(t => t).ToList();
-
-            // Rows: header + date-label row (if mixed) + time column headers + data rows
-            int rowCount = 1
-                         + (hasDateLabels ? 1 : 0)
-                         + uniqueTimes.Count;
-            for (int i = 0; i < rowCount; i++)
-                PrepsGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-
-            int currentRow = 0;
-
-            // Header row
-            var timeHeader = MakeHeaderCell("🕐 Hora", Color.FromArgb("#0099CC"));
-            timeHeader.BackgroundColor = Color.FromArgb("#1A1A1A");
-            PrepsGrid.Add(timeHeader, 0, currentRow);
-
-            for (int g = 0; g < deduped.Count; g++)
-            {
-                var cell = MakeHeaderCell(deduped[g].LotteryName, Color.FromArgb("#FFC107"));
-                cell.BackgroundColor = Color.FromArgb("#1A1A1A");
-                PrepsGrid.Add(cell, g + 1, currentRow);
-            }
-            currentRow++;
-
-            // Date label row (only when prep games don't all share a single day)
-            if (hasDateLabels)
-            {
-                var dateCell = MakeCell("", Color.FromArgb("#999999"), center: true);
-                dateCell.BackgroundColor = Color.FromArgb("#181818");
-                dateCell.FontSize = 11;
-                PrepsGrid.Add(dateCell, 0, currentRow);
-                for (int g = 0; g < deduped.Count; g++)
-                {
-                    var dl = deduped[g].Rows.FirstOrDefault()?.DateLabel ?? "";
-                    var cell = MakeCell(dl, Color.FromArgb("#888888"), center: true);
-                    cell.BackgroundColor = Color.FromArgb("#181818");
-                    cell.FontSize = 10;
-                    PrepsGrid.Add(cell, g + 1, currentRow);
-                }
-
-                currentRow++;
-            }
-
-            // Data rows — one sorted list of all closing times grouped by time.
-            // Each column shows the number(s) for its game that closes at that time,
-            // (including combined rows like "1:15pm / 9:45pm" that already sort correctly).
-            for (int t = 0; t < uniqueTimes.Count; t++)
-            {
-                var time = uniqueTimes[t];
-                var bgColor = currentRow % 2 == 0 ? Color.FromArgb("#1A1A1A") : Color.FromArgb("#222222");
-
-                // This row's time label cell: spans the entire time window.
-                // Look for ANY prep game whose closeTime matches this key —
-                // uniqueTimes already has no suffixes, so use the key as-is.
-                var anyMatch = preps
-                    .SelectMany(p => p.Rows.Where(r => r.TimeDisplay == time))
-                    .FirstOrDefault();
-
-                int? windowStart = anyMatch?.Window?.Start;
-                int? windowEnd = anyMatch?.Window?.End;
-                var windowText = (windowStart != null && windowEnd != null)
-                    ? DominicanTime.FormatWindow(windowStart.Value, windowEnd.Value)
-                    : time;
-
-                var timeCell = new Label
-                {
-                    Text = windowText,
-                    TextColor = Color.FromArgb("#FFC107"),
-                    FontAttributes = FontAttributes.Bold,
-                    FontSize = 13,
-                    Padding = new Thickness(10, 10),
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    VerticalTextAlignment = TextAlignment.Center,
-                    LineBreakMode = LineBreakMode.TailTruncation,
-                    BackgroundColor = bgColor
-                };
-                PrepsGrid.Add(timeCell, 0, currentRow);
-
-                // Each column cell: find prep games whose closeTime includes this time.
-                // This naturally handles combined rows — e.g. "1:15pm" column for El Gringo
-                // contains "1:15pm / 9:45pm" from Anguila.
-                for (int g = 0; g < deduped.Count; g++)
-                {
-                    var prep = deduped[g];
-                    // Games with multiple close times:
-                    //   - Per-draw (alwaysShowAll): show ALL times with draw names attached.
-                    //   - MD+1 (gameSchedule): show only the CURRENT time.
-                    var cellRow = prep.Rows.FirstOrDefault(r => r.TimeDisplay == time);
-                    bool isPerDraw = cellRow?.Draws.Any(d => System.Text.RegularExpressions.Regex.IsMatch(d.Name, @"^(DR|LA)\s", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) == true;
-                    bool isMdPlusOne = cellRow?.Draws.Any(d => System.Text.RegularExpressions.Regex.IsMatch(d.Name, @"^(MD|PN)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) == true;
-
-                    string numbers;
-                    if (isPerDraw)
-                    {
-                        // Per-draw game — show ALL times with numbers per draw.
-                        var lines = prep.Rows.Select(r =>
-                        {
-                            var applied = DominicanTime.ApplyOffset(r.Draws.First().Time);
-                            var il = r.Draws.First().IsLive;
-                            var liveTag = il ? "🔴" : "";
-                            return $"{applied}{liveTag} {(r.Draws.FirstOrDefault()?.Number ?? 0)}";
-                        }).ToList();
-                        numbers = lines.Any() ? string.Join("\n", lines) : "—";
-                    }
-                    else if (isMdPlusOne)
-                    {
-                        var draws = prep.Rows.SelectMany(r => r.Draws).ToList();
-                        var lines = draws.Select(d =>
-                        {
-                            var applied = DominicanTime.ApplyOffset(d.Time);
-                            var il = d.IsLive;
-                            var liveTag = il ? "🔴" : "";
-                            return $"{applied}{liveTag} {d.Number}";
-                        }).ToList();
-                        numbers = lines.Any() ? string.Join("\n", lines) : "—";
-                    }
-                    else
-                    {
-                        // Regular game — use the cellRow directly
-                        var force = vm.QuickHotTimes.Contains(time);
-                        var appliedTime = force ? DominicanTime.ApplyOffset(cellRow?.Draws.FirstOrDefault()?.Time ?? "") : time;
-                        var liveTag = force ? "🔴" : "";
-                        numbers = cellRow is not null
-                            ? $"{appliedTime}{liveTag} {(cellRow.Draws.FirstOrDefault()?.Number ?? 0)}"
-                            : "—";
-                    }
-
-                    var cell = new Label
-                    {
-                        Text = numbers,
-                        TextColor = Color.FromArgb("#FFD700"),
-                        FontAttributes = cellRow != null ? FontAttributes.Bold : FontAttributes.None,
-                        FontSize = cellRow != null ? 26 : 11,
-                        Padding = new Thickness(8, 10),
-                        HorizontalTextAlignment = TextAlignment.Center,
-                        VerticalTextAlignment = TextAlignment.Center,
-                        BackgroundColor = bgColor
-                    };
-                    PrepsGrid.Add(cell, g + 1, currentRow);
-                }
-
-                currentRow++;
-            }
-        }
-        catch (Exception ex)
-        {
-            Debug.WriteLine($"Nora debug: {ex}");
-        }
-    }
-
-    private Label MakeHeaderCell(string text, Color? textColor = null)
-    {
-        return new Label
-        {
-            Text = text,
-            TextColor = textColor ?? Color.FromArgb("#000000FF"),
-            FontAttributes = FontAttributes.Bold,
-            FontSize = 12,
-            Padding = new Thickness(8, 10),
-            HorizontalTextAlignment = TextAlignment.Center,
-            VerticalTextAlignment = TextAlignment.Center,
-            LineBreakMode = LineBreakMode.TailTruncation
-        };
-    }
-
-    private Label MakeCell(string text, Color textColor, bool center = false)
-    {
-        return new Label
-        {
-            Text = text,
-            TextColor = textColor,
-            FontSize = 12,
-            Padding = new Thickness(10, 8),
-            HorizontalTextAlignment = center ? TextAlignment.Center : TextAlignment.Start,
-            VerticalTextAlignment = TextAlignment.Center
-        };
     }
 
     // ==================== RESULTS TAB ====================
@@ -904,77 +648,4 @@ public partial class LoteriasPage : ContentPage
     private Color ThemeColor(string key) => (Color)FindResource(key)!;
 
     // ==================== EVENT HANDLERS ====================
-    private async void OnPrepsTabTapped(object? sender, EventArgs e)
-    {
-        if (PrepsTabBtn.BackgroundColor == Color.FromArgb("#0099CC"))
-            return;
-
-        PrepsTabBtn.BackgroundColor = Color.FromArgb("#0099CC")!;
-        ResultsTabBtn.BackgroundColor = Color.FromArgb("#000000")!;
-        PrepsTabBtn.TextColor = Color.FromArgb("#FFFFFF");
-        ResultsTabBtn.TextColor = Color.FromArgb("#9E9E9E");
-        ClosedGamesLabel.IsVisible = true;
-        ClosedGamesScroll.IsVisible = true;
-        MainScroll.ScrollToAsync(0, 0, false);
-
-        PrepsSection.IsVisible = true;
-        ResultsSection.IsVisible = false;
-
-    }
-
-    private async void OnResultsTabTapped(object? sender, EventArgs e)
-    {
-        if (ResultsTabBtn.BackgroundColor == Color.FromArgb("#0099CC"))
-            return;
-
-        ResultsTabBtn.BackgroundColor = Color.FromArgb("#0099CC")!;
-        PrepsTabBtn.BackgroundColor = Color.FromArgb("#000000")!;
-        ResultsTabBtn.TextColor = Color.FromArgb("#FFFFFF");
-        PrepsTabBtn.TextColor = Color.FromArgb("#9E9E9E");
-        ClosedGamesLabel.IsVisible = false;
-        ClosedGamesScroll.IsVisible = false;
-        MainScroll.ScrollToAsync(0, 0, false);
-
-        PrepsSection.IsVisible = false;
-        ResultsSection.IsVisible = true;
-
-        await Task.CompletedTask;
-    }
-
-    /// <summary>
-    /// Animates a row widget expanding (V shape) — scrolls left to reveal the hidden right part.
-    /// </summary>
-    private async Task AnimateRowExpand(Microsoft.Maui.Controls.View rowWidget)
-    {
-        try
-        {
-            // Fade in
-            ResultsStack.Opacity = 0;
-            ActiveTickersStack.Opacity = 0;
-            await Task.Delay(50);
-            await Task.WhenAll(
-                ResultsStack.FadeToAsync(1.0, 150, Easing.SinOut),
-                ActiveTickersStack.FadeToAsync(1.0, 150, Easing.SinOut)
-            );
-
-            // Scroll so the hidden right part of the widget becomes visible
-            await Task.Delay(80);
-            var widgetWidth = rowWidget.Width;
-            var scrollWidth = MainScroll.Width;
-            if (widgetWidth > scrollWidth * 0.5)
-            {
-                // Widget is bigger than half the scroll — scroll to show the expanded right part
-                var targetScroll = (widgetWidth - scrollWidth) + 10;
-                MainScroll.ScrollToAsync(targetScroll, 0, false);
-                await Task.Delay(200);
-                // Gently return to edge
-                await Task.Delay(200);
-                MainScroll.ScrollToAsync(0, 0, false);
-            }
-        }
-        catch (Exception ex)
-        {
-            Debug.WriteLine($"Nora debug: {ex}");
-        }
-    }
 }

@@ -30,7 +30,7 @@ namespace LoteriasApp.Models.Api
     public class GlobalResponse<T> : GlobalResponse
     {
         [JsonPropertyName("data")]
-        [JsonConverter(typeof(DesenvueltoResultadoConverter<T>))]
+        [JsonConverter(typeof(DesenvueltoResultadoConverter))]
         public new T? Result { get; set; }
     }
 }

@@ -160,6 +160,7 @@ namespace LoteriasApp.Views
             resultsCollection.EmptyView = resultsEmptyLabel;
             resultsCollection.ItemTemplate = new DataTemplate(LoadResultTemplate);
             resultSection.Children.Add(resultsCollection);
+            resultSection.Children.Add(CreateTodayPanel());
 
             resultCard.Content = resultSection;
             rootGrid.Children.Add(resultCard);

@@ -1,0 +1,183 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using LoteriasApp.Helpers;
+using LoteriasApp.Models.Api;
+using LoteriasApp.Models.Enums;
+using LoteriasApp.Services.Api;
+
+namespace LoteriasApp.ViewModels;
+
+public partial class PaymentViewModel : ObservableObject
+{
+    private readonly ITicketApiService _ticketApi;
+    private readonly IAuthSessionService _authSession;
+
+    [ObservableProperty]
+    private string _ticketCodeToSearch = string.Empty;
+
+    [ObservableProperty]
+    private bool _scanningActive;
+
+    [ObservableProperty]
+    private bool _isLoading;
+
+    [ObservableProperty]
+    private bool _hayTicketParaPagar;
+
+    [ObservableProperty]
+    private string _ticketConsultado = string.Empty;
+
+    [ObservableProperty]
+    private string _fechaDelTicket = string.Empty;
+
+    [ObservableProperty]
+    private ObservableCollection<LotterySaleItemData> _jugadasGanadoras = new();
+
+    [ObservableProperty]
+    private decimal _premioTotal;
+
+    [ObservableProperty]
+    private bool _hasResult;
+
+    [ObservableProperty]
+    private bool _resultSuccess;
+
+    [ObservableProperty]
+    private string _resultMessage = string.Empty;
+
+    public PaymentViewModel(ITicketApiService ticketApi, IAuthSessionService authSession)
+    {
+        _ticketApi = ticketApi;
+        _authSession = authSession;
+    }
+
+    [RelayCommand]
+    private async Task ConsultarTicket()
+    {
+        var codigo = (TicketCodeToSearch ?? string.Empty).Trim();
+        HayTicketParaPagar = false;
+        JugadasGanadoras.Clear();
+        PremioTotal = 0;
+
+        if (string.IsNullOrEmpty(codigo))
+        {
+            MostrarResultado(false, "Ingrese o escanee el codigo del ticket.");
+            return;
+        }
+
+        IsLoading = true;
+        HasResult = false;
+        try
+        {
+            var respuesta = await _ticketApi.GetTicketDetailsAsync(new TicketQueryModel
+            {
+                UserRequestId = await _authSession.GetUserIdAsync(),
+                OwnerId = await _authSession.GetOwnerIdAsync(),
+                Ticket = codigo
+            });
+
+            if (!string.IsNullOrWhiteSpace(respuesta?.Error))
+            {
+                MostrarResultado(false, respuesta!.Error);
+                return;
+            }
+
+            var venta = respuesta?.Sales?.FirstOrDefault();
+            var motivo = venta == null ? $"No se encontro el ticket {codigo}. Verifique el codigo."
+                : (TicketStatus)venta.Status switch
+                {
+                    TicketStatus.Paid => $"El ticket {codigo} ya fue pagado.",
+                    TicketStatus.Cancelled => $"El ticket {codigo} esta anulado.",
+                    _ when venta.PrizeAmount > 0 => null,
+                    TicketStatus.Active => $"El ticket {codigo} todavia no tiene resultados.",
+                    _ => $"El ticket {codigo} no tiene premio."
+                };
+            if (motivo != null)
+            {
+                MostrarResultado(false, motivo);
+                return;
+            }
+
+            TicketConsultado = venta!.Ticket;
+            FechaDelTicket = venta.CreatedDate.ToString("dd/MM/yyyy hh:mm tt");
+            foreach (var jugada in venta.LotterySaleItems.Where(j => j.PrizeAmount > 0))
+                JugadasGanadoras.Add(jugada);
+            PremioTotal = venta.PrizeAmount;
+            HayTicketParaPagar = true;
+        }
+        catch (Exception ex)
+        {
+            MostrarResultado(false, ApiFailureText.DeExcepcion(ex));
+        }
+        finally
+        {
+            IsLoading = false;
+        }
+    }
+
+    [RelayCommand]
+    private async Task PayTicket()
+    {
+        if (!HayTicketParaPagar) return;
+
+        IsLoading = true;
+        try
+        {
+            var respuesta = await _ticketApi.PayTicketAsync(new AnulateTicketModel
+            {
+                UserId = await _authSession.GetUserIdAsync(),
+                OwnerId = await _authSession.GetOwnerIdAsync(),
+                Ticket = TicketConsultado
+            });
+
+            if (respuesta == null || !string.IsNullOrWhiteSpace(respuesta.Error) || !respuesta.success)
+            {
+                var error = !string.IsNullOrWhiteSpace(respuesta?.Error) ? respuesta!.Error : respuesta?.msg;
+                MostrarResultado(false, string.IsNullOrWhiteSpace(error) ? $"No se pudo pagar el ticket {TicketConsultado}." : error!);
+                return;
+            }
+
+            var monto = respuesta.amount > 0 ? respuesta.amount : PremioTotal;
+            MostrarResultado(true, $"Ticket {TicketConsultado} pagado. Entregue {Moneda.Fmt(monto)}.");
+            HayTicketParaPagar = false;
+            TicketCodeToSearch = string.Empty;
+        }
+        catch (Exception ex)
+        {
+            MostrarResultado(false, ApiFailureText.DeExcepcion(ex));
+        }
+        finally
+        {
+            IsLoading = false;
+        }
+    }
+
+    [RelayCommand]
+    private void StartScanning()
+    {
+        HasResult = false;
+        HayTicketParaPagar = false;
+        ScanningActive = true;
+    }
+
+    [RelayCommand]
+    private void StopScanning() => ScanningActive = false;
+
+    [RelayCommand]
+    private async Task LeerQr(string codigo)
+    {
+        ScanningActive = false;
+        TicketCodeToSearch = (codigo ?? string.Empty).Trim();
+        await ConsultarTicket();
+    }
+
+    public void OnScanResult(string codigo) => LeerQrCommand.Execute(codigo);
+
+    private void MostrarResultado(bool exito, string mensaje)
+    {
+        ResultSuccess = exito;
+        ResultMessage = mensaje;
+        HasResult = true;
+    }
+}
