@@ -53,4 +53,5 @@ public class CloseRecord
 {
     [PrimaryKey, AutoIncrement]
     public int Id { get; set; }
+    public DateTime DateClosed { get; set; }
 }

@@ -87,7 +87,7 @@ public partial class MainViewModel : ObservableObject
             TotalSales = cuadre.Ventas;
             TotalCommission = cuadre.Comision;
             TotalPrizes = cuadre.Premios;
-            Balance = cuadre.Balance;
+            Balance = cuadre.Resultado;
             MostrarError(string.Empty);
         }
         catch (Exception ex)

@@ -90,6 +90,8 @@ namespace LoteriasApp.ViewModels
             var s = await FilaAsync() ?? new Settings();
             SelectedTheme = ThemeOptions.Contains(s.Theme) ? s.Theme : "Sistema";
             _logoBase64 = s.LogoImage;
+            if (!string.IsNullOrEmpty(_logoBase64))
+                await File.WriteAllBytesAsync(LogoPath, Convert.FromBase64String(_logoBase64));
             MostrarLogo();
             LogoWidth = s.LogoWidth;
             LogoHeight = s.LogoHeight;
@@ -123,11 +125,12 @@ namespace LoteriasApp.ViewModels
             };
         }
 
+        private static string LogoPath => Path.Combine(FileSystem.AppDataDirectory, "logo");
+
         private void MostrarLogo()
         {
             HasLogo = !string.IsNullOrEmpty(_logoBase64);
-            var bytes = HasLogo ? Convert.FromBase64String(_logoBase64!) : null;
-            LogoImageSource = bytes == null ? null : ImageSource.FromStream(() => new MemoryStream(bytes));
+            LogoImageSource = HasLogo ? ImageSource.FromFile(LogoPath) : null;
         }
 
         // el logo elegido se copia a la carpeta de la app y se guarda en base64 (lo leen el PDF y el ticket)
@@ -141,12 +144,11 @@ namespace LoteriasApp.ViewModels
             });
             if (archivo == null) return;
 
-            var destino = Path.Combine(FileSystem.AppDataDirectory, "logo" + Path.GetExtension(archivo.FileName));
             using (var origen = await archivo.OpenReadAsync())
-            using (var copia = File.Create(destino))
+            using (var copia = File.Create(LogoPath))
                 await origen.CopyToAsync(copia);
 
-            _logoBase64 = Convert.ToBase64String(await File.ReadAllBytesAsync(destino));
+            _logoBase64 = Convert.ToBase64String(await File.ReadAllBytesAsync(LogoPath));
             MostrarLogo();
         }
 

@@ -127,7 +127,7 @@ public partial class TicketsHistoryViewModel : ObservableObject
             var bytes = _ticketEscPos.Construir(await TextoDelTicketAsync(venta.Venta), venta.TicketCode);
             await _printerService.PrintAsync(bytes, settings.PrinterName, settings.PrinterAddress);
 
-            await _ticketApi.SendNotificationAsync(new NotificationModel
+            var aviso = await _ticketApi.SendNotificationAsync(new NotificationModel
             {
                 UserId = await _authSession.GetUserIdAsync(),
                 OwnerId = await _authSession.GetOwnerIdAsync(),
@@ -135,7 +135,9 @@ public partial class TicketsHistoryViewModel : ObservableObject
                 Message = "Reimpresion del ticket " + venta.TicketCode
             });
 
-            await _messageService.ShowToastAsync("Ticket " + venta.TicketCode + " reimpreso");
+            await _messageService.ShowToastAsync(aviso?.success == true && !string.IsNullOrWhiteSpace(aviso.msg)
+                ? aviso.msg!
+                : "Ticket " + venta.TicketCode + " reimpreso");
         }
         catch (Exception ex)
         {

@@ -66,7 +66,7 @@ public static class ApiServer
             ? new VendorValidationResponse
             {
                 OwnerId = b.OwnerId, Name = b.Name, Level = 1, Slogan = b.Slogan, Direccion = b.Address, Telefono = b.Phone,
-                Responsable = b.Responsable, CurrencySymbol = b.CurrencySymbol, CountPlays = st.D.Lotteries.Count
+                Responsable = b.Responsable, CurrencySymbol = b.CurrencySymbol
             }
             : new VendorValidationResponse { msg = "Codigo de banca no valido" });
 
@@ -295,9 +295,9 @@ public static class ApiServer
             lock (st.Lock)
             {
                 var ventas = st.Tickets(Me(c).Id, desde, State.Now.Date).Where(t => t.CancelReason == null).ToList();
-                if (ventas.Count == 0) return Results.Ok(new { success = false, msg = "No hay periodo abierto" });
+                if (ventas.Count == 0) return Results.Ok(new Dictionary<string, object> { ["success"] = false, ["msg"] = "No hay periodo abierto" });
                 if (desde == DateTime.MinValue) desde = ventas.Min(t => t.Created.Date);
-                return Results.Ok(new { success = true, fecha_desde = desde.ToString("dd/MM/yyyy"), fecha_hasta = State.Now.ToString("dd/MM/yyyy") });
+                return Results.Ok(new Dictionary<string, object> { ["success"] = true, ["fecha_desde"] = desde.ToString("dd/MM/yyyy"), ["fecha_hasta"] = State.Now.ToString("dd/MM/yyyy") });
             }
         });
     }

@@ -110,7 +110,7 @@ public class State
     int _next;
 
     // Hora dominicana (UTC-4, sin horario de verano).
-    public static DateTime Now => DateTime.UtcNow.AddHours(-4);
+    public static DateTime Now => DateTime.SpecifyKind(DateTime.UtcNow.AddHours(-4), DateTimeKind.Unspecified);
 
     public State(string file)
     {

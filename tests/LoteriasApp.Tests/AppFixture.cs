@@ -1,4 +1,5 @@
-using LotteryApi;
+extern alias api;
+using api::LotteryApi;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;

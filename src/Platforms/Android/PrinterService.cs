@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Android.App;
 using Android.Bluetooth;
 using Android.Content;
 using Java.Util;
@@ -53,7 +52,7 @@ public class PrinterService : IPrinterService
         var receptor = new Receptor(encontradas, fin);
         var filtro = new IntentFilter(BluetoothDevice.ActionFound);
         filtro.AddAction(BluetoothAdapter.ActionDiscoveryFinished);
-        Application.Context.RegisterReceiver(receptor, filtro);
+        global::Android.App.Application.Context.RegisterReceiver(receptor, filtro);
         try
         {
             adaptador.StartDiscovery();
@@ -62,7 +61,7 @@ public class PrinterService : IPrinterService
         finally
         {
             adaptador.CancelDiscovery();
-            Application.Context.UnregisterReceiver(receptor);
+            global::Android.App.Application.Context.UnregisterReceiver(receptor);
         }
 
         lock (encontradas)

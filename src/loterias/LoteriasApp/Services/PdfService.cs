@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq.Expressions;
 using Image = iText.Layout.Element.Image;
 using Cell = iText.Layout.Element.Cell;
+using TextAlignment = iText.Layout.Properties.TextAlignment;
 using Microsoft.Maui.Devices;
 using System.Runtime.InteropServices;
 

@@ -1,0 +1,367 @@
+// Part of the .NET MAUI stand-in: Element (parent, handler, visual children, names), VisualElement and View.
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Graphics;
+
+namespace Microsoft.Maui.Controls;
+
+[AttributeUsage(AttributeTargets.Class, Inherited = true)]
+public sealed class ContentPropertyAttribute : Attribute
+{
+    public ContentPropertyAttribute(string name) => Name = name;
+    public string Name { get; }
+}
+
+public class HandlerChangingEventArgs : EventArgs
+{
+    public HandlerChangingEventArgs(IElementHandler? oldHandler, IElementHandler? newHandler) { OldHandler = oldHandler; NewHandler = newHandler; }
+    public IElementHandler? OldHandler { get; }
+    public IElementHandler? NewHandler { get; }
+}
+
+public abstract class Element : BindableObject, IElement, IVisualTreeElement
+{
+    Element? _parent;
+    IElementHandler? _handler;
+
+    public string? StyleId { get; set; }
+    public string? AutomationId { get; set; }
+    public string? ClassId { get; set; }
+    public Guid Id { get; } = Guid.NewGuid();
+
+    public Element? Parent
+    {
+        get => _parent;
+        set
+        {
+            if (_parent == value) return;
+            OnParentChanging(new ParentChangingEventArgs(_parent, value));
+            var hadHandler = _parent?.Handler != null;
+            _parent = value;
+            SetInheritedBindingContext(value?.BindingContext);
+            if (value?.Handler?.MauiContext is { } ctx) SetHandlerTree(ctx);
+            else if (value == null && hadHandler) SetHandlerTree(null);
+            OnParentSet();
+            ParentChanged?.Invoke(this, EventArgs.Empty);
+            foreach (var e in Descendants(this)) e.ApplyRelativeBindings();
+        }
+    }
+
+    public event EventHandler? ParentChanged;
+    public event EventHandler<ParentChangingEventArgs>? ParentChanging;
+    public event EventHandler? HandlerChanged;
+    public event EventHandler<HandlerChangingEventArgs>? HandlerChanging;
+    public event EventHandler<ElementEventArgs>? ChildAdded;
+    public event EventHandler<ElementEventArgs>? ChildRemoved;
+
+    protected virtual void OnParentSet() { }
+    protected virtual void OnParentChanging(ParentChangingEventArgs args) => ParentChanging?.Invoke(this, args);
+
+    public IElementHandler? Handler
+    {
+        get => _handler;
+        set
+        {
+            if (_handler == value) return;
+            OnHandlerChanging(new HandlerChangingEventArgs(_handler, value));
+            HandlerChanging?.Invoke(this, new HandlerChangingEventArgs(_handler, value));
+            _handler = value;
+            OnHandlerChanged();
+            HandlerChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    protected virtual void OnHandlerChanging(HandlerChangingEventArgs args) { }
+    protected virtual void OnHandlerChanged() { }
+
+    /// <summary>Gives this element and all below it a handler on the given context (or removes them).</summary>
+    internal void SetHandlerTree(IMauiContext? context)
+    {
+        if (context == null) Handler = null;
+        else if (Handler?.MauiContext != context) Handler = new ElementHandler(context, this);
+        foreach (var c in LogicalChildrenCore.Concat(ExtraChildren.OfType<Element>())) c.SetHandlerTree(context);
+    }
+
+    /// <summary>The children the element shows (content, layout children, realized items, current page...).</summary>
+    internal virtual IEnumerable<Element> LogicalChildrenCore => Array.Empty<Element>();
+
+    public IReadOnlyList<Element> LogicalChildren => LogicalChildrenCore.ToList();
+
+    IReadOnlyList<IVisualTreeElement> IVisualTreeElement.GetVisualChildren() => LogicalChildrenCore.Cast<IVisualTreeElement>().ToList();
+    IVisualTreeElement? IVisualTreeElement.GetVisualParent() => Parent;
+
+    internal static IEnumerable<Element> Descendants(Element root)
+    {
+        yield return root;
+        foreach (var c in root.LogicalChildrenCore.Concat(root.ExtraChildren.OfType<Element>()))
+            foreach (var d in Descendants(c)) yield return d;
+    }
+
+    /// <summary>Makes child a child of this element (parent, inherited context, handler).</summary>
+    internal void Adopt(Element? child)
+    {
+        if (child == null) return;
+        child.Parent = this;
+        ChildAdded?.Invoke(this, new ElementEventArgs(child));
+        OnChildAdded(child);
+    }
+
+    internal void Release(Element? child)
+    {
+        if (child == null || child.Parent != this) return;
+        child.Parent = null;
+        ChildRemoved?.Invoke(this, new ElementEventArgs(child));
+        OnChildRemoved(child, 0);
+    }
+
+    protected virtual void OnChildAdded(Element child) { }
+    protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) { }
+
+    protected override void OnBindingContextChanged()
+    {
+        foreach (var c in LogicalChildrenCore) c.SetInheritedBindingContext(BindingContext);
+        foreach (var g in ExtraChildren) g.SetInheritedBindingContext(BindingContext);
+        base.OnBindingContextChanged();
+    }
+
+    /// <summary>Elements that follow this one's binding context but are not shown (gesture recognizers, image sources).</summary>
+    internal virtual IEnumerable<BindableObject> ExtraChildren => Array.Empty<BindableObject>();
+
+    public object? FindByName(string name)
+    {
+        for (Element? e = this; e != null; e = e.Parent)
+            if (NameScope.GetNameScope(e) is { } scope) return scope.FindByName(name);
+        return null;
+    }
+
+    internal object? FindResource(string key)
+    {
+        for (Element? e = this; e != null; e = e.Parent)
+            if (e is IResourcesProvider { IsResourcesCreated: true } r && r.Resources.TryGetValue(key, out var v)) return v;
+        if (Application.Current?.Resources.TryGetValue(key, out var app) == true) return app;
+        return null;
+    }
+}
+
+public class ElementEventArgs : EventArgs
+{
+    public ElementEventArgs(Element element) => Element = element;
+    public Element Element { get; }
+}
+
+public class ParentChangingEventArgs : EventArgs
+{
+    public ParentChangingEventArgs(Element? oldParent, Element? newParent) { OldParent = oldParent; NewParent = newParent; }
+    public Element? OldParent { get; }
+    public Element? NewParent { get; }
+}
+
+public interface IResourcesProvider
+{
+    bool IsResourcesCreated { get; }
+    ResourceDictionary Resources { get; set; }
+}
+
+public static class NameScopeExtensions
+{
+    public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name)!;
+}
+
+public class FocusEventArgs : EventArgs
+{
+    public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
+    public VisualElement VisualElement { get; }
+    public bool IsFocused { get; }
+}
+
+public abstract class NavigableElement : Element
+{
+    INavigation? _navigation;
+    public INavigation Navigation => _navigation ??= new NavigationProxy(this);
+}
+
+public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnimatable
+{
+    ResourceDictionary? _resources;
+    ObservableCollection<TriggerBase>? _triggers;
+
+    public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
+    public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
+    public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
+    public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), null);
+    public static readonly BindableProperty BackgroundProperty = BindableProperty.Create(nameof(Background), typeof(Brush), typeof(VisualElement), null);
+    public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
+    public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
+    public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
+    public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
+    public static readonly BindableProperty MaximumWidthRequestProperty = BindableProperty.Create(nameof(MaximumWidthRequest), typeof(double), typeof(VisualElement), double.PositiveInfinity);
+    public static readonly BindableProperty MaximumHeightRequestProperty = BindableProperty.Create(nameof(MaximumHeightRequest), typeof(double), typeof(VisualElement), double.PositiveInfinity);
+    public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
+        propertyChanged: (b, o, n) => ((VisualElement)b).StyleChanged((Style?)o, (Style?)n));
+    public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
+    public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
+    public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
+    public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
+    public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
+    public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
+    public static readonly BindableProperty ZIndexProperty = BindableProperty.Create(nameof(ZIndex), typeof(int), typeof(VisualElement), 0);
+    public static readonly BindableProperty ShadowProperty = BindableProperty.Create(nameof(Shadow), typeof(Shadow), typeof(VisualElement), null);
+
+    public VisualElement() => ApplyImplicitStyle();
+
+    public bool IsVisible { get => (bool)GetValue(IsVisibleProperty)!; set => SetValue(IsVisibleProperty, value); }
+    public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty)! && IsEnabledCore; set => SetValue(IsEnabledProperty, value); }
+    protected virtual bool IsEnabledCore => true;
+    public double Opacity { get => (double)GetValue(OpacityProperty)!; set => SetValue(OpacityProperty, value); }
+    public Color? BackgroundColor { get => (Color?)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
+    public Brush? Background { get => (Brush?)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
+    public double WidthRequest { get => (double)GetValue(WidthRequestProperty)!; set => SetValue(WidthRequestProperty, value); }
+    public double HeightRequest { get => (double)GetValue(HeightRequestProperty)!; set => SetValue(HeightRequestProperty, value); }
+    public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty)!; set => SetValue(MinimumWidthRequestProperty, value); }
+    public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty)!; set => SetValue(MinimumHeightRequestProperty, value); }
+    public double MaximumWidthRequest { get => (double)GetValue(MaximumWidthRequestProperty)!; set => SetValue(MaximumWidthRequestProperty, value); }
+    public double MaximumHeightRequest { get => (double)GetValue(MaximumHeightRequestProperty)!; set => SetValue(MaximumHeightRequestProperty, value); }
+    public Style? Style { get => (Style?)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
+    public double Scale { get => (double)GetValue(ScaleProperty)!; set => SetValue(ScaleProperty, value); }
+    public double Rotation { get => (double)GetValue(RotationProperty)!; set => SetValue(RotationProperty, value); }
+    public double TranslationX { get => (double)GetValue(TranslationXProperty)!; set => SetValue(TranslationXProperty, value); }
+    public double TranslationY { get => (double)GetValue(TranslationYProperty)!; set => SetValue(TranslationYProperty, value); }
+    public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty)!; set => SetValue(InputTransparentProperty, value); }
+    public bool IsFocused => (bool)GetValue(IsFocusedProperty)!;
+    public int ZIndex { get => (int)GetValue(ZIndexProperty)!; set => SetValue(ZIndexProperty, value); }
+    public Shadow? Shadow { get => (Shadow?)GetValue(ShadowProperty); set => SetValue(ShadowProperty, value); }
+    public double Width => WidthRequest;
+    public double Height => HeightRequest;
+    public double X => 0;
+    public double Y => 0;
+
+    public bool IsResourcesCreated => _resources != null;
+    public ResourceDictionary Resources
+    {
+        get => _resources ??= new ResourceDictionary();
+        set => _resources = value;
+    }
+
+    public IList<TriggerBase> Triggers
+    {
+        get
+        {
+            if (_triggers == null)
+            {
+                _triggers = new ObservableCollection<TriggerBase>();
+                _triggers.CollectionChanged += (_, e) =>
+                {
+                    foreach (TriggerBase t in e.OldItems ?? Array.Empty<TriggerBase>()) t.DetachFrom(this);
+                    foreach (TriggerBase t in e.NewItems ?? Array.Empty<TriggerBase>()) t.AttachTo(this);
+                };
+            }
+            return _triggers;
+        }
+    }
+
+    public event EventHandler<FocusEventArgs>? Focused;
+    public event EventHandler<FocusEventArgs>? Unfocused;
+    public event EventHandler? SizeChanged;
+
+    public bool Focus()
+    {
+        if (!IsEnabled || !IsVisible) return false;
+        if (FindWindow() is { } w && w.FocusedElement != this)
+        {
+            w.FocusedElement?.Unfocus();
+            w.FocusedElement = this;
+        }
+        SetValue(IsFocusedProperty, true);
+        Focused?.Invoke(this, new FocusEventArgs(this, true));
+        return true;
+    }
+
+    public void Unfocus()
+    {
+        if (!IsFocused) return;
+        if (FindWindow() is { } w && w.FocusedElement == this) w.FocusedElement = null;
+        SetValue(IsFocusedProperty, false);
+        Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+    }
+
+    public void BatchBegin() { }
+    public void BatchCommit() { }
+
+    internal Window? FindWindow()
+    {
+        for (Element? e = this; e != null; e = e.Parent) if (e is Window w) return w;
+        return null;
+    }
+
+    protected override void OnParentSet()
+    {
+        base.OnParentSet();
+        ApplyImplicitStyle();
+    }
+
+    Style? _implicitStyle;
+
+    void ApplyImplicitStyle()
+    {
+        if (IsSet(StyleProperty) || Application.Current == null) return;
+        var style = FindImplicitStyle();
+        if (style == _implicitStyle) return;
+        _implicitStyle?.UnapplyFrom(this);
+        _implicitStyle = style;
+        style?.ApplyTo(this);
+    }
+
+    Style? FindImplicitStyle()
+    {
+        for (var t = GetType(); t != null && t != typeof(BindableObject); t = t.BaseType)
+            if (FindResource(t.FullName!) is Style s && (t == GetType() || s.ApplyToDerivedTypes)) return s;
+        return null;
+    }
+
+    void StyleChanged(Style? oldStyle, Style? newStyle)
+    {
+        (oldStyle ?? _implicitStyle)?.UnapplyFrom(this);
+        _implicitStyle = null;
+        if (newStyle != null) newStyle.ApplyTo(this);
+        else ApplyImplicitStyle();
+    }
+
+    internal virtual IEnumerable<BindableObject> Extras => Array.Empty<BindableObject>();
+    internal override IEnumerable<BindableObject> ExtraChildren => Extras;
+}
+
+public class View : VisualElement
+{
+    public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create(nameof(HorizontalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
+    public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.Create(nameof(VerticalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
+    public static readonly BindableProperty MarginProperty = BindableProperty.Create(nameof(Margin), typeof(Thickness), typeof(View), default(Thickness));
+
+    readonly ObservableCollection<IGestureRecognizer> _gestures = new();
+
+    public View()
+    {
+        _gestures.CollectionChanged += (_, e) =>
+        {
+            foreach (var g in e.NewItems?.OfType<GestureRecognizer>() ?? Enumerable.Empty<GestureRecognizer>())
+            {
+                g.Parent = this;
+            }
+        };
+    }
+
+    public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty)!; set => SetValue(HorizontalOptionsProperty, value); }
+    public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty)!; set => SetValue(VerticalOptionsProperty, value); }
+    public Thickness Margin { get => (Thickness)GetValue(MarginProperty)!; set => SetValue(MarginProperty, value); }
+    public IList<IGestureRecognizer> GestureRecognizers => _gestures;
+
+    internal override IEnumerable<BindableObject> Extras => _gestures.OfType<BindableObject>();
+}
+
+public class Shadow : Element
+{
+    public Brush? Brush { get; set; }
+    public Point Offset { get; set; }
+    public float Radius { get; set; }
+    public float Opacity { get; set; }
+}

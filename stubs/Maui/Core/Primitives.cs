@@ -1,0 +1,111 @@
+// Part of the .NET MAUI stand-in: Microsoft.Maui primitives, enums and the handler/app/window interfaces.
+using System.Globalization;
+using Microsoft.Maui.Controls;
+
+namespace Microsoft.Maui;
+
+public interface IElement { }
+public interface IView : IElement { }
+public interface ITransform { }
+public interface IApplication : IElement
+{
+    IWindow CreateWindow(IActivationState? activationState);
+}
+public interface IWindow : IElement { }
+public interface IActivationState { IMauiContext Context { get; } }
+public interface IMauiContext { IServiceProvider Services { get; } }
+public interface IElementHandler
+{
+    IMauiContext? MauiContext { get; }
+    IElement? VirtualView { get; }
+    object? PlatformView { get; }
+}
+public interface IViewHandler : IElementHandler { }
+
+public interface IPlatformApplication
+{
+    static IPlatformApplication? Current { get; set; }
+    IServiceProvider Services { get; }
+    IApplication Application { get; }
+}
+
+public interface IVisualTreeElement
+{
+    IReadOnlyList<IVisualTreeElement> GetVisualChildren();
+    IVisualTreeElement? GetVisualParent();
+}
+
+public sealed class MauiContext : IMauiContext
+{
+    public MauiContext(IServiceProvider services) => Services = services;
+    public IServiceProvider Services { get; }
+}
+
+public sealed class ElementHandler : IViewHandler
+{
+    public ElementHandler(IMauiContext context, IElement view) { MauiContext = context; VirtualView = view; }
+    public IMauiContext? MauiContext { get; }
+    public IElement? VirtualView { get; }
+    public object? PlatformView => null;
+}
+
+public readonly struct Thickness : IEquatable<Thickness>
+{
+    public double Left { get; }
+    public double Top { get; }
+    public double Right { get; }
+    public double Bottom { get; }
+    public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
+    public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
+    public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+    public double HorizontalThickness => Left + Right;
+    public double VerticalThickness => Top + Bottom;
+    public bool IsEmpty => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
+    public static Thickness Zero => default;
+    public static implicit operator Thickness(double uniformSize) => new(uniformSize);
+    public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
+    public override bool Equals(object? obj) => obj is Thickness t && Equals(t);
+    public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
+    public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
+    public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
+    public override string ToString() => FormattableString.Invariant($"{Left},{Top},{Right},{Bottom}");
+
+    public static Thickness Parse(string text)
+    {
+        var p = text.Split(',').Select(s => double.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToArray();
+        return p.Length switch { 1 => new(p[0]), 2 => new(p[0], p[1]), _ => new(p[0], p[1], p[2], p[3]) };
+    }
+}
+
+public readonly struct CornerRadius : IEquatable<CornerRadius>
+{
+    public double TopLeft { get; }
+    public double TopRight { get; }
+    public double BottomLeft { get; }
+    public double BottomRight { get; }
+    public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius) { }
+    public CornerRadius(double topLeft, double topRight, double bottomLeft, double bottomRight)
+    { TopLeft = topLeft; TopRight = topRight; BottomLeft = bottomLeft; BottomRight = bottomRight; }
+    public static implicit operator CornerRadius(double uniformRadius) => new(uniformRadius);
+    public bool Equals(CornerRadius o) => TopLeft == o.TopLeft && TopRight == o.TopRight && BottomLeft == o.BottomLeft && BottomRight == o.BottomRight;
+    public override bool Equals(object? obj) => obj is CornerRadius c && Equals(c);
+    public override int GetHashCode() => HashCode.Combine(TopLeft, TopRight, BottomLeft, BottomRight);
+    public static CornerRadius Parse(string text)
+    {
+        var p = text.Split(',').Select(s => double.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToArray();
+        return p.Length == 1 ? new(p[0]) : new(p[0], p[1], p[2], p[3]);
+    }
+}
+
+public enum TextAlignment { Start, Center, End, Justify }
+public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
+public enum ScrollBarVisibility { Default, Always, Never }
+public enum ReturnType { Default, Done, Go, Next, Search, Send }
+public enum Aspect { AspectFit, AspectFill, Fill, Center }
+public enum FlyoutBehavior { Disabled, Flyout, Locked }
+public enum GridUnitType { Absolute, Star, Auto }
+public enum ClearButtonVisibility { Never, WhileEditing }
+public enum TextTransform { Default, None, Lowercase, Uppercase }
+public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
+

@@ -1,0 +1,474 @@
+// Part of the .NET MAUI stand-in: Essentials (main thread, app/device info, permissions, storage, files, share, connectivity, dispatcher).
+using System.Globalization;
+using System.Reflection;
+using System.Text.Json;
+using Microsoft.Maui.Hosting;
+
+namespace Microsoft.Maui.ApplicationModel
+{
+    /// <summary>There is one logical UI thread here: the caller's. Work runs inline.</summary>
+    public static class MainThread
+    {
+        public static bool IsMainThread => true;
+        public static void BeginInvokeOnMainThread(Action action) => action();
+        public static Task InvokeOnMainThreadAsync(Action action) { action(); return Task.CompletedTask; }
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => Task.FromResult(func());
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => funcTask();
+        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => funcTask();
+    }
+
+    public interface IAppInfo
+    {
+        string Name { get; }
+        string VersionString { get; }
+        Version Version { get; }
+        string BuildString { get; }
+        string PackageName { get; }
+    }
+
+    public static class AppInfo
+    {
+        public static IAppInfo Current { get; } = new AppInfoImpl();
+        public static string VersionString => Current.VersionString;
+        public static string Name => Current.Name;
+
+        sealed class AppInfoImpl : IAppInfo
+        {
+            static Assembly App => Microsoft.Maui.Controls.Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly()!;
+            public string Name => App.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? App.GetName().Name!;
+            public Version Version => App.GetName().Version ?? new Version(1, 0);
+            public string VersionString => App.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0] ?? Version.ToString(3);
+            public string BuildString => Version.Build.ToString(CultureInfo.InvariantCulture);
+            public string PackageName => App.GetName().Name!;
+        }
+    }
+
+    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted, Limited }
+
+    /// <summary>Permissions: this machine's "user" grants what the app asks for.</summary>
+    public static partial class Permissions
+    {
+        public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().CheckStatusAsync();
+        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() => new TPermission().RequestAsync();
+
+        public abstract class BasePermission
+        {
+            public abstract Task<PermissionStatus> CheckStatusAsync();
+            public abstract Task<PermissionStatus> RequestAsync();
+            public abstract void EnsureDeclared();
+            public abstract bool ShouldShowRationale();
+        }
+
+        public class BasePlatformPermission : BasePermission
+        {
+            public virtual (string androidPermission, bool isRuntime)[] RequiredPermissions => Array.Empty<(string, bool)>();
+            public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
+            public override Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
+            public override void EnsureDeclared() { }
+            public override bool ShouldShowRationale() => false;
+        }
+
+        public class Camera : BasePlatformPermission { }
+    }
+}
+
+namespace Microsoft.Maui.ApplicationModel.DataTransfer
+{
+    public class ShareFile
+    {
+        public ShareFile(string fullPath) => FullPath = fullPath;
+        public string FullPath { get; }
+        public string FileName => Path.GetFileName(FullPath);
+    }
+
+    public class ShareFileRequest
+    {
+        public string? Title { get; set; }
+        public ShareFile? File { get; set; }
+    }
+
+    public class ShareTextRequest
+    {
+        public string? Title { get; set; }
+        public string? Text { get; set; }
+    }
+
+    public interface IShare
+    {
+        Task RequestAsync(ShareFileRequest request);
+        Task RequestAsync(ShareTextRequest request);
+    }
+
+    /// <summary>Share hands the file or text to the host (the system's share sheet).</summary>
+    public static class Share
+    {
+        public static IShare Default { get; } = new ShareImpl();
+
+        sealed class ShareImpl : IShare
+        {
+            public Task RequestAsync(ShareFileRequest request)
+                => DeviceHost.ShareFile?.Invoke(request.Title ?? "", request.File!.FullPath) ?? Task.CompletedTask;
+            public Task RequestAsync(ShareTextRequest request)
+                => DeviceHost.ShareText?.Invoke(request.Title ?? "", request.Text ?? "") ?? Task.CompletedTask;
+        }
+    }
+}
+
+namespace Microsoft.Maui.ApplicationModel.Communication
+{
+    public enum PhoneNumberKind { Mobile }
+}
+
+namespace Microsoft.Maui.Storage
+{
+    public static class FileSystem
+    {
+        /// <summary>LOTTOKING_APP_DATA, else a LottoKing folder under the user's local data folder.</summary>
+        public static string AppDataDirectory
+        {
+            get
+            {
+                var dir = Environment.GetEnvironmentVariable("LOTTOKING_APP_DATA") is { Length: > 0 } env ? env
+                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "LottoKing");
+                Directory.CreateDirectory(dir);
+                return dir;
+            }
+        }
+
+        public static string CacheDirectory => Directory.CreateDirectory(Path.Combine(AppDataDirectory, "cache")).FullName;
+    }
+
+    /// <summary>A string-to-string store kept as JSON in one file of the app data folder.</summary>
+    sealed class JsonStore
+    {
+        readonly string _file;
+        readonly object _lock = new();
+        public JsonStore(string file) => _file = file;
+        string Path => System.IO.Path.Combine(FileSystem.AppDataDirectory, _file);
+
+        Dictionary<string, string> Load() => File.Exists(Path)
+            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path)) ?? new() : new();
+
+        public string? Get(string key) { lock (_lock) return Load().TryGetValue(key, out var v) ? v : null; }
+        public void Set(string key, string value) { lock (_lock) { var d = Load(); d[key] = value; Save(d); } }
+        public bool Remove(string key) { lock (_lock) { var d = Load(); var r = d.Remove(key); Save(d); return r; } }
+        public void Clear() { lock (_lock) Save(new()); }
+        public bool Contains(string key) { lock (_lock) return Load().ContainsKey(key); }
+        void Save(Dictionary<string, string> d) => File.WriteAllText(Path, JsonSerializer.Serialize(d));
+    }
+
+    public interface IPreferences
+    {
+        bool ContainsKey(string key, string? sharedName = null);
+        void Remove(string key, string? sharedName = null);
+        void Clear(string? sharedName = null);
+        void Set<T>(string key, T value, string? sharedName = null);
+        T Get<T>(string key, T defaultValue, string? sharedName = null);
+    }
+
+    public static class Preferences
+    {
+        public static IPreferences Default { get; } = new PreferencesImpl();
+
+        public static bool ContainsKey(string key) => Default.ContainsKey(key);
+        public static void Remove(string key) => Default.Remove(key);
+        public static void Clear() => Default.Clear();
+        public static string? Get(string key, string? defaultValue) => Default.Get(key, defaultValue);
+        public static bool Get(string key, bool defaultValue) => Default.Get(key, defaultValue);
+        public static int Get(string key, int defaultValue) => Default.Get(key, defaultValue);
+        public static double Get(string key, double defaultValue) => Default.Get(key, defaultValue);
+        public static long Get(string key, long defaultValue) => Default.Get(key, defaultValue);
+        public static DateTime Get(string key, DateTime defaultValue) => Default.Get(key, defaultValue);
+        public static void Set(string key, string? value) => Default.Set(key, value);
+        public static void Set(string key, bool value) => Default.Set(key, value);
+        public static void Set(string key, int value) => Default.Set(key, value);
+        public static void Set(string key, double value) => Default.Set(key, value);
+        public static void Set(string key, long value) => Default.Set(key, value);
+        public static void Set(string key, DateTime value) => Default.Set(key, value);
+
+        sealed class PreferencesImpl : IPreferences
+        {
+            readonly JsonStore _store = new("preferences.json");
+            public bool ContainsKey(string key, string? sharedName = null) => _store.Contains(key);
+            public void Remove(string key, string? sharedName = null) => _store.Remove(key);
+            public void Clear(string? sharedName = null) => _store.Clear();
+
+            public void Set<T>(string key, T value, string? sharedName = null)
+            {
+                if (value == null) { _store.Remove(key); return; }
+                _store.Set(key, value is DateTime d ? d.ToBinary().ToString(CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture)!);
+            }
+
+            public T Get<T>(string key, T defaultValue, string? sharedName = null)
+            {
+                var raw = _store.Get(key);
+                if (raw == null) return defaultValue;
+                try
+                {
+                    var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                    if (type == typeof(DateTime)) return (T)(object)DateTime.FromBinary(long.Parse(raw, CultureInfo.InvariantCulture));
+                    return (T)Convert.ChangeType(raw, type, CultureInfo.InvariantCulture);
+                }
+                catch (FormatException) { return defaultValue; }
+            }
+        }
+    }
+
+    public interface ISecureStorage
+    {
+        Task<string?> GetAsync(string key);
+        Task SetAsync(string key, string value);
+        bool Remove(string key);
+        void RemoveAll();
+    }
+
+    public static class SecureStorage
+    {
+        public static ISecureStorage Default { get; } = new SecureStorageImpl();
+        public static Task<string?> GetAsync(string key) => Default.GetAsync(key);
+        public static Task SetAsync(string key, string value) => Default.SetAsync(key, value);
+        public static bool Remove(string key) => Default.Remove(key);
+        public static void RemoveAll() => Default.RemoveAll();
+
+        sealed class SecureStorageImpl : ISecureStorage
+        {
+            readonly JsonStore _store = new("securestorage.json");
+            public Task<string?> GetAsync(string key) => Task.FromResult(_store.Get(key));
+            public Task SetAsync(string key, string value) { _store.Set(key, value); return Task.CompletedTask; }
+            public bool Remove(string key) => _store.Remove(key);
+            public void RemoveAll() => _store.Clear();
+        }
+    }
+
+    public class FilePickerFileType
+    {
+        public FilePickerFileType(IDictionary<DevicePlatformName, IEnumerable<string>> fileTypes) => Value = fileTypes.Values.SelectMany(v => v).ToList();
+        FilePickerFileType(params string[] types) => Value = types;
+        public IEnumerable<string> Value { get; }
+        public static FilePickerFileType Images { get; } = new("image/png", "image/jpeg");
+        public static FilePickerFileType Pdf { get; } = new("application/pdf");
+    }
+
+    public enum DevicePlatformName { Android }
+
+    public class PickOptions
+    {
+        public string? PickerTitle { get; set; }
+        public FilePickerFileType? FileTypes { get; set; }
+    }
+
+    public class FileResult
+    {
+        public FileResult(string fullPath) => FullPath = fullPath;
+        public string FullPath { get; }
+        public string FileName => Path.GetFileName(FullPath);
+        public string ContentType => Path.GetExtension(FullPath).ToLowerInvariant() switch
+        {
+            ".png" => "image/png", ".jpg" or ".jpeg" => "image/jpeg", ".pdf" => "application/pdf", _ => "application/octet-stream"
+        };
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+    }
+
+    public interface IFilePicker
+    {
+        Task<FileResult?> PickAsync(PickOptions? options = null);
+    }
+
+    /// <summary>The host plays the user choosing a file.</summary>
+    public static class FilePicker
+    {
+        public static IFilePicker Default { get; } = new FilePickerImpl();
+
+        sealed class FilePickerImpl : IFilePicker
+        {
+            public async Task<FileResult?> PickAsync(PickOptions? options = null)
+            {
+                var path = DeviceHost.PickFile == null ? null : await DeviceHost.PickFile(options?.PickerTitle);
+                return path == null ? null : new FileResult(path);
+            }
+        }
+    }
+}
+
+namespace Microsoft.Maui.Devices
+{
+    public enum DisplayOrientation { Unknown, Portrait, Landscape }
+    public enum DisplayRotation { Unknown, Rotation0, Rotation90, Rotation180, Rotation270 }
+
+    public readonly struct DisplayInfo
+    {
+        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation, DisplayRotation rotation)
+        { Width = width; Height = height; Density = density; Orientation = orientation; Rotation = rotation; }
+        public double Width { get; }
+        public double Height { get; }
+        public double Density { get; }
+        public DisplayOrientation Orientation { get; }
+        public DisplayRotation Rotation { get; }
+    }
+
+    public class DisplayInfoChangedEventArgs : EventArgs
+    {
+        public DisplayInfoChangedEventArgs(DisplayInfo displayInfo) => DisplayInfo = displayInfo;
+        public DisplayInfo DisplayInfo { get; }
+    }
+
+    public interface IDeviceDisplay
+    {
+        DisplayInfo MainDisplayInfo { get; }
+        bool KeepScreenOn { get; set; }
+        event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged;
+    }
+
+    /// <summary>A 1080x2400 phone screen at density 2.75 (a common Android phone).</summary>
+    public static class DeviceDisplay
+    {
+        public static IDeviceDisplay Current { get; } = new DeviceDisplayImpl();
+        public static DisplayInfo MainDisplayInfo => Current.MainDisplayInfo;
+
+        sealed class DeviceDisplayImpl : IDeviceDisplay
+        {
+            public DisplayInfo MainDisplayInfo { get; } = new(1080, 2400, 2.75, DisplayOrientation.Portrait, DisplayRotation.Rotation0);
+            public bool KeepScreenOn { get; set; }
+            public event EventHandler<DisplayInfoChangedEventArgs>? MainDisplayInfoChanged { add { } remove { } }
+        }
+    }
+
+    public readonly record struct DevicePlatform(string Name)
+    {
+        public static DevicePlatform Android { get; } = new("Android");
+        public override string ToString() => Name;
+    }
+
+    public readonly record struct DeviceIdiom(string Name)
+    {
+        public static DeviceIdiom Phone { get; } = new("Phone");
+        public override string ToString() => Name;
+    }
+
+    public interface IDeviceInfo
+    {
+        string Model { get; }
+        string Manufacturer { get; }
+        string Name { get; }
+        string VersionString { get; }
+        DevicePlatform Platform { get; }
+        DeviceIdiom Idiom { get; }
+    }
+
+    public static class DeviceInfo
+    {
+        public static IDeviceInfo Current { get; } = new DeviceInfoImpl();
+        public static DevicePlatform Platform => Current.Platform;
+        public static string Model => Current.Model;
+        public static string Manufacturer => Current.Manufacturer;
+
+        sealed class DeviceInfoImpl : IDeviceInfo
+        {
+            public string Model => "LottoKing stand-in";
+            public string Manufacturer => "LottoKing";
+            public string Name => Environment.MachineName;
+            public string VersionString => "14";
+            public DevicePlatform Platform => DevicePlatform.Android;
+            public DeviceIdiom Idiom => DeviceIdiom.Phone;
+        }
+    }
+}
+
+namespace Microsoft.Maui.Networking
+{
+    public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
+
+    public interface IConnectivity { NetworkAccess NetworkAccess { get; } }
+
+    public static class Connectivity
+    {
+        public static IConnectivity Current { get; } = new ConnectivityImpl();
+        public static NetworkAccess NetworkAccess => Current.NetworkAccess;
+        sealed class ConnectivityImpl : IConnectivity { public NetworkAccess NetworkAccess => NetworkAccess.Internet; }
+    }
+}
+
+namespace Microsoft.Maui.Media
+{
+    public enum TextType { Text, Html }
+}
+
+namespace Microsoft.Maui.Accessibility
+{
+    public enum SemanticHeadingLevel { None, Level1 }
+}
+
+namespace Microsoft.Maui.Dispatching
+{
+    public interface IDispatcherTimer
+    {
+        TimeSpan Interval { get; set; }
+        bool IsRepeating { get; set; }
+        bool IsRunning { get; }
+        event EventHandler Tick;
+        void Start();
+        void Stop();
+    }
+
+    public interface IDispatcher
+    {
+        bool IsDispatchRequired { get; }
+        bool Dispatch(Action action);
+        bool DispatchDelayed(TimeSpan delay, Action action);
+        IDispatcherTimer CreateTimer();
+    }
+
+    /// <summary>The app's one UI thread is the caller's: work runs inline; timers tick on the caller's SynchronizationContext when there is one.</summary>
+    public sealed class Dispatcher : IDispatcher
+    {
+        public static IDispatcher Main { get; } = new Dispatcher();
+        public static IDispatcher? GetForCurrentThread() => Main;
+        public bool IsDispatchRequired => false;
+        public bool Dispatch(Action action) { action(); return true; }
+        public bool DispatchDelayed(TimeSpan delay, Action action)
+        {
+            var ctx = SynchronizationContext.Current;
+            _ = Task.Delay(delay).ContinueWith(_ => { if (ctx != null) ctx.Post(_ => action(), null); else action(); });
+            return true;
+        }
+        public IDispatcherTimer CreateTimer() => new DispatcherTimer();
+
+        sealed class DispatcherTimer : IDispatcherTimer
+        {
+            Timer? _timer;
+            SynchronizationContext? _ctx;
+            public TimeSpan Interval { get; set; } = TimeSpan.FromMilliseconds(100);
+            public bool IsRepeating { get; set; } = true;
+            public bool IsRunning => _timer != null;
+            public event EventHandler? Tick;
+
+            public void Start()
+            {
+                if (_timer != null) return;
+                _ctx = SynchronizationContext.Current;
+                _timer = new Timer(_ => OnTick(), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+            }
+
+            void OnTick()
+            {
+                if (!IsRepeating) Stop();
+                if (_ctx != null) _ctx.Post(_ => Tick?.Invoke(this, EventArgs.Empty), null);
+                else Tick?.Invoke(this, EventArgs.Empty);
+            }
+
+            public void Stop()
+            {
+                _timer?.Dispose();
+                _timer = null;
+            }
+        }
+    }
+
+    public static class DispatcherExtensions
+    {
+        public static Task DispatchAsync(this IDispatcher dispatcher, Action action) { dispatcher.Dispatch(action); return Task.CompletedTask; }
+        public static Task DispatchAsync(this IDispatcher dispatcher, Func<Task> func) => func();
+        public static Task<T> DispatchAsync<T>(this IDispatcher dispatcher, Func<T> func) => Task.FromResult(func());
+        public static Task<T> DispatchAsync<T>(this IDispatcher dispatcher, Func<Task<T>> func) => func();
+    }
+}

@@ -1,0 +1,26 @@
+namespace LoteriasApp.Tests;
+
+[Collection("app")]
+public class CloseDayTests(AppFixture app)
+{
+    [Fact]
+    public async Task Abre_en_el_periodo_abierto_y_consulta_otro_rango()
+    {
+        await app.LoginAsync();
+        // el ultimo cuadre fue hace tres dias: el periodo abierto va de anteayer a hoy
+        var pantalla = await app.Do("menu Cierre del Dia");
+        Assert.Contains($"<fecha: {Preparar.Dia(-2)}>", pantalla);
+        Assert.Contains($"<fecha: {Preparar.Dia(0)}>", pantalla);
+        Assert.Contains($"{DateTime.Today.AddDays(-2):dd/MM/yyyy} - {DateTime.Today:dd/MM/yyyy}", pantalla);
+        Assert.Contains("Detalle por Loteria", pantalla);
+
+        await app.Do($"date INICIO = {Preparar.Dia(-1)}");
+        await app.Do($"date FIN = {Preparar.Dia(-1)}");
+        pantalla = await app.Do("tap Consultar");
+        Assert.Contains($"{DateTime.Today.AddDays(-1):dd/MM/yyyy}", pantalla);
+        Assert.Contains("RD$160.00", pantalla);
+        // una fila por loteria, de la plantilla de CloseDayPage.xaml
+        Assert.Matches(@"Loteka\s+100\s+10\s+\d+\s+-?\d+", pantalla);
+        Assert.Matches(@"Nacional\s+50\s+5", pantalla);
+    }
+}

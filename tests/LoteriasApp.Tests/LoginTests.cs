@@ -1,0 +1,64 @@
+using LoteriasApp.Services.Api;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Storage;
+
+namespace LoteriasApp.Tests;
+
+[Collection("app")]
+public class LoginTests(AppFixture app)
+{
+    internal static async Task LogoutAsync(AppFixture app)
+    {
+        if (Application.Current!.Windows[0].Page is not Shell) return;
+        await app.Do("menu Cerrar Sesion");
+        Assert.Contains("Codigo de la Banca", await app.Do("answer Si"));
+    }
+
+    [Fact]
+    public async Task Wrong_code_and_wrong_pin_are_refused_then_the_seller_logs_in_and_out()
+    {
+        await LogoutAsync(app);
+
+        await app.Do("type Codigo de la banca = 999999");
+        Assert.Contains("Codigo de banca no valido", await app.Do("tap Verificar"));
+
+        await app.Do("type Codigo de la banca = 123");
+        Assert.Contains("6 digitos", await app.Do("tap Verificar"));
+
+        await app.Do($"type Codigo de la banca = {AppFixture.BancaCode}");
+        var screen = await app.Do("tap Verificar");
+        Assert.Contains("Banca La Suerte", screen);
+        Assert.Contains("{PIN", screen);
+
+        await app.Do("type PIN = 9999");
+        Assert.Contains("PIN incorrecto", await app.Do("tap Iniciar Sesion"));
+
+        await app.Do($"type PIN = {AppFixture.Pin}");
+        await app.Do("tap Iniciar Sesion");
+        Assert.IsAssignableFrom<Shell>(Application.Current!.Windows[0].Page);
+
+        // lo que App revisa al arrancar: la sesion guardada sigue valida
+        var session = app.Services.GetRequiredService<IAuthSessionService>();
+        Assert.True(await session.IsLoggedInAsync() && await session.IsTokenValidAsync());
+
+        await LogoutAsync(app);
+        Assert.False(await session.IsLoggedInAsync());
+        await app.LoginAsync();
+    }
+
+    [Fact]
+    public async Task An_expired_token_sends_the_seller_back_to_login()
+    {
+        await LogoutAsync(app);
+        await app.LoginAsync();
+        await SecureStorage.SetAsync("auth_token", "vencido");
+
+        var screen = await app.Do("menu Nueva Venta");
+        Assert.Contains("Su sesion vencio", screen);
+        Assert.Contains("Codigo de la Banca", screen);
+        if (app.Screen.PendingAlert != null) await app.Do("answer OK");
+
+        await app.LoginAsync();
+    }
+}

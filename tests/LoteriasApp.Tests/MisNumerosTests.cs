@@ -1,0 +1,33 @@
+namespace LoteriasApp.Tests;
+
+[Collection("app")]
+public class MisNumerosTests(AppFixture app)
+{
+    [Fact]
+    public async Task Muestra_vendidos_restringidos_y_retiros_y_se_refresca()
+    {
+        await app.LoginAsync();
+        await Preparar.VenderAsync(app, "07", 10);
+
+        var pantalla = await app.Do("menu Mis Numeros");
+        // el 07 de quiniela tiene tope de 500 en todas las loterias
+        Assert.Contains("07 Quiniela", pantalla);
+        Assert.Contains("King Lottery Noche · 1 jugada", pantalla);
+        Assert.Matches(@"Disponible: RD\$\d+", pantalla);
+        Assert.Contains("numeros vendidos hoy", pantalla);
+
+        pantalla = await app.Do("tap Restringidos");
+        Assert.Contains("Nacional · bloqueado", pantalla);
+        Assert.Contains("Todas · tope 500.00", pantalla);
+        Assert.DoesNotContain("07 Quiniela", pantalla);
+
+        pantalla = await app.Do("tap Retiros");
+        Assert.DoesNotContain("Nacional · bloqueado", pantalla);
+
+        await Preparar.VenderAsync(app, "58", 5);
+        await app.Do("tap Vendidos");
+        await app.Do("menu Inicio");
+        pantalla = await app.Do("menu Mis Numeros");
+        Assert.Contains("58 Quiniela", pantalla);
+    }
+}
