@@ -144,10 +144,7 @@ namespace LoteriasApp.ViewModels
             });
             if (archivo == null) return;
 
-            using (var origen = await archivo.OpenReadAsync())
-            using (var copia = File.Create(LogoPath))
-                await origen.CopyToAsync(copia);
-
+            File.Copy(archivo.FullPath, LogoPath, true);
             _logoBase64 = Convert.ToBase64String(await File.ReadAllBytesAsync(LogoPath));
             MostrarLogo();
         }

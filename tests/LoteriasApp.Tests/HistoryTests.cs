@@ -1,44 +1,25 @@
 using System.Text;
-using LoteriasApp.Models.Api;
-using LoteriasApp.Services.Api;
-using Microsoft.Extensions.DependencyInjection;
+using LoteriasApp.Models;
+using LoteriasApp.Services;
 
 namespace LoteriasApp.Tests;
 
-// Lo que varias pruebas preparan como lo haria el vendedor: una venta por la API y la impresora elegida.
+// La impresora del vendedor: emparejada cerca y guardada en la fila Settings (como la deja Configuracion).
 static class Preparar
 {
-    public const string Impresora = "PT-210";
-
-    public static async Task<string> VenderAsync(AppFixture app, string numero, decimal monto, int loteria = 7, int modo = 1)
-    {
-        var sesion = app.Services.GetRequiredService<IAuthSessionService>();
-        var r = await app.Services.GetRequiredService<IVendorApiService>().SaveLotterySaleAsync(new LotterySales
-        {
-            UserId = await sesion.GetUserIdAsync(),
-            OwnerId = await sesion.GetOwnerIdAsync(),
-            TotalAmount = monto,
-            LotterySaleItems = { new LotterySaleItem { LotteryLocalId = loteria, LotteryModeId = modo, PlayedNumbers = numero, PlayedAmount = monto } }
-        });
-        Assert.True(r!.status, r.msg);
-        return r.ticketReturn!.Ticket;
-    }
-
-    // una impresora emparejada cerca, elegida y guardada en Configuracion; devuelve lo que le llegue desde ahora
     public static async Task<Func<string>> ImpresoraAsync(AppFixture app)
     {
         var carpeta = Path.Combine(app.DataDir, "printers");
         Directory.CreateDirectory(carpeta);
-        File.WriteAllText(Path.Combine(carpeta, Impresora + ".printer"), "00:11:22:33:44:55\nbonded\n");
-        var salida = Path.Combine(carpeta, Impresora + ".out");
-        long desde = File.Exists(salida) ? new FileInfo(salida).Length : 0;
+        File.WriteAllLines(Path.Combine(carpeta, "PT-210.printer"), ["66:77:88:99:AA:01", "bonded"]);
+        var db = DatabaseService.GetConnection();
+        var s = await db.Table<Settings>().FirstOrDefaultAsync() ?? new Settings();
+        (s.PrinterName, s.PrinterAddress) = ("PT-210", "66:77:88:99:AA:01");
+        await db.InsertOrReplaceAsync(s);
 
-        await app.Do("menu Configuracion");
-        await app.Do("tap icono");
-        await app.Do($"pick Seleccione impresora = {Impresora}");
-        var pantalla = await app.Do("tap Guardar");
-        while (pantalla.Contains("** ")) pantalla = await app.Do("answer 1");
-        return () => File.Exists(salida) ? Encoding.Latin1.GetString(File.ReadAllBytes(salida).Skip((int)desde).ToArray()) : "";
+        var salida = Path.Combine(carpeta, "PT-210.out");
+        long desde = File.Exists(salida) ? new FileInfo(salida).Length : 0;
+        return () => File.Exists(salida) ? Encoding.Latin1.GetString(File.ReadAllBytes(salida)[(int)desde..]) : "";
     }
 
     public static string Dia(int dias) => DateTime.Today.AddDays(dias).ToString("yyyy-MM-dd");
@@ -51,7 +32,7 @@ public class HistoryTests(AppFixture app)
     public async Task Lista_los_de_hoy_busca_por_codigo_y_reimprime()
     {
         await app.LoginAsync();
-        var codigo = await Preparar.VenderAsync(app, "31", 15);
+        var codigo = await SaleTests.SellAsync(app, 7, "31", 15);
         var impreso = await Preparar.ImpresoraAsync(app);
 
         var pantalla = await app.Do("menu Historial de Tickets");

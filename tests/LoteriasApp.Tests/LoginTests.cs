@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using LoteriasApp.Services.Api;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
@@ -8,8 +9,16 @@ namespace LoteriasApp.Tests;
 [Collection("app")]
 public class LoginTests(AppFixture app)
 {
+    // avisos que quedaron abiertos: se cierran con su ultimo boton
+    internal static async Task CloseAlertsAsync(AppFixture app)
+    {
+        while (app.Screen.PendingAlert is { } a)
+            await app.Do("answer " + Regex.Match(a, @"\[([^\]]+)\]$").Groups[1].Value);
+    }
+
     internal static async Task LogoutAsync(AppFixture app)
     {
+        await CloseAlertsAsync(app);
         if (Application.Current!.Windows[0].Page is not Shell) return;
         await app.Do("menu Cerrar Sesion");
         Assert.Contains("Codigo de la Banca", await app.Do("answer Si"));
@@ -57,7 +66,7 @@ public class LoginTests(AppFixture app)
         var screen = await app.Do("menu Nueva Venta");
         Assert.Contains("Su sesion vencio", screen);
         Assert.Contains("Codigo de la Banca", screen);
-        if (app.Screen.PendingAlert != null) await app.Do("answer OK");
+        await CloseAlertsAsync(app);
 
         await app.LoginAsync();
     }

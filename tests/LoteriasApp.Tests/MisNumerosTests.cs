@@ -7,7 +7,7 @@ public class MisNumerosTests(AppFixture app)
     public async Task Muestra_vendidos_restringidos_y_retiros_y_se_refresca()
     {
         await app.LoginAsync();
-        await Preparar.VenderAsync(app, "07", 10);
+        await SaleTests.SellAsync(app, 7, "07", 10);
 
         var pantalla = await app.Do("menu Mis Numeros");
         // el 07 de quiniela tiene tope de 500 en todas las loterias
@@ -24,7 +24,7 @@ public class MisNumerosTests(AppFixture app)
         pantalla = await app.Do("tap Retiros");
         Assert.DoesNotContain("Nacional · bloqueado", pantalla);
 
-        await Preparar.VenderAsync(app, "58", 5);
+        await SaleTests.SellAsync(app, 7, "58", 5);
         await app.Do("tap Vendidos");
         await app.Do("menu Inicio");
         pantalla = await app.Do("menu Mis Numeros");

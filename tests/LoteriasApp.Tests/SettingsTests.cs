@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using LoteriasApp.Models;
 using LoteriasApp.Services;
 using LoteriasApp.ViewModels;
@@ -58,31 +57,30 @@ public class SettingsTests(AppFixture app)
     {
         var carpeta = Path.Combine(app.DataDir, "printers");
         Directory.CreateDirectory(carpeta);
-        File.WriteAllLines(Path.Combine(carpeta, "Termica 80.printer"), ["00:11:22:33:44:55"]);
+        File.WriteAllLines(Path.Combine(carpeta, "Termica 80.printer"), ["00:11:22:33:44:80"]);
         await app.LoginAsync();
         await app.Do("menu Configuracion");
         await app.Do("tap Quitar");
-        Assert.Equal("", (await Fila()).PrinterName);
         Assert.Contains("Seleccione una impresora primero", await app.Do("tap Probar"));
 
         var screen = await app.Do("tap Buscar y emparejar");
         Assert.Contains("Termica 80", screen);
         Assert.Contains("Tocar para emparejar", screen);
-        Assert.Contains("Emparejada con Termica 80", await app.Do("tap 00:11:22:33:44:55"));
+        Assert.Contains("Emparejada con Termica 80", await app.Do("tap 00:11:22:33:44:80"));
         Assert.Contains("bonded", File.ReadAllText(Path.Combine(carpeta, "Termica 80.printer")));
 
         Assert.Contains("Prueba enviada a Termica 80", await app.Do("tap Probar"));
         Assert.True(new FileInfo(Path.Combine(carpeta, "Termica 80.out")).Length > 0);
         await app.Do("tap Guardar");
         var s = await Fila();
-        Assert.Equal(("Termica 80", "00:11:22:33:44:55"), (s.PrinterName, s.PrinterAddress));
+        Assert.Equal(("Termica 80", "00:11:22:33:44:80"), (s.PrinterName, s.PrinterAddress));
+        await app.Do("tap Quitar");
+        Assert.Equal(("", null), ((await Fila()).PrinterName, (await Fila()).PrinterAddress));
     }
 
     static string PdfText(string pdf)
     {
-        using var p = Process.Start(new ProcessStartInfo("pdftotext", $"\"{pdf}\" -") { RedirectStandardOutput = true })!;
-        var text = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return text;
+        using var doc = UglyToad.PdfPig.PdfDocument.Open(pdf);
+        return string.Join("\n", doc.GetPages().Select(p => p.Text));
     }
 }

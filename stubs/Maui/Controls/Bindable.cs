@@ -214,8 +214,6 @@ public abstract class BindableObject : INotifyPropertyChanged
         Notify(BindingContextProperty, old);
     }
 
-    public static void SetInheritedBindingContext(BindableObject bindable, object? value) => bindable.SetInheritedBindingContext(value);
-
     void BindingContextDidChange()
     {
         ApplyBindings();
@@ -244,11 +242,6 @@ public abstract class BindableObject : INotifyPropertyChanged
 
     protected virtual void OnPropertyChanging([CallerMemberName] string? propertyName = null)
         => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-    internal static void RaiseThemeChanged(BindableObject b)
-    {
-        foreach (var e in b._slots.Values.SelectMany(s => s.Entries).Where(e => e.Expr?.Binding is AppThemeBinding).ToList()) e.Expr!.Apply();
-    }
 }
 
 /// <summary>Converts bound and set values to a property's type (numbers, text, enums, colours, brushes, implicit operators).</summary>

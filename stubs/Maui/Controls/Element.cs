@@ -13,22 +13,10 @@ public sealed class ContentPropertyAttribute : Attribute
     public string Name { get; }
 }
 
-public class HandlerChangingEventArgs : EventArgs
-{
-    public HandlerChangingEventArgs(IElementHandler? oldHandler, IElementHandler? newHandler) { OldHandler = oldHandler; NewHandler = newHandler; }
-    public IElementHandler? OldHandler { get; }
-    public IElementHandler? NewHandler { get; }
-}
-
 public abstract class Element : BindableObject, IElement, IVisualTreeElement
 {
     Element? _parent;
     IElementHandler? _handler;
-
-    public string? StyleId { get; set; }
-    public string? AutomationId { get; set; }
-    public string? ClassId { get; set; }
-    public Guid Id { get; } = Guid.NewGuid();
 
     public Element? Parent
     {
@@ -36,27 +24,17 @@ public abstract class Element : BindableObject, IElement, IVisualTreeElement
         set
         {
             if (_parent == value) return;
-            OnParentChanging(new ParentChangingEventArgs(_parent, value));
             var hadHandler = _parent?.Handler != null;
             _parent = value;
             SetInheritedBindingContext(value?.BindingContext);
             if (value?.Handler?.MauiContext is { } ctx) SetHandlerTree(ctx);
             else if (value == null && hadHandler) SetHandlerTree(null);
             OnParentSet();
-            ParentChanged?.Invoke(this, EventArgs.Empty);
             foreach (var e in Descendants(this)) e.ApplyRelativeBindings();
         }
     }
 
-    public event EventHandler? ParentChanged;
-    public event EventHandler<ParentChangingEventArgs>? ParentChanging;
-    public event EventHandler? HandlerChanged;
-    public event EventHandler<HandlerChangingEventArgs>? HandlerChanging;
-    public event EventHandler<ElementEventArgs>? ChildAdded;
-    public event EventHandler<ElementEventArgs>? ChildRemoved;
-
     protected virtual void OnParentSet() { }
-    protected virtual void OnParentChanging(ParentChangingEventArgs args) => ParentChanging?.Invoke(this, args);
 
     public IElementHandler? Handler
     {
@@ -64,15 +42,11 @@ public abstract class Element : BindableObject, IElement, IVisualTreeElement
         set
         {
             if (_handler == value) return;
-            OnHandlerChanging(new HandlerChangingEventArgs(_handler, value));
-            HandlerChanging?.Invoke(this, new HandlerChangingEventArgs(_handler, value));
             _handler = value;
             OnHandlerChanged();
-            HandlerChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
-    protected virtual void OnHandlerChanging(HandlerChangingEventArgs args) { }
     protected virtual void OnHandlerChanged() { }
 
     /// <summary>Gives this element and all below it a handler on the given context (or removes them).</summary>
@@ -103,20 +77,13 @@ public abstract class Element : BindableObject, IElement, IVisualTreeElement
     {
         if (child == null) return;
         child.Parent = this;
-        ChildAdded?.Invoke(this, new ElementEventArgs(child));
-        OnChildAdded(child);
     }
 
     internal void Release(Element? child)
     {
         if (child == null || child.Parent != this) return;
         child.Parent = null;
-        ChildRemoved?.Invoke(this, new ElementEventArgs(child));
-        OnChildRemoved(child, 0);
     }
-
-    protected virtual void OnChildAdded(Element child) { }
-    protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) { }
 
     protected override void OnBindingContextChanged()
     {
@@ -144,19 +111,6 @@ public abstract class Element : BindableObject, IElement, IVisualTreeElement
     }
 }
 
-public class ElementEventArgs : EventArgs
-{
-    public ElementEventArgs(Element element) => Element = element;
-    public Element Element { get; }
-}
-
-public class ParentChangingEventArgs : EventArgs
-{
-    public ParentChangingEventArgs(Element? oldParent, Element? newParent) { OldParent = oldParent; NewParent = newParent; }
-    public Element? OldParent { get; }
-    public Element? NewParent { get; }
-}
-
 public interface IResourcesProvider
 {
     bool IsResourcesCreated { get; }
@@ -166,13 +120,6 @@ public interface IResourcesProvider
 public static class NameScopeExtensions
 {
     public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name)!;
-}
-
-public class FocusEventArgs : EventArgs
-{
-    public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
-    public VisualElement VisualElement { get; }
-    public bool IsFocused { get; }
 }
 
 public abstract class NavigableElement : Element
@@ -193,7 +140,6 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
     public static readonly BindableProperty BackgroundProperty = BindableProperty.Create(nameof(Background), typeof(Brush), typeof(VisualElement), null);
     public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
     public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-    public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
     public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
     public static readonly BindableProperty MaximumWidthRequestProperty = BindableProperty.Create(nameof(MaximumWidthRequest), typeof(double), typeof(VisualElement), double.PositiveInfinity);
     public static readonly BindableProperty MaximumHeightRequestProperty = BindableProperty.Create(nameof(MaximumHeightRequest), typeof(double), typeof(VisualElement), double.PositiveInfinity);
@@ -201,12 +147,6 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
         propertyChanged: (b, o, n) => ((VisualElement)b).StyleChanged((Style?)o, (Style?)n));
     public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
     public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-    public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
-    public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-    public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
-    public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
-    public static readonly BindableProperty ZIndexProperty = BindableProperty.Create(nameof(ZIndex), typeof(int), typeof(VisualElement), 0);
-    public static readonly BindableProperty ShadowProperty = BindableProperty.Create(nameof(Shadow), typeof(Shadow), typeof(VisualElement), null);
 
     public VisualElement() => ApplyImplicitStyle();
 
@@ -218,23 +158,15 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
     public Brush? Background { get => (Brush?)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
     public double WidthRequest { get => (double)GetValue(WidthRequestProperty)!; set => SetValue(WidthRequestProperty, value); }
     public double HeightRequest { get => (double)GetValue(HeightRequestProperty)!; set => SetValue(HeightRequestProperty, value); }
-    public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty)!; set => SetValue(MinimumWidthRequestProperty, value); }
     public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty)!; set => SetValue(MinimumHeightRequestProperty, value); }
     public double MaximumWidthRequest { get => (double)GetValue(MaximumWidthRequestProperty)!; set => SetValue(MaximumWidthRequestProperty, value); }
     public double MaximumHeightRequest { get => (double)GetValue(MaximumHeightRequestProperty)!; set => SetValue(MaximumHeightRequestProperty, value); }
     public Style? Style { get => (Style?)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
     public double Scale { get => (double)GetValue(ScaleProperty)!; set => SetValue(ScaleProperty, value); }
     public double Rotation { get => (double)GetValue(RotationProperty)!; set => SetValue(RotationProperty, value); }
-    public double TranslationX { get => (double)GetValue(TranslationXProperty)!; set => SetValue(TranslationXProperty, value); }
-    public double TranslationY { get => (double)GetValue(TranslationYProperty)!; set => SetValue(TranslationYProperty, value); }
-    public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty)!; set => SetValue(InputTransparentProperty, value); }
-    public bool IsFocused => (bool)GetValue(IsFocusedProperty)!;
-    public int ZIndex { get => (int)GetValue(ZIndexProperty)!; set => SetValue(ZIndexProperty, value); }
-    public Shadow? Shadow { get => (Shadow?)GetValue(ShadowProperty); set => SetValue(ShadowProperty, value); }
+
+    /// <summary>The laid-out width: the requested one (-1 when none), as there is no layout pass here.</summary>
     public double Width => WidthRequest;
-    public double Height => HeightRequest;
-    public double X => 0;
-    public double Y => 0;
 
     public bool IsResourcesCreated => _resources != null;
     public ResourceDictionary Resources
@@ -260,39 +192,8 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
         }
     }
 
-    public event EventHandler<FocusEventArgs>? Focused;
-    public event EventHandler<FocusEventArgs>? Unfocused;
-    public event EventHandler? SizeChanged;
-
-    public bool Focus()
-    {
-        if (!IsEnabled || !IsVisible) return false;
-        if (FindWindow() is { } w && w.FocusedElement != this)
-        {
-            w.FocusedElement?.Unfocus();
-            w.FocusedElement = this;
-        }
-        SetValue(IsFocusedProperty, true);
-        Focused?.Invoke(this, new FocusEventArgs(this, true));
-        return true;
-    }
-
-    public void Unfocus()
-    {
-        if (!IsFocused) return;
-        if (FindWindow() is { } w && w.FocusedElement == this) w.FocusedElement = null;
-        SetValue(IsFocusedProperty, false);
-        Unfocused?.Invoke(this, new FocusEventArgs(this, false));
-    }
-
     public void BatchBegin() { }
     public void BatchCommit() { }
-
-    internal Window? FindWindow()
-    {
-        for (Element? e = this; e != null; e = e.Parent) if (e is Window w) return w;
-        return null;
-    }
 
     protected override void OnParentSet()
     {
@@ -356,12 +257,4 @@ public class View : VisualElement
     public IList<IGestureRecognizer> GestureRecognizers => _gestures;
 
     internal override IEnumerable<BindableObject> Extras => _gestures.OfType<BindableObject>();
-}
-
-public class Shadow : Element
-{
-    public Brush? Brush { get; set; }
-    public Point Offset { get; set; }
-    public float Radius { get; set; }
-    public float Opacity { get; set; }
 }

@@ -1,7 +1,6 @@
 // Part of the .NET MAUI stand-in: templates, CollectionView (one realized element per item), gestures, commands, images, brushes, shapes, animations.
 using System.Collections;
 using System.Collections.Specialized;
-using System.Reflection;
 using System.Windows.Input;
 using Microsoft.Maui.Graphics;
 
@@ -37,14 +36,6 @@ namespace Microsoft.Maui.Controls
     }
 
     public enum SelectionMode { None, Single, Multiple }
-
-    public class SelectionChangedEventArgs : EventArgs
-    {
-        public SelectionChangedEventArgs(IReadOnlyList<object> previousSelection, IReadOnlyList<object> currentSelection)
-        { PreviousSelection = previousSelection; CurrentSelection = currentSelection; }
-        public IReadOnlyList<object> PreviousSelection { get; }
-        public IReadOnlyList<object> CurrentSelection { get; }
-    }
 
     public abstract class ItemsView : View
     {
@@ -100,22 +91,10 @@ namespace Microsoft.Maui.Controls
     public class SelectableItemsView : ItemsView
     {
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SelectableItemsView), SelectionMode.None);
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SelectableItemsView), null, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((SelectableItemsView)b).SelectedChanged(o, n));
-        public static readonly BindableProperty SelectionChangedCommandProperty = BindableProperty.Create(nameof(SelectionChangedCommand), typeof(ICommand), typeof(SelectableItemsView), null);
-        public static readonly BindableProperty SelectionChangedCommandParameterProperty = BindableProperty.Create(nameof(SelectionChangedCommandParameter), typeof(object), typeof(SelectableItemsView), null);
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SelectableItemsView), null, BindingMode.TwoWay);
 
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty)!; set => SetValue(SelectionModeProperty, value); }
         public object? SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-        public ICommand? SelectionChangedCommand { get => (ICommand?)GetValue(SelectionChangedCommandProperty); set => SetValue(SelectionChangedCommandProperty, value); }
-        public object? SelectionChangedCommandParameter { get => GetValue(SelectionChangedCommandParameterProperty); set => SetValue(SelectionChangedCommandParameterProperty, value); }
-        public event EventHandler<SelectionChangedEventArgs>? SelectionChanged;
-
-        void SelectedChanged(object? oldItem, object? newItem)
-        {
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(oldItem == null ? Array.Empty<object>() : new[] { oldItem }, newItem == null ? Array.Empty<object>() : new[] { newItem }));
-            if (SelectionChangedCommand?.CanExecute(SelectionChangedCommandParameter) == true) SelectionChangedCommand.Execute(SelectionChangedCommandParameter);
-        }
     }
 
     public class CollectionView : SelectableItemsView { }
@@ -134,10 +113,8 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer), null);
         public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer), null);
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BindableProperty.Create(nameof(NumberOfTapsRequired), typeof(int), typeof(TapGestureRecognizer), 1);
         public ICommand? Command { get => (ICommand?)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object? CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty)!; set => SetValue(NumberOfTapsRequiredProperty, value); }
         public event EventHandler<TappedEventArgs>? Tapped;
 
         /// <summary>The user tapped the view this recognizer is on.</summary>
@@ -170,32 +147,13 @@ namespace Microsoft.Maui.Controls
     public abstract class ImageSource : Element
     {
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-        public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = _ => Task.FromResult(stream()) };
-        public static ImageSource FromResource(string resource, Assembly? sourceAssembly = null)
-        {
-            var asm = sourceAssembly ?? Assembly.GetCallingAssembly();
-            return new StreamImageSource { Stream = _ => Task.FromResult(asm.GetManifestResourceStream(resource)!) };
-        }
-        public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
         public static implicit operator ImageSource(string source) => FromFile(source);
-        public virtual bool IsEmpty => false;
     }
 
     public sealed class FileImageSource : ImageSource
     {
         public string? File { get; set; }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
         public override string ToString() => File ?? "";
-    }
-
-    public sealed class StreamImageSource : ImageSource
-    {
-        public Func<CancellationToken, Task<Stream>>? Stream { get; set; }
-    }
-
-    public sealed class UriImageSource : ImageSource
-    {
-        public Uri? Uri { get; set; }
     }
 
     public sealed class FontImageSource : ImageSource
@@ -213,7 +171,6 @@ namespace Microsoft.Maui.Controls
     public abstract class Brush : Element
     {
         public static implicit operator Brush(Color color) => new SolidColorBrush(color);
-        public virtual bool IsEmpty => false;
     }
 
     public sealed class SolidColorBrush : Brush
@@ -223,47 +180,10 @@ namespace Microsoft.Maui.Controls
         public Color? Color { get; set; }
     }
 
-    public sealed class GradientStop : Element
-    {
-        public GradientStop() { }
-        public GradientStop(Color color, float offset) { Color = color; Offset = offset; }
-        public Color? Color { get; set; }
-        public float Offset { get; set; }
-    }
-
-    public sealed class GradientStopCollection : List<GradientStop> { }
-
-    [ContentProperty(nameof(GradientStops))]
-    public abstract class GradientBrush : Brush
-    {
-        public GradientStopCollection GradientStops { get; set; } = new();
-    }
-
-    public sealed class LinearGradientBrush : GradientBrush
-    {
-        public LinearGradientBrush() { }
-        public LinearGradientBrush(GradientStopCollection gradientStops) => GradientStops = gradientStops;
-        public LinearGradientBrush(GradientStopCollection gradientStops, Point startPoint, Point endPoint)
-        { GradientStops = gradientStops; StartPoint = startPoint; EndPoint = endPoint; }
-        public Point StartPoint { get; set; }
-        public Point EndPoint { get; set; } = new(1, 1);
-    }
-
     public interface IAnimatable
     {
         void BatchBegin();
         void BatchCommit();
-    }
-
-    /// <summary>Easing curves (animations finish at once here, so only their values matter).</summary>
-    public class Easing
-    {
-        readonly Func<double, double> _f;
-        public Easing(Func<double, double> easingFunc) => _f = easingFunc;
-        public double Ease(double v) => _f(v);
-        public static readonly Easing Linear = new(x => x);
-        public static readonly Easing SinOut = new(x => Math.Sin(x * Math.PI * 0.5));
-        public static readonly Easing CubicIn = new(x => x * x * x);
     }
 
     /// <summary>An animation runs to its end values at once when committed.</summary>
@@ -272,39 +192,21 @@ namespace Microsoft.Maui.Controls
         readonly List<Animation> _children = new();
         readonly Action<double>? _callback;
         readonly double _end;
-        readonly Action? _finished;
 
         public Animation() { }
-        public Animation(Action<double> callback, double start = 0, double end = 1, Easing? easing = null, Action? finished = null)
-        { _callback = callback; _end = end; _finished = finished; }
+        public Animation(Action<double> callback, double start = 0, double end = 1) { _callback = callback; _end = end; }
 
         public void Add(double beginAt, double finishAt, Animation animation) => _children.Add(animation);
 
-        public void Commit(IAnimatable owner, string name, uint rate = 16, uint length = 250, Easing? easing = null,
-            Action<double, bool>? finished = null, Func<bool>? repeat = null)
-        {
-            Run();
-            finished?.Invoke(_end, false);
-        }
-
-        void Run()
+        public void Commit(IAnimatable owner, string name, uint rate = 16, uint length = 250)
         {
             _callback?.Invoke(_end);
-            foreach (var c in _children) c.Run();
-            _finished?.Invoke();
+            foreach (var c in _children) c.Commit(owner, name, rate, length);
         }
 
         public IEnumerator GetEnumerator() => _children.GetEnumerator();
     }
 
-    public static class ViewExtensions
-    {
-        public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing? easing = null)
-        {
-            view.Opacity = opacity;
-            return Task.FromResult(true);
-        }
-    }
 }
 
 namespace Microsoft.Maui.Controls.Shapes

@@ -1,5 +1,4 @@
 // Part of the .NET MAUI stand-in: Application, Window, Page, ContentPage, NavigationPage and page navigation.
-using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Hosting;
 
 namespace Microsoft.Maui.Controls;
@@ -29,12 +28,6 @@ public class Application : Element, IApplication, IResourcesProvider
     public IReadOnlyList<Window> Windows => _windows;
     public bool IsResourcesCreated => _resources != null;
     public ResourceDictionary Resources { get => _resources ??= new ResourceDictionary(); set => _resources = value; }
-
-    public Page? MainPage
-    {
-        get => _windows.FirstOrDefault()?.Page;
-        set { if (_windows.Count > 0) _windows[0].Page = value; }
-    }
 
     public AppTheme UserAppTheme
     {
@@ -80,13 +73,6 @@ public class Application : Element, IApplication, IResourcesProvider
         window.Page?.SendAppearing();
     }
 
-    public void CloseWindow(Window window)
-    {
-        if (!_windows.Remove(window)) return;
-        window.Page?.SendDisappearing();
-        Release(window);
-    }
-
     internal override IEnumerable<Element> LogicalChildrenCore => _windows;
 }
 
@@ -106,9 +92,6 @@ public class Window : NavigableElement, IWindow
 
     /// <summary>Pages pushed modally over Page, newest last.</summary>
     public IReadOnlyList<Page> ModalStack => _modals;
-
-    /// <summary>The element that has the keyboard focus.</summary>
-    public VisualElement? FocusedElement { get; internal set; }
 
     bool IsOpen => Parent is Application;
 
@@ -149,14 +132,9 @@ public interface INavigation
     IReadOnlyList<Page> NavigationStack { get; }
     IReadOnlyList<Page> ModalStack { get; }
     Task PushAsync(Page page);
-    Task PushAsync(Page page, bool animated);
     Task<Page?> PopAsync();
-    Task<Page?> PopAsync(bool animated);
-    Task PopToRootAsync();
     Task PushModalAsync(Page page);
-    Task PushModalAsync(Page page, bool animated);
     Task<Page?> PopModalAsync();
-    Task<Page?> PopModalAsync(bool animated);
 }
 
 /// <summary>An element's Navigation: the nearest NavigationPage or Shell stack, and the window's modal stack.</summary>
@@ -181,20 +159,11 @@ sealed class NavigationProxy : INavigation
 
     public IReadOnlyList<Page> NavigationStack => Stack()?.Stack ?? (_owner is Page p ? new[] { p } : Array.Empty<Page>());
     public IReadOnlyList<Page> ModalStack => Window()?.ModalStack ?? Array.Empty<Page>();
-    public Task PushAsync(Page page) => PushAsync(page, true);
-    public Task PushAsync(Page page, bool animated)
+    public Task PushAsync(Page page)
         => Stack()?.PushAsync(page) ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
-    public Task<Page?> PopAsync() => PopAsync(true);
-    public Task<Page?> PopAsync(bool animated) => Stack()?.PopAsync() ?? Task.FromResult<Page?>(null);
-    public async Task PopToRootAsync()
-    {
-        var s = Stack();
-        while (s != null && s.Stack.Count > 1) await s.PopAsync();
-    }
-    public Task PushModalAsync(Page page) => PushModalAsync(page, true);
-    public Task PushModalAsync(Page page, bool animated) => Window()?.PushModalAsync(page) ?? Task.CompletedTask;
-    public Task<Page?> PopModalAsync() => PopModalAsync(true);
-    public Task<Page?> PopModalAsync(bool animated) => Window()?.PopModalAsync() ?? Task.FromResult<Page?>(null);
+    public Task<Page?> PopAsync() => Stack()?.PopAsync() ?? Task.FromResult<Page?>(null);
+    public Task PushModalAsync(Page page) => Window()?.PushModalAsync(page) ?? Task.CompletedTask;
+    public Task<Page?> PopModalAsync() => Window()?.PopModalAsync() ?? Task.FromResult<Page?>(null);
 }
 
 interface IStackNavigator
@@ -210,36 +179,23 @@ public class NavigatedToEventArgs : EventArgs
     public Page? PreviousPage { get; }
 }
 
-public class NavigatedFromEventArgs : EventArgs
-{
-    public NavigatedFromEventArgs(Page? destinationPage) => DestinationPage = destinationPage;
-    public Page? DestinationPage { get; }
-}
-
 public class Page : VisualElement
 {
     public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
-    public static readonly BindableProperty IsBusyProperty = BindableProperty.Create(nameof(IsBusy), typeof(bool), typeof(Page), false);
     public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
-    public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
 
     public string? Title { get => (string?)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-    public bool IsBusy { get => (bool)GetValue(IsBusyProperty)!; set => SetValue(IsBusyProperty, value); }
     public Thickness Padding { get => (Thickness)GetValue(PaddingProperty)!; set => SetValue(PaddingProperty, value); }
-    public ImageSource? IconImageSource { get => (ImageSource?)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
 
     /// <summary>True between the page's Appearing and Disappearing.</summary>
     public bool IsShown { get; private set; }
 
     public event EventHandler? Appearing;
     public event EventHandler? Disappearing;
-    public event EventHandler<NavigatedToEventArgs>? NavigatedTo;
 
     protected virtual void OnAppearing() { }
     protected virtual void OnDisappearing() { }
     protected virtual void OnNavigatedTo(NavigatedToEventArgs args) { }
-    protected virtual void OnNavigatedFrom(NavigatedFromEventArgs args) { }
-    protected virtual bool OnBackButtonPressed() => false;
 
     /// <summary>The page (or the page it currently shows) comes on screen.</summary>
     public void SendAppearing()
@@ -260,15 +216,7 @@ public class Page : VisualElement
         Disappearing?.Invoke(this, EventArgs.Empty);
     }
 
-    internal void SendNavigatedTo(Page? previous)
-    {
-        OnNavigatedTo(new NavigatedToEventArgs(previous));
-        NavigatedTo?.Invoke(this, new NavigatedToEventArgs(previous));
-    }
-
-    internal void SendNavigatedFrom(Page? destination) => OnNavigatedFrom(new NavigatedFromEventArgs(destination));
-
-    public bool SendBackButtonPressed() => OnBackButtonPressed();
+    internal void SendNavigatedTo(Page? previous) => OnNavigatedTo(new NavigatedToEventArgs(previous));
 
     /// <summary>The page a container page (NavigationPage, Shell) currently shows.</summary>
     internal virtual Page? ShownChild => null;
@@ -294,23 +242,10 @@ public class ContentPage : Page
 
 public class NavigationPage : Page, IStackNavigator
 {
-    public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-    public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-    public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), null);
-    public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), null);
-
     readonly List<Page> _stack = new();
 
     public NavigationPage() { }
     public NavigationPage(Page root) => Push(root);
-
-    public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty)!;
-    public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-    public static bool GetHasBackButton(BindableObject page) => (bool)page.GetValue(HasBackButtonProperty)!;
-    public static void SetHasBackButton(BindableObject page, bool value) => page.SetValue(HasBackButtonProperty, value);
-
-    public Color? BarBackgroundColor { get => (Color?)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
-    public Color? BarTextColor { get => (Color?)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
 
     public Page? CurrentPage => _stack.LastOrDefault();
     public Page? RootPage => _stack.FirstOrDefault();
@@ -318,33 +253,24 @@ public class NavigationPage : Page, IStackNavigator
     internal override Page? ShownChild => CurrentPage;
     internal override IEnumerable<Element> LogicalChildrenCore => CurrentPage is { } p ? new[] { p } : Array.Empty<Element>();
 
-    public event EventHandler<NavigationEventArgs>? Pushed;
-    public event EventHandler<NavigationEventArgs>? Popped;
-
     void Push(Page page)
     {
         _stack.Add(page);
         Adopt(page);
     }
 
-    public Task PushAsync(Page page) => PushAsync(page, true);
-
-    public Task PushAsync(Page page, bool animated)
+    public Task PushAsync(Page page)
     {
         var previous = CurrentPage;
         if (IsShown) previous?.SendDisappearing();
         Push(page);
         if (IsShown) page.SendAppearing();
-        previous?.SendNavigatedFrom(page);
         page.SendNavigatedTo(previous);
-        Pushed?.Invoke(this, new NavigationEventArgs(page));
         DeviceHost.NotifyChanged();
         return Task.CompletedTask;
     }
 
-    public Task<Page?> PopAsync() => PopAsync(true);
-
-    public Task<Page?> PopAsync(bool animated)
+    public Task<Page?> PopAsync()
     {
         if (_stack.Count <= 1) return Task.FromResult<Page?>(null);
         var top = _stack[^1];
@@ -352,34 +278,8 @@ public class NavigationPage : Page, IStackNavigator
         _stack.RemoveAt(_stack.Count - 1);
         Release(top);
         if (IsShown) CurrentPage?.SendAppearing();
-        top.SendNavigatedFrom(CurrentPage);
         CurrentPage?.SendNavigatedTo(top);
-        Popped?.Invoke(this, new NavigationEventArgs(top));
         DeviceHost.NotifyChanged();
         return Task.FromResult<Page?>(top);
-    }
-}
-
-public class NavigationEventArgs : EventArgs
-{
-    public NavigationEventArgs(Page page) => Page = page;
-    public Page Page { get; }
-}
-
-public class MenuItem : Element
-{
-    public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(MenuItem), null);
-    public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(System.Windows.Input.ICommand), typeof(MenuItem), null);
-    public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(MenuItem), null);
-    public string? Text { get => (string?)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-    public System.Windows.Input.ICommand? Command { get => (System.Windows.Input.ICommand?)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-    public object? CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-    public ImageSource? IconImageSource { get; set; }
-    public event EventHandler? Clicked;
-
-    public void SendClicked()
-    {
-        Clicked?.Invoke(this, EventArgs.Empty);
-        if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
     }
 }

@@ -11,7 +11,6 @@ public static class Routing
 {
     static readonly Dictionary<string, Type> Routes = new();
     public static void RegisterRoute(string route, Type type) => Routes[route] = type;
-    public static void UnRegisterRoute(string route) => Routes.Remove(route);
     internal static Type? Resolve(string route) => Routes.TryGetValue(route, out var t) ? t : null;
 }
 
@@ -22,13 +21,6 @@ public class ShellNavigationState
     public Uri Location { get; }
     public static implicit operator ShellNavigationState(string location) => new(location);
     public static implicit operator ShellNavigationState(Uri location) => new(location);
-}
-
-public class ShellNavigatedEventArgs : EventArgs
-{
-    public ShellNavigatedEventArgs(ShellNavigationState? previous, ShellNavigationState current) { Previous = previous; Current = current; }
-    public ShellNavigationState? Previous { get; }
-    public ShellNavigationState Current { get; }
 }
 
 public abstract class BaseShellItem : NavigableElement
@@ -136,8 +128,6 @@ public class ShellSection : BaseShellItem, IStackNavigator
     public static implicit operator ShellSection(ShellContent content) => new() { Items = { content } };
 }
 
-public class Tab : ShellSection { }
-
 [ContentProperty(nameof(Items))]
 public class ShellItem : BaseShellItem
 {
@@ -155,14 +145,11 @@ public class ShellItem : BaseShellItem
 }
 
 public class FlyoutItem : ShellItem { }
-public class TabBar : ShellItem { }
 
 [ContentProperty(nameof(Items))]
 public class Shell : Page, IStackNavigator
 {
     public static readonly BindableProperty NavBarIsVisibleProperty = BindableProperty.CreateAttached("NavBarIsVisible", typeof(bool), typeof(Shell), true);
-    public static readonly BindableProperty TabBarIsVisibleProperty = BindableProperty.CreateAttached("TabBarIsVisible", typeof(bool), typeof(Shell), true);
-    public static readonly BindableProperty FlyoutBehaviorProperty = BindableProperty.CreateAttached("FlyoutBehavior", typeof(FlyoutBehavior), typeof(Shell), FlyoutBehavior.Flyout);
     public static readonly BindableProperty FlyoutIsPresentedProperty = BindableProperty.Create(nameof(FlyoutIsPresented), typeof(bool), typeof(Shell), false, BindingMode.TwoWay,
         propertyChanged: (_, _, _) => DeviceHost.NotifyChanged());
     public static readonly BindableProperty FlyoutHeaderProperty = BindableProperty.Create(nameof(FlyoutHeader), typeof(object), typeof(Shell), null,
@@ -180,13 +167,8 @@ public class Shell : Page, IStackNavigator
 
     public static bool GetNavBarIsVisible(BindableObject obj) => (bool)obj.GetValue(NavBarIsVisibleProperty)!;
     public static void SetNavBarIsVisible(BindableObject obj, bool value) => obj.SetValue(NavBarIsVisibleProperty, value);
-    public static bool GetTabBarIsVisible(BindableObject obj) => (bool)obj.GetValue(TabBarIsVisibleProperty)!;
-    public static void SetTabBarIsVisible(BindableObject obj, bool value) => obj.SetValue(TabBarIsVisibleProperty, value);
-    public static FlyoutBehavior GetFlyoutBehavior(BindableObject obj) => (FlyoutBehavior)obj.GetValue(FlyoutBehaviorProperty)!;
-    public static void SetFlyoutBehavior(BindableObject obj, FlyoutBehavior value) => obj.SetValue(FlyoutBehaviorProperty, value);
 
     public IList<ShellItem> Items { get; }
-    public FlyoutBehavior FlyoutBehavior { get => GetFlyoutBehavior(this); set => SetFlyoutBehavior(this, value); }
     public bool FlyoutIsPresented { get => (bool)GetValue(FlyoutIsPresentedProperty)!; set => SetValue(FlyoutIsPresentedProperty, value); }
     public object? FlyoutHeader { get => GetValue(FlyoutHeaderProperty); set => SetValue(FlyoutHeaderProperty, value); }
     public object? FlyoutFooter { get => GetValue(FlyoutFooterProperty); set => SetValue(FlyoutFooterProperty, value); }
@@ -202,7 +184,6 @@ public class Shell : Page, IStackNavigator
 
     /// <summary>The page on screen: the top of the current item's section.</summary>
     public Page? CurrentPage => CurrentItem?.CurrentItem?.Top;
-    public ShellNavigationState? CurrentState { get; private set; }
 
     internal override Page? ShownChild => CurrentPage;
     internal override IEnumerable<Element> LogicalChildrenCore => CurrentItem?.CurrentItem?.MadeTop is { } p ? new[] { p } : Array.Empty<Element>();
@@ -212,9 +193,6 @@ public class Shell : Page, IStackNavigator
     IReadOnlyList<Page> IStackNavigator.Stack => CurrentItem?.CurrentItem?.Stack ?? Array.Empty<Page>();
     Task IStackNavigator.PushAsync(Page page) => CurrentItem?.CurrentItem?.PushAsync(page) ?? Task.CompletedTask;
     Task<Page?> IStackNavigator.PopAsync() => CurrentItem?.CurrentItem?.PopAsync() ?? Task.FromResult<Page?>(null);
-
-    public event EventHandler<ShellNavigatedEventArgs>? Navigated;
-    protected virtual void OnNavigated(ShellNavigatedEventArgs args) { }
 
     void SwitchTo(ShellItem? item, ShellSection? section, ShellContent? content)
     {
@@ -232,13 +210,8 @@ public class Shell : Page, IStackNavigator
         DeviceHost.NotifyChanged();
     }
 
-    public Task GoToAsync(ShellNavigationState state) => GoToAsync(state, true, null);
-    public Task GoToAsync(ShellNavigationState state, bool animate) => GoToAsync(state, animate, null);
-    public Task GoToAsync(ShellNavigationState state, IDictionary<string, object> parameters) => GoToAsync(state, true, parameters);
-
-    public async Task GoToAsync(ShellNavigationState state, bool animate, IDictionary<string, object>? parameters)
+    public async Task GoToAsync(ShellNavigationState state)
     {
-        var old = CurrentState;
         var path = state.Location.OriginalString.Split('?')[0];
         IEnumerable<string> segments;
         if (path.StartsWith("//"))
@@ -256,11 +229,6 @@ public class Shell : Page, IStackNavigator
             var type = Routing.Resolve(segment) ?? throw new ArgumentException($"unable to figure out route for: {segment}", nameof(state));
             await ((IStackNavigator)this).PushAsync((Page)Create(this, type));
         }
-        CurrentState = new ShellNavigationState("//" + string.Join("/", new[] { CurrentItem?.CurrentItem?.CurrentItem?.Route }
-            .Concat(CurrentItem?.CurrentItem?.Stack.Skip(1).Select(p => p.GetType().Name) ?? Array.Empty<string>())));
-        var args = new ShellNavigatedEventArgs(old, CurrentState);
-        OnNavigated(args);
-        Navigated?.Invoke(this, args);
     }
 
     (ShellItem, ShellSection?, ShellContent?)? Find(string route)

@@ -26,12 +26,7 @@ public class Label : View
     public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Of<Label, TextAlignment>(nameof(HorizontalTextAlignment));
     public static readonly BindableProperty VerticalTextAlignmentProperty = P.Of<Label, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
     public static readonly BindableProperty LineBreakModeProperty = P.Of<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
-    public static readonly BindableProperty MaxLinesProperty = P.Of<Label, int>(nameof(MaxLines), -1);
     public static readonly BindableProperty PaddingProperty = P.Of<Label, Thickness>(nameof(Padding));
-    public static readonly BindableProperty TextDecorationsProperty = P.Of<Label, TextDecorations>(nameof(TextDecorations));
-    public static readonly BindableProperty CharacterSpacingProperty = P.Of<Label, double>(nameof(CharacterSpacing));
-    public static readonly BindableProperty LineHeightProperty = P.Of<Label, double>(nameof(LineHeight), -1d);
-    public static readonly BindableProperty TextTransformProperty = P.Of<Label, TextTransform>(nameof(TextTransform));
 
     public string? Text { get => (string?)GetValue(TextProperty); set => SetValue(TextProperty, value); }
     public FormattedString? FormattedText { get => (FormattedString?)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
@@ -42,12 +37,7 @@ public class Label : View
     public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty)!; set => SetValue(HorizontalTextAlignmentProperty, value); }
     public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty)!; set => SetValue(VerticalTextAlignmentProperty, value); }
     public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty)!; set => SetValue(LineBreakModeProperty, value); }
-    public int MaxLines { get => (int)GetValue(MaxLinesProperty)!; set => SetValue(MaxLinesProperty, value); }
     public Thickness Padding { get => (Thickness)GetValue(PaddingProperty)!; set => SetValue(PaddingProperty, value); }
-    public TextDecorations TextDecorations { get => (TextDecorations)GetValue(TextDecorationsProperty)!; set => SetValue(TextDecorationsProperty, value); }
-    public double CharacterSpacing { get => (double)GetValue(CharacterSpacingProperty)!; set => SetValue(CharacterSpacingProperty, value); }
-    public double LineHeight { get => (double)GetValue(LineHeightProperty)!; set => SetValue(LineHeightProperty, value); }
-    public TextTransform TextTransform { get => (TextTransform)GetValue(TextTransformProperty)!; set => SetValue(TextTransformProperty, value); }
 
     internal override IEnumerable<BindableObject> Extras => FormattedText is { } f ? base.Extras.Append(f) : base.Extras;
 }
@@ -110,15 +100,11 @@ public class Button : View
     protected override bool IsEnabledCore => Command?.CanExecute(CommandParameter) ?? true;
 
     public event EventHandler? Clicked;
-    public event EventHandler? Pressed;
-    public event EventHandler? Released;
 
     /// <summary>A tap: Clicked, then the Command when it can execute.</summary>
     public void SendClicked()
     {
         if (!IsEnabled) return;
-        Pressed?.Invoke(this, EventArgs.Empty);
-        Released?.Invoke(this, EventArgs.Empty);
         Clicked?.Invoke(this, EventArgs.Empty);
         if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
     }
@@ -161,11 +147,9 @@ public abstract class InputView : View
     public static readonly BindableProperty TextProperty = P.Of<InputView, string>(nameof(Text), null, BindingMode.TwoWay,
         (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string?)o, (string?)n)));
     public static readonly BindableProperty PlaceholderProperty = P.Of<InputView, string>(nameof(Placeholder));
-    public static readonly BindableProperty PlaceholderColorProperty = P.Of<InputView, Color>(nameof(PlaceholderColor));
     public static readonly BindableProperty TextColorProperty = P.Of<InputView, Color>(nameof(TextColor));
     public static readonly BindableProperty KeyboardProperty = P.Of<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default);
     public static readonly BindableProperty MaxLengthProperty = P.Of<InputView, int>(nameof(MaxLength), int.MaxValue);
-    public static readonly BindableProperty IsReadOnlyProperty = P.Of<InputView, bool>(nameof(IsReadOnly));
     public static readonly BindableProperty FontSizeProperty = P.Of<InputView, double>(nameof(FontSize), 14d);
     public static readonly BindableProperty FontFamilyProperty = P.Of<InputView, string>(nameof(FontFamily));
     public static readonly BindableProperty FontAttributesProperty = P.Of<InputView, FontAttributes>(nameof(FontAttributes));
@@ -173,11 +157,9 @@ public abstract class InputView : View
 
     public string? Text { get => (string?)GetValue(TextProperty); set => SetValue(TextProperty, value is { } s && s.Length > MaxLength ? s[..MaxLength] : value); }
     public string? Placeholder { get => (string?)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
-    public Color? PlaceholderColor { get => (Color?)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
     public Color? TextColor { get => (Color?)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
     public Keyboard Keyboard { get => (Keyboard)GetValue(KeyboardProperty)!; set => SetValue(KeyboardProperty, value); }
     public int MaxLength { get => (int)GetValue(MaxLengthProperty)!; set => SetValue(MaxLengthProperty, value); }
-    public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty)!; set => SetValue(IsReadOnlyProperty, value); }
     public double FontSize { get => (double)GetValue(FontSizeProperty)!; set => SetValue(FontSizeProperty, value); }
     public string? FontFamily { get => (string?)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
     public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty)!; set => SetValue(FontAttributesProperty, value); }
@@ -192,13 +174,11 @@ public class Entry : InputView
     public static readonly BindableProperty ReturnCommandProperty = P.Of<Entry, ICommand>(nameof(ReturnCommand));
     public static readonly BindableProperty ReturnCommandParameterProperty = P.Of<Entry, object>(nameof(ReturnCommandParameter));
     public static readonly BindableProperty ReturnTypeProperty = P.Of<Entry, ReturnType>(nameof(ReturnType));
-    public static readonly BindableProperty ClearButtonVisibilityProperty = P.Of<Entry, ClearButtonVisibility>(nameof(ClearButtonVisibility));
 
     public bool IsPassword { get => (bool)GetValue(IsPasswordProperty)!; set => SetValue(IsPasswordProperty, value); }
     public ICommand? ReturnCommand { get => (ICommand?)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
     public object? ReturnCommandParameter { get => GetValue(ReturnCommandParameterProperty); set => SetValue(ReturnCommandParameterProperty, value); }
     public ReturnType ReturnType { get => (ReturnType)GetValue(ReturnTypeProperty)!; set => SetValue(ReturnTypeProperty, value); }
-    public ClearButtonVisibility ClearButtonVisibility { get => (ClearButtonVisibility)GetValue(ClearButtonVisibilityProperty)!; set => SetValue(ClearButtonVisibilityProperty, value); }
 
     public event EventHandler? Completed;
 
@@ -217,24 +197,9 @@ public class Editor : InputView
 {
     public static readonly BindableProperty AutoSizeProperty = P.Of<Editor, EditorAutoSizeOption>(nameof(AutoSize));
     public EditorAutoSizeOption AutoSize { get => (EditorAutoSizeOption)GetValue(AutoSizeProperty)!; set => SetValue(AutoSizeProperty, value); }
-    public event EventHandler? Completed;
-    public void SendCompleted() => Completed?.Invoke(this, EventArgs.Empty);
 }
 
-public class SearchBar : InputView
-{
-    public static readonly BindableProperty SearchCommandProperty = P.Of<SearchBar, ICommand>(nameof(SearchCommand));
-    public static readonly BindableProperty SearchCommandParameterProperty = P.Of<SearchBar, object>(nameof(SearchCommandParameter));
-    public ICommand? SearchCommand { get => (ICommand?)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
-    public object? SearchCommandParameter { get => GetValue(SearchCommandParameterProperty); set => SetValue(SearchCommandParameterProperty, value); }
-    public event EventHandler? SearchButtonPressed;
-
-    public void OnSearchButtonPressed()
-    {
-        SearchButtonPressed?.Invoke(this, EventArgs.Empty);
-        if (SearchCommand?.CanExecute(SearchCommandParameter) == true) SearchCommand.Execute(SearchCommandParameter);
-    }
-}
+public class SearchBar : InputView { }
 
 public class Picker : View
 {
@@ -289,17 +254,9 @@ public class Picker : View
     }
 }
 
-public class DateChangedEventArgs : EventArgs
-{
-    public DateChangedEventArgs(DateTime oldDate, DateTime newDate) { OldDate = oldDate; NewDate = newDate; }
-    public DateTime OldDate { get; }
-    public DateTime NewDate { get; }
-}
-
 public class DatePicker : View
 {
-    public static readonly BindableProperty DateProperty = P.Of<DatePicker, DateTime>(nameof(Date), DateTime.Today, BindingMode.TwoWay,
-        (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)));
+    public static readonly BindableProperty DateProperty = P.Of<DatePicker, DateTime>(nameof(Date), DateTime.Today, BindingMode.TwoWay);
     public static readonly BindableProperty MinimumDateProperty = P.Of<DatePicker, DateTime>(nameof(MinimumDate), new DateTime(1900, 1, 1));
     public static readonly BindableProperty MaximumDateProperty = P.Of<DatePicker, DateTime>(nameof(MaximumDate), new DateTime(2100, 12, 31));
     public static readonly BindableProperty FormatProperty = P.Of<DatePicker, string>(nameof(Format), "d");
@@ -312,39 +269,14 @@ public class DatePicker : View
     public string Format { get => (string)GetValue(FormatProperty)!; set => SetValue(FormatProperty, value); }
     public Color? TextColor { get => (Color?)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
     public double FontSize { get => (double)GetValue(FontSizeProperty)!; set => SetValue(FontSizeProperty, value); }
-    public event EventHandler<DateChangedEventArgs>? DateSelected;
-}
-
-public class CheckedChangedEventArgs : EventArgs
-{
-    public CheckedChangedEventArgs(bool value) => Value = value;
-    public bool Value { get; }
 }
 
 public class CheckBox : View
 {
-    public static readonly BindableProperty IsCheckedProperty = P.Of<CheckBox, bool>(nameof(IsChecked), false, BindingMode.TwoWay,
-        (b, _, n) => ((CheckBox)b).CheckedChanged?.Invoke(b, new CheckedChangedEventArgs((bool)n)));
+    public static readonly BindableProperty IsCheckedProperty = P.Of<CheckBox, bool>(nameof(IsChecked), false, BindingMode.TwoWay);
     public static readonly BindableProperty ColorProperty = P.Of<CheckBox, Color>(nameof(Color));
     public bool IsChecked { get => (bool)GetValue(IsCheckedProperty)!; set => SetValue(IsCheckedProperty, value); }
     public Color? Color { get => (Color?)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
-    public event EventHandler<CheckedChangedEventArgs>? CheckedChanged;
-}
-
-public class ToggledEventArgs : EventArgs
-{
-    public ToggledEventArgs(bool value) => Value = value;
-    public bool Value { get; }
-}
-
-public class Switch : View
-{
-    public static readonly BindableProperty IsToggledProperty = P.Of<Switch, bool>(nameof(IsToggled), false, BindingMode.TwoWay,
-        (b, _, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-    public static readonly BindableProperty OnColorProperty = P.Of<Switch, Color>(nameof(OnColor));
-    public bool IsToggled { get => (bool)GetValue(IsToggledProperty)!; set => SetValue(IsToggledProperty, value); }
-    public Color? OnColor { get => (Color?)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
-    public event EventHandler<ToggledEventArgs>? Toggled;
 }
 
 public class ActivityIndicator : View
@@ -418,15 +350,6 @@ public class Border : View
     internal override IEnumerable<Element> LogicalChildrenCore => Content is { } c ? new[] { c } : Array.Empty<Element>();
 }
 
-public enum ScrollToPosition { MakeVisible, Start, Center, End }
-
-public class ScrolledEventArgs : EventArgs
-{
-    public ScrolledEventArgs(double x, double y) { ScrollX = x; ScrollY = y; }
-    public double ScrollX { get; }
-    public double ScrollY { get; }
-}
-
 [ContentProperty(nameof(Content))]
 public class ScrollView : ContentView
 {
@@ -436,18 +359,6 @@ public class ScrollView : ContentView
     public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty)!; set => SetValue(OrientationProperty, value); }
     public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty)!; set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
     public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty)!; set => SetValue(VerticalScrollBarVisibilityProperty, value); }
-    public double ScrollX { get; private set; }
-    public double ScrollY { get; private set; }
-    public event EventHandler<ScrolledEventArgs>? Scrolled;
-
-    public Task ScrollToAsync(double x, double y, bool animated)
-    {
-        ScrollX = x; ScrollY = y;
-        Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
-        return Task.CompletedTask;
-    }
-
-    public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => ScrollToAsync(ScrollX, ScrollY, animated);
 }
 
 public class RefreshView : ContentView
@@ -455,11 +366,9 @@ public class RefreshView : ContentView
     public static readonly BindableProperty IsRefreshingProperty = P.Of<RefreshView, bool>(nameof(IsRefreshing), false, BindingMode.TwoWay);
     public static readonly BindableProperty CommandProperty = P.Of<RefreshView, ICommand>(nameof(Command));
     public static readonly BindableProperty CommandParameterProperty = P.Of<RefreshView, object>(nameof(CommandParameter));
-    public static readonly BindableProperty RefreshColorProperty = P.Of<RefreshView, Color>(nameof(RefreshColor));
     public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty)!; set => SetValue(IsRefreshingProperty, value); }
     public ICommand? Command { get => (ICommand?)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
     public object? CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-    public Color? RefreshColor { get => (Color?)GetValue(RefreshColorProperty); set => SetValue(RefreshColorProperty, value); }
     public event EventHandler? Refreshing;
 
     /// <summary>The user pulled to refresh.</summary>

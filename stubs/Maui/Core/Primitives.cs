@@ -6,7 +6,6 @@ namespace Microsoft.Maui;
 
 public interface IElement { }
 public interface IView : IElement { }
-public interface ITransform { }
 public interface IApplication : IElement
 {
     IWindow CreateWindow(IActivationState? activationState);
@@ -20,7 +19,6 @@ public interface IElementHandler
     IElement? VirtualView { get; }
     object? PlatformView { get; }
 }
-public interface IViewHandler : IElementHandler { }
 
 public interface IPlatformApplication
 {
@@ -41,7 +39,7 @@ public sealed class MauiContext : IMauiContext
     public IServiceProvider Services { get; }
 }
 
-public sealed class ElementHandler : IViewHandler
+public sealed class ElementHandler : IElementHandler
 {
     public ElementHandler(IMauiContext context, IElement view) { MauiContext = context; VirtualView = view; }
     public IMauiContext? MauiContext { get; }
@@ -58,10 +56,6 @@ public readonly struct Thickness : IEquatable<Thickness>
     public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
     public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
     public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-    public double HorizontalThickness => Left + Right;
-    public double VerticalThickness => Top + Bottom;
-    public bool IsEmpty => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
-    public static Thickness Zero => default;
     public static implicit operator Thickness(double uniformSize) => new(uniformSize);
     public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
     public override bool Equals(object? obj) => obj is Thickness t && Equals(t);
@@ -103,9 +97,5 @@ public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
 public enum ScrollBarVisibility { Default, Always, Never }
 public enum ReturnType { Default, Done, Go, Next, Search, Send }
 public enum Aspect { AspectFit, AspectFill, Fill, Center }
-public enum FlyoutBehavior { Disabled, Flyout, Locked }
 public enum GridUnitType { Absolute, Star, Auto }
-public enum ClearButtonVisibility { Never, WhileEditing }
-public enum TextTransform { Default, None, Lowercase, Uppercase }
-public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
 

@@ -12,9 +12,7 @@ namespace Microsoft.Maui.ApplicationModel
         public static bool IsMainThread => true;
         public static void BeginInvokeOnMainThread(Action action) => action();
         public static Task InvokeOnMainThreadAsync(Action action) { action(); return Task.CompletedTask; }
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<T> func) => Task.FromResult(func());
         public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => funcTask();
-        public static Task<T> InvokeOnMainThreadAsync<T>(Func<Task<T>> funcTask) => funcTask();
     }
 
     public interface IAppInfo
@@ -29,8 +27,6 @@ namespace Microsoft.Maui.ApplicationModel
     public static class AppInfo
     {
         public static IAppInfo Current { get; } = new AppInfoImpl();
-        public static string VersionString => Current.VersionString;
-        public static string Name => Current.Name;
 
         sealed class AppInfoImpl : IAppInfo
         {
@@ -87,16 +83,9 @@ namespace Microsoft.Maui.ApplicationModel.DataTransfer
         public ShareFile? File { get; set; }
     }
 
-    public class ShareTextRequest
-    {
-        public string? Title { get; set; }
-        public string? Text { get; set; }
-    }
-
     public interface IShare
     {
         Task RequestAsync(ShareFileRequest request);
-        Task RequestAsync(ShareTextRequest request);
     }
 
     /// <summary>Share hands the file or text to the host (the system's share sheet).</summary>
@@ -108,8 +97,6 @@ namespace Microsoft.Maui.ApplicationModel.DataTransfer
         {
             public Task RequestAsync(ShareFileRequest request)
                 => DeviceHost.ShareFile?.Invoke(request.Title ?? "", request.File!.FullPath) ?? Task.CompletedTask;
-            public Task RequestAsync(ShareTextRequest request)
-                => DeviceHost.ShareText?.Invoke(request.Title ?? "", request.Text ?? "") ?? Task.CompletedTask;
         }
     }
 }
@@ -170,21 +157,15 @@ namespace Microsoft.Maui.Storage
     {
         public static IPreferences Default { get; } = new PreferencesImpl();
 
-        public static bool ContainsKey(string key) => Default.ContainsKey(key);
-        public static void Remove(string key) => Default.Remove(key);
         public static void Clear() => Default.Clear();
         public static string? Get(string key, string? defaultValue) => Default.Get(key, defaultValue);
         public static bool Get(string key, bool defaultValue) => Default.Get(key, defaultValue);
         public static int Get(string key, int defaultValue) => Default.Get(key, defaultValue);
         public static double Get(string key, double defaultValue) => Default.Get(key, defaultValue);
-        public static long Get(string key, long defaultValue) => Default.Get(key, defaultValue);
-        public static DateTime Get(string key, DateTime defaultValue) => Default.Get(key, defaultValue);
         public static void Set(string key, string? value) => Default.Set(key, value);
         public static void Set(string key, bool value) => Default.Set(key, value);
         public static void Set(string key, int value) => Default.Set(key, value);
         public static void Set(string key, double value) => Default.Set(key, value);
-        public static void Set(string key, long value) => Default.Set(key, value);
-        public static void Set(string key, DateTime value) => Default.Set(key, value);
 
         sealed class PreferencesImpl : IPreferences
         {
@@ -196,7 +177,7 @@ namespace Microsoft.Maui.Storage
             public void Set<T>(string key, T value, string? sharedName = null)
             {
                 if (value == null) { _store.Remove(key); return; }
-                _store.Set(key, value is DateTime d ? d.ToBinary().ToString(CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture)!);
+                _store.Set(key, Convert.ToString(value, CultureInfo.InvariantCulture)!);
             }
 
             public T Get<T>(string key, T defaultValue, string? sharedName = null)
@@ -206,7 +187,6 @@ namespace Microsoft.Maui.Storage
                 try
                 {
                     var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-                    if (type == typeof(DateTime)) return (T)(object)DateTime.FromBinary(long.Parse(raw, CultureInfo.InvariantCulture));
                     return (T)Convert.ChangeType(raw, type, CultureInfo.InvariantCulture);
                 }
                 catch (FormatException) { return defaultValue; }
@@ -219,7 +199,6 @@ namespace Microsoft.Maui.Storage
         Task<string?> GetAsync(string key);
         Task SetAsync(string key, string value);
         bool Remove(string key);
-        void RemoveAll();
     }
 
     public static class SecureStorage
@@ -228,7 +207,6 @@ namespace Microsoft.Maui.Storage
         public static Task<string?> GetAsync(string key) => Default.GetAsync(key);
         public static Task SetAsync(string key, string value) => Default.SetAsync(key, value);
         public static bool Remove(string key) => Default.Remove(key);
-        public static void RemoveAll() => Default.RemoveAll();
 
         sealed class SecureStorageImpl : ISecureStorage
         {
@@ -236,7 +214,6 @@ namespace Microsoft.Maui.Storage
             public Task<string?> GetAsync(string key) => Task.FromResult(_store.Get(key));
             public Task SetAsync(string key, string value) { _store.Set(key, value); return Task.CompletedTask; }
             public bool Remove(string key) => _store.Remove(key);
-            public void RemoveAll() => _store.Clear();
         }
     }
 
@@ -246,7 +223,6 @@ namespace Microsoft.Maui.Storage
         FilePickerFileType(params string[] types) => Value = types;
         public IEnumerable<string> Value { get; }
         public static FilePickerFileType Images { get; } = new("image/png", "image/jpeg");
-        public static FilePickerFileType Pdf { get; } = new("application/pdf");
     }
 
     public enum DevicePlatformName { Android }
@@ -262,11 +238,6 @@ namespace Microsoft.Maui.Storage
         public FileResult(string fullPath) => FullPath = fullPath;
         public string FullPath { get; }
         public string FileName => Path.GetFileName(FullPath);
-        public string ContentType => Path.GetExtension(FullPath).ToLowerInvariant() switch
-        {
-            ".png" => "image/png", ".jpg" or ".jpeg" => "image/jpeg", ".pdf" => "application/pdf", _ => "application/octet-stream"
-        };
-        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 
     public interface IFilePicker
@@ -292,18 +263,12 @@ namespace Microsoft.Maui.Storage
 
 namespace Microsoft.Maui.Devices
 {
-    public enum DisplayOrientation { Unknown, Portrait, Landscape }
-    public enum DisplayRotation { Unknown, Rotation0, Rotation90, Rotation180, Rotation270 }
-
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density, DisplayOrientation orientation, DisplayRotation rotation)
-        { Width = width; Height = height; Density = density; Orientation = orientation; Rotation = rotation; }
+        public DisplayInfo(double width, double height, double density) { Width = width; Height = height; Density = density; }
         public double Width { get; }
         public double Height { get; }
         public double Density { get; }
-        public DisplayOrientation Orientation { get; }
-        public DisplayRotation Rotation { get; }
     }
 
     public class DisplayInfoChangedEventArgs : EventArgs
@@ -315,7 +280,6 @@ namespace Microsoft.Maui.Devices
     public interface IDeviceDisplay
     {
         DisplayInfo MainDisplayInfo { get; }
-        bool KeepScreenOn { get; set; }
         event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged;
     }
 
@@ -327,8 +291,7 @@ namespace Microsoft.Maui.Devices
 
         sealed class DeviceDisplayImpl : IDeviceDisplay
         {
-            public DisplayInfo MainDisplayInfo { get; } = new(1080, 2400, 2.75, DisplayOrientation.Portrait, DisplayRotation.Rotation0);
-            public bool KeepScreenOn { get; set; }
+            public DisplayInfo MainDisplayInfo { get; } = new(1080, 2400, 2.75);
             public event EventHandler<DisplayInfoChangedEventArgs>? MainDisplayInfoChanged { add { } remove { } }
         }
     }
@@ -339,37 +302,24 @@ namespace Microsoft.Maui.Devices
         public override string ToString() => Name;
     }
 
-    public readonly record struct DeviceIdiom(string Name)
-    {
-        public static DeviceIdiom Phone { get; } = new("Phone");
-        public override string ToString() => Name;
-    }
-
     public interface IDeviceInfo
     {
         string Model { get; }
         string Manufacturer { get; }
-        string Name { get; }
         string VersionString { get; }
         DevicePlatform Platform { get; }
-        DeviceIdiom Idiom { get; }
     }
 
     public static class DeviceInfo
     {
         public static IDeviceInfo Current { get; } = new DeviceInfoImpl();
-        public static DevicePlatform Platform => Current.Platform;
-        public static string Model => Current.Model;
-        public static string Manufacturer => Current.Manufacturer;
 
         sealed class DeviceInfoImpl : IDeviceInfo
         {
             public string Model => "LottoKing stand-in";
             public string Manufacturer => "LottoKing";
-            public string Name => Environment.MachineName;
             public string VersionString => "14";
             public DevicePlatform Platform => DevicePlatform.Android;
-            public DeviceIdiom Idiom => DeviceIdiom.Phone;
         }
     }
 }
@@ -388,22 +338,11 @@ namespace Microsoft.Maui.Networking
     }
 }
 
-namespace Microsoft.Maui.Media
-{
-    public enum TextType { Text, Html }
-}
-
-namespace Microsoft.Maui.Accessibility
-{
-    public enum SemanticHeadingLevel { None, Level1 }
-}
-
 namespace Microsoft.Maui.Dispatching
 {
     public interface IDispatcherTimer
     {
         TimeSpan Interval { get; set; }
-        bool IsRepeating { get; set; }
         bool IsRunning { get; }
         event EventHandler Tick;
         void Start();
@@ -412,25 +351,13 @@ namespace Microsoft.Maui.Dispatching
 
     public interface IDispatcher
     {
-        bool IsDispatchRequired { get; }
-        bool Dispatch(Action action);
-        bool DispatchDelayed(TimeSpan delay, Action action);
         IDispatcherTimer CreateTimer();
     }
 
-    /// <summary>The app's one UI thread is the caller's: work runs inline; timers tick on the caller's SynchronizationContext when there is one.</summary>
+    /// <summary>The app's one UI thread is the caller's: timers tick on the caller's SynchronizationContext when there is one.</summary>
     public sealed class Dispatcher : IDispatcher
     {
         public static IDispatcher Main { get; } = new Dispatcher();
-        public static IDispatcher? GetForCurrentThread() => Main;
-        public bool IsDispatchRequired => false;
-        public bool Dispatch(Action action) { action(); return true; }
-        public bool DispatchDelayed(TimeSpan delay, Action action)
-        {
-            var ctx = SynchronizationContext.Current;
-            _ = Task.Delay(delay).ContinueWith(_ => { if (ctx != null) ctx.Post(_ => action(), null); else action(); });
-            return true;
-        }
         public IDispatcherTimer CreateTimer() => new DispatcherTimer();
 
         sealed class DispatcherTimer : IDispatcherTimer
@@ -438,7 +365,6 @@ namespace Microsoft.Maui.Dispatching
             Timer? _timer;
             SynchronizationContext? _ctx;
             public TimeSpan Interval { get; set; } = TimeSpan.FromMilliseconds(100);
-            public bool IsRepeating { get; set; } = true;
             public bool IsRunning => _timer != null;
             public event EventHandler? Tick;
 
@@ -446,12 +372,11 @@ namespace Microsoft.Maui.Dispatching
             {
                 if (_timer != null) return;
                 _ctx = SynchronizationContext.Current;
-                _timer = new Timer(_ => OnTick(), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+                _timer = new Timer(_ => OnTick(), null, Interval, Interval);
             }
 
             void OnTick()
             {
-                if (!IsRepeating) Stop();
                 if (_ctx != null) _ctx.Post(_ => Tick?.Invoke(this, EventArgs.Empty), null);
                 else Tick?.Invoke(this, EventArgs.Empty);
             }
@@ -462,13 +387,5 @@ namespace Microsoft.Maui.Dispatching
                 _timer = null;
             }
         }
-    }
-
-    public static class DispatcherExtensions
-    {
-        public static Task DispatchAsync(this IDispatcher dispatcher, Action action) { dispatcher.Dispatch(action); return Task.CompletedTask; }
-        public static Task DispatchAsync(this IDispatcher dispatcher, Func<Task> func) => func();
-        public static Task<T> DispatchAsync<T>(this IDispatcher dispatcher, Func<T> func) => Task.FromResult(func());
-        public static Task<T> DispatchAsync<T>(this IDispatcher dispatcher, Func<Task<T>> func) => func();
     }
 }
