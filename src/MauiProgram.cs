@@ -32,9 +32,6 @@ public static class MauiProgram
         builder.Services.AddSingleton<IPrinterService, PrinterService>();
         builder.Services.AddSingleton<IPdfService, PdfService>();
         builder.Services.AddSingleton<ITicketEscPos, TicketEscPos>();
-        builder.Services.AddSingleton<IPrizeCalculationService, PrizeCalculationService>();
-        builder.Services.AddSingleton<ILotteryService, LotteryService>();
-        builder.Services.AddSingleton<ICashierService, CashierService>();
 
         builder.Services.AddTransient<LoginViewModel>();
         builder.Services.AddTransient<MainViewModel>();

@@ -5,7 +5,7 @@ namespace LoteriasApp;
 // Hora de Republica Dominicana: UTC-4 todo el año (no hay horario de verano).
 public static class DominicanTime
 {
-    public static DateTime Now => DateTime.UtcNow.AddHours(-4);
+    public static DateTime Now => DateTime.SpecifyKind(DateTime.UtcNow.AddHours(-4), DateTimeKind.Unspecified);
 
     public static DateTime Today => Now.Date;
 

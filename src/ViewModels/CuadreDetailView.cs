@@ -1,8 +1,6 @@
-using LoteriasApp.Models.Api;
-
 namespace LoteriasApp.ViewModels;
 
-// Fila del cuadre por loteria
+// Fila del cuadre por loteria (llega asi del servidor)
 public class CuadreDetailView
 {
     public string LotteryName { get; set; } = string.Empty;
@@ -10,13 +8,4 @@ public class CuadreDetailView
     public decimal Comision { get; set; }
     public decimal Premios { get; set; }
     public decimal Balance { get; set; }
-
-    public static CuadreDetailView De(CuadreDetalle d) => new()
-    {
-        LotteryName = d.LotteryName,
-        Ventas = d.Ventas,
-        Comision = d.Comision,
-        Premios = d.Premios,
-        Balance = d.Balance
-    };
 }

@@ -7,7 +7,7 @@ using LoteriasApp.Services.Api;
 namespace LoteriasApp.ViewModels;
 
 // paso 1: codigo de la banca (6 digitos); paso 2: PIN del vendedor (4 digitos). El mismo cajon (Password) sirve a los dos.
-public partial class LoginViewModel : ObservableObject
+public partial class LoginViewModel : CargaViewModel
 {
     private readonly ILoginApiService _loginApi;
     private readonly IAuthSessionService _authSession;
@@ -24,15 +24,6 @@ public partial class LoginViewModel : ObservableObject
 
     [ObservableProperty]
     private string _password = string.Empty;
-
-    [ObservableProperty]
-    private bool _hasError;
-
-    [ObservableProperty]
-    private string _errorMessage = string.Empty;
-
-    [ObservableProperty]
-    private bool _isLoading;
 
     public string VersionApp => "v" + AppInfo.Current.VersionString;
 
@@ -129,11 +120,5 @@ public partial class LoginViewModel : ObservableObject
         Password = string.Empty;
         MostrarError(string.Empty);
         IsVendorValidated = false;
-    }
-
-    private void MostrarError(string mensaje)
-    {
-        ErrorMessage = mensaje;
-        HasError = !string.IsNullOrEmpty(mensaje);
     }
 }

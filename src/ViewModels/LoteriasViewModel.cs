@@ -7,11 +7,10 @@ using LoteriasApp.Services.Api;
 
 namespace LoteriasApp.ViewModels
 {
-    public partial class LoteriasViewModel : ObservableObject
+    public partial class LoteriasViewModel : CargaViewModel
     {
         private readonly IVendorApiService _vendorApi;
         private readonly ITicketApiService _ticketApi;
-        private readonly IAuthSessionService _authSession;
 
         private List<LotteryListDto> _lotteries = new();
         private List<ResultData> _todayResults = new();
@@ -22,15 +21,6 @@ namespace LoteriasApp.ViewModels
 
         [ObservableProperty]
         private ObservableCollection<LotteryListDto> _filteredLotteries = new();
-
-        [ObservableProperty]
-        private bool _isLoading;
-
-        [ObservableProperty]
-        private bool _hasError;
-
-        [ObservableProperty]
-        private string _errorMessage = string.Empty;
 
         [ObservableProperty]
         private DateTime _resultsDate = DominicanTime.Today;
@@ -51,11 +41,10 @@ namespace LoteriasApp.ViewModels
         public List<DrawHistoryGroup> DrawHistory { get; private set; } = new();
         public HashSet<string> QuickHotTimes { get; private set; } = new();
 
-        public LoteriasViewModel(IVendorApiService vendorApi, ITicketApiService ticketApi, IAuthSessionService authSession)
+        public LoteriasViewModel(IVendorApiService vendorApi, ITicketApiService ticketApi)
         {
             _vendorApi = vendorApi;
             _ticketApi = ticketApi;
-            _authSession = authSession;
             _carga = LoadDataAsync();
         }
 
@@ -65,25 +54,18 @@ namespace LoteriasApp.ViewModels
         private async Task CargarAsync()
         {
             IsLoading = true;
-            HasError = false;
-            ErrorMessage = string.Empty;
+            MostrarError(string.Empty);
             try
             {
-                var vendor = new VendorModel
-                {
-                    OwnerId = await _authSession.GetOwnerIdAsync(),
-                    Name = await _authSession.GetUserNameAsync() ?? string.Empty
-                };
-                _lotteries = await _vendorApi.GetLotteriesDetailsAsync(vendor) ?? new List<LotteryListDto>();
+                _lotteries = await _vendorApi.GetLotteriesDetailsAsync(new VendorModel()) ?? new List<LotteryListDto>();
                 AplicarFiltro();
                 CheckCloseTimers();
             }
             catch (Exception ex)
             {
-                HasError = true;
-                ErrorMessage = ex is InvalidOperationException && !string.IsNullOrWhiteSpace(ex.Message)
+                MostrarError(ex is InvalidOperationException && !string.IsNullOrWhiteSpace(ex.Message)
                     ? ex.Message
-                    : "Verifique su conexion e intente de nuevo.";
+                    : "Verifique su conexion e intente de nuevo.");
             }
             finally
             {
@@ -108,11 +90,7 @@ namespace LoteriasApp.ViewModels
 
         private async Task<(List<ResultData> datos, string? error)> ConsultarResultadosAsync(DateTime fecha)
         {
-            var respuesta = await _ticketApi.GetResultsAsync(new ResultModel
-            {
-                OwnerId = await _authSession.GetOwnerIdAsync(),
-                date = fecha.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)
-            });
+            var respuesta = await _ticketApi.GetResultsAsync(new ResultModel { date = fecha.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) });
             if (respuesta == null)
                 return (new List<ResultData>(), "No se pudieron cargar los resultados.");
             if (!string.IsNullOrWhiteSpace(respuesta.Error))

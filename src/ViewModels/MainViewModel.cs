@@ -5,7 +5,7 @@ using LoteriasApp.Services.Api;
 
 namespace LoteriasApp.ViewModels;
 
-public partial class MainViewModel : ObservableObject
+public partial class MainViewModel : CargaViewModel
 {
     private readonly IAuthSessionService _authSession;
     private readonly ITicketApiService _ticketApi;
@@ -21,15 +21,6 @@ public partial class MainViewModel : ObservableObject
 
     [ObservableProperty]
     private string _currentDate = string.Empty;
-
-    [ObservableProperty]
-    private bool _isLoading;
-
-    [ObservableProperty]
-    private bool _hasError;
-
-    [ObservableProperty]
-    private string _errorMessage = string.Empty;
 
     [ObservableProperty]
     private decimal _totalSales;
@@ -57,7 +48,7 @@ public partial class MainViewModel : ObservableObject
         IsLoading = true;
         try
         {
-            var hoy = DateTime.Today;
+            var hoy = DominicanTime.Today;
             CurrentDate = hoy.ToString("dd/MM/yyyy");
             VendorName = await _authSession.GetVendorNameAsync() ?? string.Empty;
             UserName = await _authSession.GetUserNameAsync() ?? string.Empty;
@@ -70,13 +61,7 @@ public partial class MainViewModel : ObservableObject
             }
 
             var fecha = hoy.ToString("dd/MM/yyyy");
-            var cuadre = await _ticketApi.GetCuadreResponseAsync(new CuadreModel
-            {
-                UserId = await _authSession.GetUserIdAsync(),
-                OwnerId = await _authSession.GetOwnerIdAsync(),
-                fecha_desde = fecha,
-                fecha_hasta = fecha
-            });
+            var cuadre = await _ticketApi.GetCuadreResponseAsync(new CuadreModel { fecha_desde = fecha, fecha_hasta = fecha });
 
             if (cuadre == null || !string.IsNullOrWhiteSpace(cuadre.Error))
             {
@@ -111,10 +96,4 @@ public partial class MainViewModel : ObservableObject
 
     [RelayCommand]
     private Task NavigateToHistory() => Shell.Current.GoToAsync("//Historial");
-
-    private void MostrarError(string mensaje)
-    {
-        ErrorMessage = mensaje;
-        HasError = !string.IsNullOrEmpty(mensaje);
-    }
 }

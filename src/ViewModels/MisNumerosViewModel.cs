@@ -7,10 +7,9 @@ using LoteriasApp.Services.Api;
 
 namespace LoteriasApp.ViewModels;
 
-public partial class MisNumerosViewModel : ObservableObject
+public partial class MisNumerosViewModel : CargaViewModel
 {
     private readonly ITicketApiService _ticketApi;
-    private readonly IAuthSessionService _authSession;
     private bool _cargando;
 
     [ObservableProperty]
@@ -34,19 +33,9 @@ public partial class MisNumerosViewModel : ObservableObject
     [ObservableProperty]
     private string _resumenVendidos = string.Empty;
 
-    [ObservableProperty]
-    private bool _isLoading;
-
-    [ObservableProperty]
-    private bool _hasError;
-
-    [ObservableProperty]
-    private string _errorMessage = string.Empty;
-
-    public MisNumerosViewModel(ITicketApiService ticketApi, IAuthSessionService authSession)
+    public MisNumerosViewModel(ITicketApiService ticketApi)
     {
         _ticketApi = ticketApi;
-        _authSession = authSession;
     }
 
     // los numeros de hoy; la RefreshView tambien la llama al poner IsLoading
@@ -58,19 +47,12 @@ public partial class MisNumerosViewModel : ObservableObject
         IsLoading = true;
         try
         {
-            var hoy = DateTime.Today.ToString("dd/MM/yyyy");
-            var respuesta = await _ticketApi.GetSellerNumbersAsync(new CuadreModel
-            {
-                UserId = await _authSession.GetUserIdAsync(),
-                OwnerId = await _authSession.GetOwnerIdAsync(),
-                fecha_desde = hoy,
-                fecha_hasta = hoy
-            });
+            var hoy = DominicanTime.Today.ToString("dd/MM/yyyy");
+            var respuesta = await _ticketApi.GetSellerNumbersAsync(new CuadreModel { fecha_desde = hoy, fecha_hasta = hoy });
 
             if (respuesta == null || !string.IsNullOrWhiteSpace(respuesta.Error))
             {
-                ErrorMessage = respuesta?.Error ?? "No se pudieron cargar los numeros.";
-                HasError = true;
+                MostrarError(respuesta?.Error ?? "No se pudieron cargar los numeros.");
                 return;
             }
 
@@ -78,13 +60,11 @@ public partial class MisNumerosViewModel : ObservableObject
             Restringidos = new ObservableCollection<NumeroRestringido>(respuesta.Restringidos);
             Retiros = new ObservableCollection<MovimientoDeCaja>(respuesta.Retiros);
             ResumenVendidos = $"{Vendidos.Count} numeros vendidos hoy · {Moneda.Fmt(Vendidos.Sum(n => n.monto))}";
-            ErrorMessage = string.Empty;
-            HasError = false;
+            MostrarError(string.Empty);
         }
         catch (Exception ex)
         {
-            ErrorMessage = ApiFailureText.DeExcepcion(ex);
-            HasError = true;
+            MostrarError(ApiFailureText.DeExcepcion(ex));
         }
         finally
         {

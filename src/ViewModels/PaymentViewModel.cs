@@ -8,20 +8,8 @@ using LoteriasApp.Services.Api;
 
 namespace LoteriasApp.ViewModels;
 
-public partial class PaymentViewModel : ObservableObject
+public partial class PaymentViewModel : TicketPorCodigoViewModel
 {
-    private readonly ITicketApiService _ticketApi;
-    private readonly IAuthSessionService _authSession;
-
-    [ObservableProperty]
-    private string _ticketCodeToSearch = string.Empty;
-
-    [ObservableProperty]
-    private bool _scanningActive;
-
-    [ObservableProperty]
-    private bool _isLoading;
-
     [ObservableProperty]
     private bool _hayTicketParaPagar;
 
@@ -37,19 +25,8 @@ public partial class PaymentViewModel : ObservableObject
     [ObservableProperty]
     private decimal _premioTotal;
 
-    [ObservableProperty]
-    private bool _hasResult;
-
-    [ObservableProperty]
-    private bool _resultSuccess;
-
-    [ObservableProperty]
-    private string _resultMessage = string.Empty;
-
-    public PaymentViewModel(ITicketApiService ticketApi, IAuthSessionService authSession)
+    public PaymentViewModel(ITicketApiService ticketApi) : base(ticketApi)
     {
-        _ticketApi = ticketApi;
-        _authSession = authSession;
     }
 
     [RelayCommand]
@@ -66,16 +43,9 @@ public partial class PaymentViewModel : ObservableObject
             return;
         }
 
-        IsLoading = true;
-        HasResult = false;
-        try
+        await ConsultarAsync(async () =>
         {
-            var respuesta = await _ticketApi.GetTicketDetailsAsync(new TicketQueryModel
-            {
-                UserRequestId = await _authSession.GetUserIdAsync(),
-                OwnerId = await _authSession.GetOwnerIdAsync(),
-                Ticket = codigo
-            });
+            var respuesta = await _ticketApi.GetTicketDetailsAsync(new TicketQueryModel { Ticket = codigo });
 
             if (!string.IsNullOrWhiteSpace(respuesta?.Error))
             {
@@ -105,15 +75,7 @@ public partial class PaymentViewModel : ObservableObject
                 JugadasGanadoras.Add(jugada);
             PremioTotal = venta.PrizeAmount;
             HayTicketParaPagar = true;
-        }
-        catch (Exception ex)
-        {
-            MostrarResultado(false, ApiFailureText.DeExcepcion(ex));
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
 
     [RelayCommand]
@@ -121,48 +83,17 @@ public partial class PaymentViewModel : ObservableObject
     {
         if (!HayTicketParaPagar) return;
 
-        IsLoading = true;
-        try
+        await ConsultarAsync(async () =>
         {
-            var respuesta = await _ticketApi.PayTicketAsync(new AnulateTicketModel
-            {
-                UserId = await _authSession.GetUserIdAsync(),
-                OwnerId = await _authSession.GetOwnerIdAsync(),
-                Ticket = TicketConsultado
-            });
+            var respuesta = await _ticketApi.PayTicketAsync(new AnulateTicketModel { Ticket = TicketConsultado });
+            if (!Aceptado(respuesta, $"No se pudo pagar el ticket {TicketConsultado}.")) return;
 
-            if (respuesta == null || !string.IsNullOrWhiteSpace(respuesta.Error) || !respuesta.success)
-            {
-                var error = !string.IsNullOrWhiteSpace(respuesta?.Error) ? respuesta!.Error : respuesta?.msg;
-                MostrarResultado(false, string.IsNullOrWhiteSpace(error) ? $"No se pudo pagar el ticket {TicketConsultado}." : error!);
-                return;
-            }
-
-            var monto = respuesta.amount > 0 ? respuesta.amount : PremioTotal;
+            var monto = respuesta!.amount > 0 ? respuesta.amount : PremioTotal;
             MostrarResultado(true, $"Ticket {TicketConsultado} pagado. Entregue {Moneda.Fmt(monto)}.");
             HayTicketParaPagar = false;
             TicketCodeToSearch = string.Empty;
-        }
-        catch (Exception ex)
-        {
-            MostrarResultado(false, ApiFailureText.DeExcepcion(ex));
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
-
-    [RelayCommand]
-    private void StartScanning()
-    {
-        HasResult = false;
-        HayTicketParaPagar = false;
-        ScanningActive = true;
-    }
-
-    [RelayCommand]
-    private void StopScanning() => ScanningActive = false;
 
     [RelayCommand]
     private async Task LeerQr(string codigo)
@@ -173,11 +104,4 @@ public partial class PaymentViewModel : ObservableObject
     }
 
     public void OnScanResult(string codigo) => LeerQrCommand.Execute(codigo);
-
-    private void MostrarResultado(bool exito, string mensaje)
-    {
-        ResultSuccess = exito;
-        ResultMessage = mensaje;
-        HasResult = true;
-    }
 }

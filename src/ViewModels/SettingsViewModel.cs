@@ -104,13 +104,13 @@ namespace LoteriasApp.ViewModels
             BrakePage = s.BrakePage;
             TicketHeader = s.TicketHeader ?? string.Empty;
             TicketFooter = s.TicketFooter ?? string.Empty;
-            _printerAddress = s.PrinterAddress;
             await LoadPrinterListAsync();
             if (!string.IsNullOrWhiteSpace(s.PrinterName))
             {
                 if (!AvailablePrinters.Contains(s.PrinterName)) AvailablePrinters.Add(s.PrinterName);
                 SelectedPrinter = s.PrinterName;
             }
+            _printerAddress = s.PrinterAddress;
             EstadoImpresora = SelectedPrinter == null ? "Sin impresora seleccionada" : $"Impresora: {SelectedPrinter}";
         }
 
@@ -201,8 +201,8 @@ namespace LoteriasApp.ViewModels
 
         partial void OnSelectedPrinterChanged(string? value)
         {
-            var conocida = ImpresorasEncontradas.FirstOrDefault(i => i.Nombre == value);
-            if (conocida != null) _printerAddress = conocida.Direccion;
+            // sin direccion conocida, PrinterService la busca por nombre entre las emparejadas
+            _printerAddress = ImpresorasEncontradas.FirstOrDefault(i => i.Nombre == value)?.Direccion;
         }
 
         [RelayCommand]

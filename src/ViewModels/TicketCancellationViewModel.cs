@@ -5,36 +5,13 @@ using LoteriasApp.Services.Api;
 
 namespace LoteriasApp.ViewModels;
 
-public partial class TicketCancellationViewModel : ObservableObject
+public partial class TicketCancellationViewModel : TicketPorCodigoViewModel
 {
-    private readonly ITicketApiService _ticketApi;
-    private readonly IAuthSessionService _authSession;
-
-    [ObservableProperty]
-    private string _ticketCodeToSearch = string.Empty;
-
     [ObservableProperty]
     private string _anulationReason = string.Empty;
 
-    [ObservableProperty]
-    private bool _scanningActive;
-
-    [ObservableProperty]
-    private bool _isLoading;
-
-    [ObservableProperty]
-    private bool _hasResult;
-
-    [ObservableProperty]
-    private bool _resultSuccess;
-
-    [ObservableProperty]
-    private string _resultMessage = string.Empty;
-
-    public TicketCancellationViewModel(ITicketApiService ticketApi, IAuthSessionService authSession)
+    public TicketCancellationViewModel(ITicketApiService ticketApi) : base(ticketApi)
     {
-        _ticketApi = ticketApi;
-        _authSession = authSession;
     }
 
     [RelayCommand]
@@ -54,60 +31,21 @@ public partial class TicketCancellationViewModel : ObservableObject
             return;
         }
 
-        IsLoading = true;
-        HasResult = false;
-        try
+        await ConsultarAsync(async () =>
         {
-            var respuesta = await _ticketApi.AnulateTicketAsync(new AnulateTicketModel
-            {
-                UserId = await _authSession.GetUserIdAsync(),
-                OwnerId = await _authSession.GetOwnerIdAsync(),
-                Ticket = codigo,
-                Reason = motivo
-            });
+            var respuesta = await _ticketApi.AnulateTicketAsync(new AnulateTicketModel { Ticket = codigo, Reason = motivo });
+            if (!Aceptado(respuesta, $"No se pudo anular el ticket {codigo}.")) return;
 
-            if (respuesta == null || !string.IsNullOrWhiteSpace(respuesta.Error) || !respuesta.success)
-            {
-                var error = !string.IsNullOrWhiteSpace(respuesta?.Error) ? respuesta!.Error : respuesta?.msg;
-                MostrarResultado(false, string.IsNullOrWhiteSpace(error) ? $"No se pudo anular el ticket {codigo}." : error!);
-                return;
-            }
-
-            MostrarResultado(true, string.IsNullOrWhiteSpace(respuesta.msg) ? $"Ticket {codigo} anulado." : respuesta.msg!);
+            MostrarResultado(true, string.IsNullOrWhiteSpace(respuesta!.msg) ? $"Ticket {codigo} anulado." : respuesta.msg!);
             TicketCodeToSearch = string.Empty;
             AnulationReason = string.Empty;
-        }
-        catch (Exception ex)
-        {
-            MostrarResultado(false, ApiFailureText.DeExcepcion(ex));
-        }
-        finally
-        {
-            IsLoading = false;
-        }
+        });
     }
-
-    [RelayCommand]
-    private void StartScanning()
-    {
-        HasResult = false;
-        ScanningActive = true;
-    }
-
-    [RelayCommand]
-    private void StopScanning() => ScanningActive = false;
 
     // la camara leyo el QR del ticket: el motivo lo escribe el vendedor antes de anular
     public void OnScanResult(string codigo)
     {
         ScanningActive = false;
         TicketCodeToSearch = codigo.Trim();
-    }
-
-    private void MostrarResultado(bool exito, string mensaje)
-    {
-        ResultSuccess = exito;
-        ResultMessage = mensaje;
-        HasResult = true;
     }
 }

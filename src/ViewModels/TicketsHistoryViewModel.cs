@@ -11,7 +11,7 @@ using LoteriasApp.Services.Api;
 
 namespace LoteriasApp.ViewModels;
 
-public partial class TicketsHistoryViewModel : ObservableObject
+public partial class TicketsHistoryViewModel : CargaViewModel
 {
     private readonly ITicketApiService _ticketApi;
     private readonly IAuthSessionService _authSession;
@@ -19,13 +19,13 @@ public partial class TicketsHistoryViewModel : ObservableObject
     private readonly ITicketEscPos _ticketEscPos;
     private readonly IMessageService _messageService;
 
-    private const int TicketWidth = 32;
+    internal const int TicketWidth = 32;
 
     [ObservableProperty]
-    private DateTime _startDate = DateTime.Today;
+    private DateTime _startDate = DominicanTime.Today;
 
     [ObservableProperty]
-    private DateTime _endDate = DateTime.Today;
+    private DateTime _endDate = DominicanTime.Today;
 
     [ObservableProperty]
     private string _ticketFilter = string.Empty;
@@ -35,15 +35,6 @@ public partial class TicketsHistoryViewModel : ObservableObject
 
     [ObservableProperty]
     private string _summaryText = string.Empty;
-
-    [ObservableProperty]
-    private bool _isLoading;
-
-    [ObservableProperty]
-    private bool _hasError;
-
-    [ObservableProperty]
-    private string _errorMessage = string.Empty;
 
     public TicketsHistoryViewModel(
         ITicketApiService ticketApi,
@@ -73,16 +64,12 @@ public partial class TicketsHistoryViewModel : ObservableObject
         IsLoading = true;
         try
         {
-            var userId = await _authSession.GetUserIdAsync();
             var respuesta = await _ticketApi.GetTicketDetailsAsync(new TicketQueryModel
             {
-                UserRequestId = userId,
-                OwnerId = await _authSession.GetOwnerIdAsync(),
                 date = codigo.Length > 0 ? string.Empty : StartDate.ToString("dd/MM/yyyy"),
                 dateEnd = codigo.Length > 0 ? string.Empty : EndDate.ToString("dd/MM/yyyy"),
                 Ticket = codigo,
-                UserFilter = userId,
-                Status = 0
+                UserFilter = await _authSession.GetUserIdAsync()
             });
 
             if (respuesta == null || !string.IsNullOrWhiteSpace(respuesta.Error))
@@ -127,13 +114,7 @@ public partial class TicketsHistoryViewModel : ObservableObject
             var bytes = _ticketEscPos.Construir(await TextoDelTicketAsync(venta.Venta), venta.TicketCode);
             await _printerService.PrintAsync(bytes, settings.PrinterName, settings.PrinterAddress);
 
-            var aviso = await _ticketApi.SendNotificationAsync(new NotificationModel
-            {
-                UserId = await _authSession.GetUserIdAsync(),
-                OwnerId = await _authSession.GetOwnerIdAsync(),
-                Ticket = venta.TicketCode,
-                Message = "Reimpresion del ticket " + venta.TicketCode
-            });
+            var aviso = await _ticketApi.SendNotificationAsync(new NotificationModel { Ticket = venta.TicketCode });
 
             await _messageService.ShowToastAsync(aviso?.success == true && !string.IsNullOrWhiteSpace(aviso.msg)
                 ? aviso.msg!
@@ -172,16 +153,11 @@ public partial class TicketsHistoryViewModel : ObservableObject
         return sb.ToString();
     }
 
-    private static string Fila(string izquierda, string derecha)
+    // una linea del ticket: texto a la izquierda, monto a la derecha
+    internal static string Fila(string izquierda, string derecha)
     {
         int libre = Math.Max(1, TicketWidth - derecha.Length - 1);
         if (izquierda.Length > libre) izquierda = izquierda.Substring(0, libre);
         return izquierda.PadRight(TicketWidth - derecha.Length) + derecha;
-    }
-
-    private void MostrarError(string mensaje)
-    {
-        ErrorMessage = mensaje;
-        HasError = !string.IsNullOrEmpty(mensaje);
     }
 }

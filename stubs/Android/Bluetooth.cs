@@ -8,7 +8,7 @@ using Java.Util;
 
 namespace Android.Bluetooth
 {
-    public enum Bond { None = 10, Bonding = 11, Bonded = 12 }
+    public enum Bond { None = 10, Bonded = 12 }
 
     public class BluetoothAdapter
     {
@@ -75,7 +75,6 @@ namespace Android.Bluetooth
         readonly BluetoothDevice device;
         readonly UUID? uuid;
         public Stream? OutputStream { get; private set; }
-        public bool IsConnected => OutputStream != null;
 
         internal BluetoothSocket(BluetoothDevice device, UUID? uuid) { this.device = device; this.uuid = uuid; }
 

@@ -23,25 +23,17 @@ namespace CommunityToolkit.Maui
 namespace CommunityToolkit.Maui.Core
 {
     public enum ToastDuration { Short, Long }
-
-    public interface IToast
-    {
-        Task Show(CancellationToken token = default);
-        Task Dismiss(CancellationToken token = default);
-    }
 }
 
 namespace CommunityToolkit.Maui.Alerts
 {
     /// <summary>A short message: the host's screen shows it.</summary>
-    public sealed class Toast : IToast
+    public sealed class Toast
     {
         public string Text { get; private init; } = "";
-        public ToastDuration Duration { get; private init; }
-        public double TextSize { get; private init; }
 
-        public static IToast Make(string message, ToastDuration duration = ToastDuration.Short, double textSize = 14)
-            => new Toast { Text = message, Duration = duration, TextSize = textSize };
+        public static Toast Make(string message, ToastDuration duration = ToastDuration.Short, double textSize = 14)
+            => new Toast { Text = message };
 
         public Task Show(CancellationToken token = default)
         {
@@ -49,8 +41,6 @@ namespace CommunityToolkit.Maui.Alerts
             DeviceHost.NotifyChanged();
             return Task.CompletedTask;
         }
-
-        public Task Dismiss(CancellationToken token = default) => Task.CompletedTask;
     }
 }
 
@@ -68,17 +58,11 @@ namespace CommunityToolkit.Maui.Views
             set => SetValue(CanBeDismissedByTappingOutsideOfPopupProperty, value);
         }
 
-        public event EventHandler? Opened;
-        public event EventHandler? Closed;
-
-        internal void SendOpened() => Opened?.Invoke(this, EventArgs.Empty);
-
         public Task CloseAsync(CancellationToken token = default)
         {
             if (DeviceHost.Popups.Remove(this))
             {
                 Parent = null;
-                Closed?.Invoke(this, EventArgs.Empty);
                 DeviceHost.NotifyChanged();
             }
             return Task.CompletedTask;
@@ -91,13 +75,11 @@ namespace CommunityToolkit.Maui.Extensions
     public static class PopupExtensions
     {
         /// <summary>Shows the popup over the page: it takes the page's binding context and services.</summary>
-        public static void ShowPopup(this Page page, View view, PopupOptions? options = null)
+        public static void ShowPopup(this Page page, Popup popup, PopupOptions? options = null)
         {
-            var popup = view as Popup ?? new Popup { Content = view };
             if (options != null) popup.CanBeDismissedByTappingOutsideOfPopup = options.CanBeDismissedByTappingOutsideOfPopup;
             popup.Parent = page;
             DeviceHost.Popups.Add(popup);
-            popup.SendOpened();
             DeviceHost.NotifyChanged();
         }
     }

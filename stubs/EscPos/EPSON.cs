@@ -21,13 +21,12 @@ namespace ESCPOS_NET.Emitters
         public byte[] PrintLine(string line) => [.. CodePage.GetBytes(line ?? ""), LF];
         public byte[] FullCutAfterFeed(int lineCount) => [GS, (byte)'V', 65, (byte)lineCount];
 
-        // The image (PNG/JPEG/BMP...) is scaled down to maxWidth dots (the printer's width if not positive) and thresholded to black/white.
+        // The image (PNG/JPEG/BMP...) is scaled down to the printer's width and thresholded to black/white, sent as a
+        // legacy raster image (GS v 0) at full density: the app always asks for that (isHiDPI, isLegacy, no maxWidth).
         public byte[] PrintImage(byte[] image, bool isHiDPI, bool isLegacy = false, int maxWidth = -1, int color = 1)
         {
             var img = StbImageSharp.ImageResult.FromMemory(image, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
-            var limit = maxWidth > 0 ? maxWidth : PrinterDots;
-            if (!isHiDPI) limit /= 2;
-            int w = Math.Min(img.Width, limit), h = img.Height * w / img.Width, wb = (w + 7) / 8;
+            int w = Math.Min(img.Width, PrinterDots), h = img.Height * w / img.Width, wb = (w + 7) / 8;
             var bits = new byte[wb * h];
             for (var y = 0; y < h; y++)
                 for (var x = 0; x < w; x++)
@@ -38,14 +37,7 @@ namespace ESCPOS_NET.Emitters
                     lum = (lum * d[i + 3] + 255 * (255 - d[i + 3])) / 255;
                     if (lum < 128) bits[y * wb + x / 8] |= (byte)(0x80 >> (x % 8));
                 }
-            var mode = (byte)(isHiDPI ? 0 : 3);
-            if (isLegacy)
-                return [GS, (byte)'v', (byte)'0', mode, (byte)wb, (byte)(wb >> 8), (byte)h, (byte)(h >> 8), .. bits];
-            var size = 10 + bits.Length;
-            var scale = (byte)(isHiDPI ? 1 : 2);
-            return [GS, (byte)'(', (byte)'L', (byte)size, (byte)(size >> 8), 48, 112, 48, scale, scale, (byte)(48 + color),
-                (byte)w, (byte)(w >> 8), (byte)h, (byte)(h >> 8), .. bits,
-                GS, (byte)'(', (byte)'L', 2, 0, 48, 50];
+            return [GS, (byte)'v', (byte)'0', 0, (byte)wb, (byte)(wb >> 8), (byte)h, (byte)(h >> 8), .. bits];
         }
     }
 }

@@ -2,6 +2,7 @@
 using System.Globalization;
 using System.Security.Cryptography;
 using LoteriasApp.Models.Api;
+using LoteriasApp.ViewModels;
 
 namespace LotteryApi;
 
@@ -58,15 +59,14 @@ public static class ApiServer
             {
                 token = token,
                 expiration = exp,
-                user = new User { Id = s.Id, UserName = s.UserName, FullName = s.FullName, OwnerId = b.OwnerId, State = 1, Comission = s.Commission, IsSeller = true }
+                user = new User { Id = s.Id, UserName = s.UserName, FullName = s.FullName, OwnerId = b.OwnerId, Comission = s.Commission, IsSeller = true }
             };
         }
 
         app.MapPost("api/account/GetCodeInformation", (DeviceData d) => d.code?.Trim() == b.Code
             ? new VendorValidationResponse
             {
-                OwnerId = b.OwnerId, Name = b.Name, Level = 1, Slogan = b.Slogan, Direccion = b.Address, Telefono = b.Phone,
-                Responsable = b.Responsable, CurrencySymbol = b.CurrencySymbol
+                OwnerId = b.OwnerId, Name = b.Name, Slogan = b.Slogan, CurrencySymbol = b.CurrencySymbol
             }
             : new VendorValidationResponse { msg = "Codigo de banca no valido" });
 
@@ -133,16 +133,11 @@ public static class ApiServer
                     if (!string.IsNullOrWhiteSpace(q.date))
                     {
                         if (!State.TryDay(q.date, out from) || !State.TryDay(string.IsNullOrWhiteSpace(q.dateEnd) ? q.date : q.dateEnd, out to))
-                            return Results.BadRequest(new TicketResponseModel { msg = "Fecha no valida", Error = "Fecha no valida" });
+                            return Bad("Fecha no valida");
                     }
-                    ts = st.Tickets(q.UserFilter, from, to).Where(t => q.Status == 0 || st.Status(t) == q.Status);
+                    ts = st.Tickets(q.UserFilter, from, to);
                 }
-                var sales = ts.OrderByDescending(t => t.Created).Select(t => Sale(st, t)).ToList();
-                return Results.Ok(new TicketResponseModel
-                {
-                    Sales = sales,
-                    msg = sales.Count == 0 && !string.IsNullOrWhiteSpace(q.Ticket) ? $"No se encontro el ticket {q.Ticket.Trim()}" : $"{sales.Count} tickets"
-                });
+                return Results.Ok(new TicketResponseModel { Sales = ts.OrderByDescending(t => t.Created).Select(t => Sale(st, t)).ToList() });
             }
         });
 
@@ -192,30 +187,29 @@ public static class ApiServer
             {
                 var t = st.Ticket(m.Ticket);
                 if (t == null) return new AnulateTicketResponse { msg = $"No se encontro el ticket {m.Ticket}" };
-                t.Reprints.Add($"{State.Now:dd/MM/yyyy HH:mm} {m.Message ?? "Reimpresion"}");
-                return new AnulateTicketResponse { success = true, msg = $"Reimpresion {t.Reprints.Count} del ticket {t.Code} registrada" };
+                return new AnulateTicketResponse { success = true, msg = $"Reimpresion {++t.Reprints} del ticket {t.Code} registrada" };
             }
         });
 
         api.MapPost("GetResults", (ResultModel m) =>
         {
-            if (!State.TryDay(m.date, out var day)) return Results.BadRequest(new ResultResponse { msg = "Fecha no valida", Error = "Fecha no valida" });
+            if (!State.TryDay(m.date, out var day)) return Bad("Fecha no valida");
             lock (st.Lock)
             {
                 var list = st.D.Lotteries.Select(l => (l, r: st.Result(l.Id, day))).Where(x => x.r != null)
                     .Select(x => new ResultData
                     {
-                        LotteryId = x.l.Id, LotteryName = x.l.Name, Date = day.ToString("dd/MM/yyyy"), CloseHour = x.l.CloseHour,
+                        LotteryId = x.l.Id, LotteryName = x.l.Name, CloseHour = x.l.CloseHour,
                         Primera = x.r!.ElementAtOrDefault(0) ?? "", Segunda = x.r!.ElementAtOrDefault(1) ?? "", Tercera = x.r!.ElementAtOrDefault(2) ?? ""
                     }).ToList();
-                return Results.Ok(new ResultResponse { Results = list, msg = list.Count == 0 ? "No hay resultados para esa fecha" : null });
+                return Results.Ok(new ResultResponse { Results = list });
             }
         });
 
         api.MapPost("GetCuadreResponse", (CuadreModel m, HttpContext c) =>
         {
             if (!State.TryDay(m.fecha_desde, out var from) || !State.TryDay(string.IsNullOrWhiteSpace(m.fecha_hasta) ? m.fecha_desde : m.fecha_hasta, out var to))
-                return Results.BadRequest(new CuadreResponse { msg = "Fecha no valida", Error = "Fecha no valida" });
+                return Bad("Fecha no valida");
             var me = Me(c);
             lock (st.Lock)
             {
@@ -227,7 +221,7 @@ public static class ApiServer
                         var v = g.Sum(x => x.i.Amount);
                         var com = Math.Round(v * me.Commission / 100m, 2);
                         var p = g.Sum(x => x.p);
-                        return new CuadreDetalle { LotteryName = st.Lottery(g.Key)?.Name ?? "", Ventas = v, Comision = com, Premios = p, Balance = v - com - p };
+                        return new CuadreDetailView { LotteryName = st.Lottery(g.Key)?.Name ?? "", Ventas = v, Comision = com, Premios = p, Balance = v - com - p };
                     }).ToList();
                 decimal Caja(DateTime a, DateTime z, string tipo) => st.Movements(me.Id, a, z).Where(x => x.Tipo == tipo).Sum(x => x.Monto);
                 decimal Neto(DateTime a, DateTime z)
@@ -249,7 +243,6 @@ public static class ApiServer
                 r.SubTotal = r.Ventas - r.Comision - r.PagosPremios;
                 r.Total = r.SubTotal + r.DeudaAnterior;
                 r.Balance = r.Total - r.PagosRealizados;
-                r.msg = $"Cuadre de {me.FullName} del {from:dd/MM/yyyy} al {to:dd/MM/yyyy}";
                 return Results.Ok(r);
             }
         });
@@ -257,7 +250,7 @@ public static class ApiServer
         api.MapPost("GetSellerNumbers", (CuadreModel m, HttpContext c) =>
         {
             if (!State.TryDay(m.fecha_desde, out var from) || !State.TryDay(string.IsNullOrWhiteSpace(m.fecha_hasta) ? m.fecha_desde : m.fecha_hasta, out var to))
-                return Results.BadRequest(new SellerNumbersResponse { msg = "Fecha no valida", Error = "Fecha no valida" });
+                return Bad("Fecha no valida");
             var me = Me(c);
             lock (st.Lock)
             {
@@ -282,8 +275,7 @@ public static class ApiServer
                         numero = r.Number, loteria = r.LotteryId == 0 ? "Todas" : st.Lottery(r.LotteryId)?.Name ?? "", limite = r.Limit
                     }).ToList(),
                     Retiros = st.Movements(me.Id, from, to).OrderBy(x => x.Fecha)
-                        .Select(x => new MovimientoDeCaja { tipo = x.Tipo, fecha = x.Fecha, nota = x.Nota, monto = x.Monto }).ToList(),
-                    msg = $"{vendidos.Count} numeros vendidos"
+                        .Select(x => new MovimientoDeCaja { tipo = x.Tipo, fecha = x.Fecha, nota = x.Nota, monto = x.Monto }).ToList()
                 });
             }
         });
@@ -314,11 +306,11 @@ public static class ApiServer
 
     static LotterySaleData Sale(State st, TicketDef t) => new()
     {
-        Id = t.Id, Ticket = t.Code, CreatedBy = t.Seller, CreatedDate = t.Created, TotalAmount = t.Items.Sum(i => i.Amount),
+        Ticket = t.Code, CreatedBy = t.Seller, CreatedDate = t.Created, TotalAmount = t.Items.Sum(i => i.Amount),
         PrizeAmount = st.Prize(t), Status = st.Status(t),
         LotterySaleItems = t.Items.Select(i => new LotterySaleItemData
         {
-            Id = i.Id, LotteryLocalId = i.LotteryId, LotteryModeId = i.ModeId, PlayedNumbers = i.Number, PlayedAmount = i.Amount,
+            LotteryLocalId = i.LotteryId, LotteryModeId = i.ModeId, PlayedNumbers = i.Number, PlayedAmount = i.Amount,
             PrizeAmount = t.CancelReason == null ? st.Prize(i, t.Created.Date) : 0,
             Loteria = st.Lottery(i.LotteryId)?.Name, LotteryLocal = st.Lottery(i.LotteryId) is { } l ? Dto(st, l, false) : null,
             LotteryMode = ModeDto(st.Mode(i.ModeId))

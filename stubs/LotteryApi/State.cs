@@ -12,7 +12,6 @@ public class Banca
     public string? Slogan { get; set; }
     public string? Address { get; set; }
     public string? Phone { get; set; }
-    public string? Responsable { get; set; }
     public string CurrencySymbol { get; set; } = "RD$";
     public string? LastCuadre { get; set; }
     public List<string> Footers { get; set; } = new();
@@ -62,11 +61,10 @@ public class Restriction
 
 public class ResultDef { public string Day { get; set; } = ""; public int LotteryId { get; set; } public string[] Numbers { get; set; } = []; }
 
-public class ItemDef { public int LotteryId { get; set; } public int ModeId { get; set; } public string Number { get; set; } = ""; public decimal Amount { get; set; } public int Id { get; set; } }
+public class ItemDef { public int LotteryId { get; set; } public int ModeId { get; set; } public string Number { get; set; } = ""; public decimal Amount { get; set; } }
 
 public class TicketDef
 {
-    public int Id { get; set; }
     public string Code { get; set; } = "";
     public string Day { get; set; } = "";
     public string Time { get; set; } = "";
@@ -74,7 +72,7 @@ public class TicketDef
     public List<ItemDef> Items { get; set; } = new();
     public string? CancelReason { get; set; }
     public DateTime? Paid { get; set; }
-    public List<string> Reprints { get; set; } = new();
+    public int Reprints;
     public DateTime Created;
 }
 
@@ -109,21 +107,14 @@ public class State
     public readonly Dictionary<string, (Seller seller, DateTime expira)> Tokens = new();
     int _next;
 
-    // Hora dominicana (UTC-4, sin horario de verano).
-    public static DateTime Now => DateTime.SpecifyKind(DateTime.UtcNow.AddHours(-4), DateTimeKind.Unspecified);
+    public static DateTime Now => LoteriasApp.DominicanTime.Now;
 
     public State(string file)
     {
         D = JsonSerializer.Deserialize<DataFile>(File.ReadAllText(file), new JsonSerializerOptions(JsonSerializerDefaults.Web))!;
         // fechas del archivo: "today", "today-1"... o "dd/MM/yyyy"
         foreach (var r in D.Results) r.Day = Day(r.Day).ToString("dd/MM/yyyy");
-        int id = 0;
-        foreach (var t in D.Tickets)
-        {
-            t.Id = ++id;
-            t.Created = Day(t.Day).Add(TimeSpan.Parse(t.Time, CultureInfo.InvariantCulture));
-            foreach (var i in t.Items) i.Id = id * 100 + t.Items.IndexOf(i) + 1;
-        }
+        foreach (var t in D.Tickets) t.Created = Day(t.Day).Add(TimeSpan.Parse(t.Time, CultureInfo.InvariantCulture));
         foreach (var m in D.Movements) m.Fecha = Day(m.Day).Add(TimeSpan.Parse(m.Time, CultureInfo.InvariantCulture));
         _next = D.Tickets.Select(t => long.TryParse(t.Code, out var c) ? (int)c : 0).DefaultIfEmpty(1000000).Max();
     }
@@ -145,7 +136,6 @@ public class State
 
     public LotteryDef? Lottery(int id) => D.Lotteries.FirstOrDefault(l => l.Id == id);
     public ModeDef? Mode(int id) => D.Modes.FirstOrDefault(m => m.Id == id);
-    public Seller? SellerById(string? id) => D.Sellers.FirstOrDefault(s => s.Id == id);
 
     public bool ClosedToday(LotteryDef l) => Now.TimeOfDay >= l.Close;
 
@@ -230,16 +220,7 @@ public class State
 
     public TicketDef Sell(Seller s, List<ItemDef> items)
     {
-        var now = Now;
-        var t = new TicketDef
-        {
-            Id = D.Tickets.Count + 1,
-            Code = (++_next).ToString(CultureInfo.InvariantCulture),
-            Seller = s.Id,
-            Created = now,
-            Items = items
-        };
-        for (int i = 0; i < items.Count; i++) items[i].Id = t.Id * 100 + i + 1;
+        var t = new TicketDef { Code = (++_next).ToString(CultureInfo.InvariantCulture), Seller = s.Id, Created = Now, Items = items };
         D.Tickets.Add(t);
         return t;
     }

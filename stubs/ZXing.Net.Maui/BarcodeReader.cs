@@ -4,13 +4,10 @@ using Microsoft.Maui.Hosting;
 
 namespace ZXing.Net.Maui
 {
-    public enum BarcodeFormat { QrCode }
-
     public class BarcodeResult
     {
-        public BarcodeResult(string value, BarcodeFormat format) { Value = value; Format = format; }
+        public BarcodeResult(string value) => Value = value;
         public string Value { get; }
-        public BarcodeFormat Format { get; }
     }
 
     public class BarcodeDetectionEventArgs : EventArgs
@@ -39,7 +36,7 @@ namespace ZXing.Net.Maui.Controls
         public void Deliver(string code)
         {
             if (!IsDetecting) return;
-            BarcodesDetected?.Invoke(this, new BarcodeDetectionEventArgs(new[] { new BarcodeResult(code, BarcodeFormat.QrCode) }));
+            BarcodesDetected?.Invoke(this, new BarcodeDetectionEventArgs(new[] { new BarcodeResult(code) }));
         }
     }
 }

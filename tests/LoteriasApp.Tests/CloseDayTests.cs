@@ -11,13 +11,13 @@ public class CloseDayTests(AppFixture app)
         var pantalla = await app.Do("menu Cierre del Dia");
         Assert.Contains($"<fecha: {Preparar.Dia(-2)}>", pantalla);
         Assert.Contains($"<fecha: {Preparar.Dia(0)}>", pantalla);
-        Assert.Contains($"{DateTime.Today.AddDays(-2):dd/MM/yyyy} - {DateTime.Today:dd/MM/yyyy}", pantalla);
+        Assert.Contains($"{DominicanTime.Today.AddDays(-2):dd/MM/yyyy} - {DominicanTime.Today:dd/MM/yyyy}", pantalla);
         Assert.Contains("Detalle por Loteria", pantalla);
 
         await app.Do($"date INICIO = {Preparar.Dia(-1)}");
         await app.Do($"date FIN = {Preparar.Dia(-1)}");
         pantalla = await app.Do("tap Consultar");
-        Assert.Contains($"{DateTime.Today.AddDays(-1):dd/MM/yyyy}", pantalla);
+        Assert.Contains($"{DominicanTime.Today.AddDays(-1):dd/MM/yyyy}", pantalla);
         Assert.Contains("RD$160.00", pantalla);
         // una fila por loteria, de la plantilla de CloseDayPage.xaml
         Assert.Matches(@"Loteka\s+100\s+10\s+\d+\s+-?\d+", pantalla);

@@ -22,7 +22,7 @@ static class Preparar
         return () => File.Exists(salida) ? Encoding.Latin1.GetString(File.ReadAllBytes(salida)[(int)desde..]) : "";
     }
 
-    public static string Dia(int dias) => DateTime.Today.AddDays(dias).ToString("yyyy-MM-dd");
+    public static string Dia(int dias) => DominicanTime.Today.AddDays(dias).ToString("yyyy-MM-dd");
 }
 
 [Collection("app")]

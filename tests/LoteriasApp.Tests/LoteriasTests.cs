@@ -31,7 +31,7 @@ public class LoteriasTests(AppFixture app)
     }
 
     static LoteriasViewModel Vm(Func<string, object?> on) =>
-        new(Fake<IVendorApiService>.Make(on), Fake<ITicketApiService>.Make(on), Fake<IAuthSessionService>.Make(on));
+        new(Fake<IVendorApiService>.Make(on), Fake<ITicketApiService>.Make(on));
 
     static LotteryListDto L(int id, string name, string close) => new() { Id = id, Name = name, CloseHourOfDay = close };
 
@@ -40,11 +40,9 @@ public class LoteriasTests(AppFixture app)
     {
         var vm = Vm(m => m switch
         {
-            "GetOwnerIdAsync" => Task.FromResult(1),
-            "GetUserNameAsync" => Task.FromResult<string?>("juan"),
             "GetLotteriesDetailsAsync" => Task.FromResult<List<LotteryListDto>?>(new()
             {
-                L(1, "Anguila Madrugada", "00:00"), L(2, "Loteka Temprano", "00:01"), L(3, "King Noche", "23:59"), L(4, "Sin Hora", "")
+                L(1, "Anguila Madrugada", "00:00"), L(2, "Loteka Temprano", "00:00"), L(3, "King Noche", "23:59"), L(4, "Sin Hora", "")
             }),
             "GetResultsAsync" => Task.FromResult<ResultResponse?>(new()
             {
@@ -59,8 +57,8 @@ public class LoteriasTests(AppFixture app)
         Assert.Equal(new[] { 21, 45, 87 }, hecho.Result.Draws.Select(d => d.Number));
         Assert.False(hecho.IsPending || hecho.IsUpNext);
         Assert.True(pendiente.IsPending && pendiente.IsUpNext);
-        Assert.Equal("12:01 AM", pendiente.DisplayTime);
-        Assert.Contains("12:01 AM", vm.QuickHotTimes);
+        Assert.Equal("12:00 AM", pendiente.DisplayTime);
+        Assert.Contains("12:00 AM", vm.QuickHotTimes);
         Assert.Equal("Anguila Madrugada", Assert.Single(vm.DrawHistory).LotteryName);
 
         vm.SearchText = "king";
@@ -72,8 +70,6 @@ public class LoteriasTests(AppFixture app)
     {
         var vm = Vm(m => m switch
         {
-            "GetOwnerIdAsync" => Task.FromResult(1),
-            "GetUserNameAsync" => Task.FromResult<string?>("juan"),
             "GetLotteriesDetailsAsync" => Task.FromException<List<LotteryListDto>?>(new InvalidOperationException("La sesion vencio")),
             "GetResultsAsync" => Task.FromResult<ResultResponse?>(new() { Error = "Fecha no valida" }),
             _ => null

@@ -15,9 +15,9 @@ public class MainTests(AppFixture app)
         await LoginTests.LogoutAsync(app);
         await app.LoginAsync();
 
-        var hoy = DateTime.Today.ToString("dd/MM/yyyy");
+        var hoy = DominicanTime.Today.ToString("dd/MM/yyyy");
         var cuadre = await app.Services.GetRequiredService<ITicketApiService>()
-            .GetCuadreResponseAsync(new CuadreModel { UserId = "v-001", OwnerId = 1, fecha_desde = hoy, fecha_hasta = hoy });
+            .GetCuadreResponseAsync(new CuadreModel { fecha_desde = hoy, fecha_hasta = hoy });
 
         var screen = await app.Do("menu Inicio");
         Assert.Contains("Banca La Suerte", screen);

@@ -13,11 +13,8 @@ public class SaleTests(AppFixture app)
     // una venta hecha por el servicio de la app (para preparar otras pruebas); devuelve el codigo del ticket
     internal static async Task<string> SellAsync(AppFixture app, int lotteryId, string number, decimal amount)
     {
-        var session = app.Services.GetRequiredService<IAuthSessionService>();
         var r = await app.Services.GetRequiredService<IVendorApiService>().SaveLotterySaleAsync(new LotterySales
         {
-            UserId = await session.GetUserIdAsync(),
-            OwnerId = await session.GetOwnerIdAsync(),
             TotalAmount = amount,
             LotterySaleItems = { new LotterySaleItem { LotteryLocalId = lotteryId, LotteryModeId = 1, PlayedNumbers = number, PlayedAmount = amount } }
         });

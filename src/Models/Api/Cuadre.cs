@@ -2,8 +2,6 @@ namespace LoteriasApp.Models.Api;
 
 public class CuadreModel
 {
-    public string? UserId { get; set; }
-    public int OwnerId { get; set; }
     // "dd/MM/yyyy"
     public string fecha_desde { get; set; } = string.Empty;
     public string fecha_hasta { get; set; } = string.Empty;
@@ -21,18 +19,8 @@ public class CuadreResponse : IApiFailure
     public decimal PagosRealizados { get; set; }
     public decimal Balance { get; set; }
     public decimal Total { get; set; }
-    public List<CuadreDetalle> Detalles { get; set; } = new();
-    public string? msg { get; set; }
+    public List<ViewModels.CuadreDetailView> Detalles { get; set; } = new();
     public string Error { get; set; } = string.Empty;
-}
-
-public class CuadreDetalle
-{
-    public string LotteryName { get; set; } = string.Empty;
-    public decimal Ventas { get; set; }
-    public decimal Comision { get; set; }
-    public decimal Premios { get; set; }
-    public decimal Balance { get; set; }
 }
 
 public class SellerNumbersResponse : IApiFailure
@@ -40,7 +28,6 @@ public class SellerNumbersResponse : IApiFailure
     public List<NumeroVendido> Vendidos { get; set; } = new();
     public List<NumeroRestringido> Restringidos { get; set; } = new();
     public List<MovimientoDeCaja> Retiros { get; set; } = new();
-    public string? msg { get; set; }
     public string Error { get; set; } = string.Empty;
 }
 

@@ -2,7 +2,6 @@ namespace LoteriasApp.Models.Api;
 
 public class ResultModel
 {
-    public int OwnerId { get; set; }
     // "dd/MM/yyyy"
     public string date { get; set; } = string.Empty;
 }
@@ -10,7 +9,6 @@ public class ResultModel
 public class ResultResponse : IApiFailure
 {
     public List<ResultData> Results { get; set; } = new();
-    public string? msg { get; set; }
     public string Error { get; set; } = string.Empty;
 }
 
@@ -18,7 +16,6 @@ public class ResultData
 {
     public int LotteryId { get; set; }
     public string LotteryName { get; set; } = string.Empty;
-    public string Date { get; set; } = string.Empty;
     public string CloseHour { get; set; } = string.Empty;
     public string Primera { get; set; } = string.Empty;
     public string Segunda { get; set; } = string.Empty;

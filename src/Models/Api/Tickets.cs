@@ -16,13 +16,11 @@ public class TicketQueryModel
 public class TicketResponseModel : IApiFailure
 {
     public List<LotterySaleData> Sales { get; set; } = new();
-    public string? msg { get; set; }
     public string Error { get; set; } = string.Empty;
 }
 
 public class LotterySaleData
 {
-    public int Id { get; set; }
     public string Ticket { get; set; } = string.Empty;
     public string? CreatedBy { get; set; }
     public DateTime CreatedDate { get; set; }
@@ -35,7 +33,6 @@ public class LotterySaleData
 
 public class LotterySaleItemData : LotterySaleItem
 {
-    public int Id { get; set; }
     public decimal PrizeAmount { get; set; }
     public string? Loteria { get; set; }
     public LotteryListDto? LotteryLocal { get; set; }
@@ -44,8 +41,6 @@ public class LotterySaleItemData : LotterySaleItem
 
 public class AnulateTicketModel
 {
-    public string? UserId { get; set; }
-    public int OwnerId { get; set; }
     public string Ticket { get; set; } = string.Empty;
     public string? Reason { get; set; }
 }
@@ -60,8 +55,5 @@ public class AnulateTicketResponse : IApiFailure
 
 public class NotificationModel
 {
-    public string? UserId { get; set; }
-    public int OwnerId { get; set; }
     public string Ticket { get; set; } = string.Empty;
-    public string? Message { get; set; }
 }

@@ -10,18 +10,12 @@ namespace Microsoft.Maui.Controls;
 public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
 
 public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
-public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
-public delegate object CoerceValueDelegate(BindableObject bindable, object value);
 public delegate object CreateDefaultValueDelegate(BindableObject bindable);
 
 public sealed class BindableProperty
 {
     public static readonly object UnsetValue = new();
     internal BindingPropertyChangedDelegate? Changed;
-    internal BindingPropertyChangingDelegate? Changing;
-    internal ValidateValueDelegate? Validate;
-    internal CoerceValueDelegate? Coerce;
     internal CreateDefaultValueDelegate? DefaultCreator;
 
     BindableProperty(string name, Type returnType, Type declaringType, object? defaultValue, BindingMode mode)
@@ -38,17 +32,14 @@ public sealed class BindableProperty
     public bool IsReadOnly => false;
 
     public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object? defaultValue = null,
-        BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate? validateValue = null,
-        BindingPropertyChangedDelegate? propertyChanged = null, BindingPropertyChangingDelegate? propertyChanging = null,
-        CoerceValueDelegate? coerceValue = null, CreateDefaultValueDelegate? defaultValueCreator = null)
+        BindingMode defaultBindingMode = BindingMode.OneWay,
+        BindingPropertyChangedDelegate? propertyChanged = null, CreateDefaultValueDelegate? defaultValueCreator = null)
         => new(propertyName, returnType, declaringType, defaultValue, defaultBindingMode)
-        { Changed = propertyChanged, Changing = propertyChanging, Validate = validateValue, Coerce = coerceValue, DefaultCreator = defaultValueCreator };
+        { Changed = propertyChanged, DefaultCreator = defaultValueCreator };
 
     public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object? defaultValue = null,
-        BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate? validateValue = null,
-        BindingPropertyChangedDelegate? propertyChanged = null, BindingPropertyChangingDelegate? propertyChanging = null,
-        CoerceValueDelegate? coerceValue = null, CreateDefaultValueDelegate? defaultValueCreator = null)
-        => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
+        BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate? propertyChanged = null)
+        => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, propertyChanged);
 
     public override string ToString() => DeclaringType.Name + "." + PropertyName;
 }
@@ -74,7 +65,6 @@ public abstract class BindableObject : INotifyPropertyChanged
             propertyChanged: (b, o, n) => b.BindingContextDidChange());
 
     public event PropertyChangedEventHandler? PropertyChanged;
-    public event PropertyChangingEventHandler? PropertyChanging;
     public event EventHandler? BindingContextChanged;
 
     public object? BindingContext
@@ -127,8 +117,6 @@ public abstract class BindableObject : INotifyPropertyChanged
         if (local?.Expr != null && !_pushing) local.Expr.PushBack(GetValue(property));
     }
 
-    public void ClearValue(BindableProperty property) => RemoveEntry(property, LocalLayer, LocalOwner, keepBinding: true);
-
     public void SetBinding(BindableProperty targetProperty, BindingBase binding)
     {
         RemoveBinding(targetProperty);
@@ -168,8 +156,6 @@ public abstract class BindableObject : INotifyPropertyChanged
     {
         if (!ValueConverter.TryConvert(value, p.ReturnType, out var converted))
             throw new ArgumentException($"Value of type {value?.GetType().Name} cannot be set on {p}");
-        if (p.Coerce != null) converted = p.Coerce(this, converted!);
-        if (p.Validate != null && !p.Validate(this, converted!)) throw new ArgumentException($"Value is an invalid value for {p.PropertyName}");
         var old = GetValue(p);
         var e = GetEntry(p, layer, owner, create: true)!;
         e.Value = converted; e.HasValue = true;
@@ -201,8 +187,6 @@ public abstract class BindableObject : INotifyPropertyChanged
     {
         var now = GetValue(p);
         if (Equals(old, now)) return;
-        p.Changing?.Invoke(this, old!, now!);
-        OnPropertyChanging(p.PropertyName);
         p.Changed?.Invoke(this, old!, now!);
         OnPropertyChanged(p.PropertyName);
     }
@@ -239,9 +223,6 @@ public abstract class BindableObject : INotifyPropertyChanged
 
     protected virtual void OnPropertyChanged([CallerMemberName] string? propertyName = null)
         => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-    protected virtual void OnPropertyChanging([CallerMemberName] string? propertyName = null)
-        => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
 }
 
 /// <summary>Converts bound and set values to a property's type (numbers, text, enums, colours, brushes, implicit operators).</summary>

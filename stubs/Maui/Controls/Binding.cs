@@ -22,7 +22,6 @@ public abstract class BindingBase
 
 public sealed class Binding : BindingBase
 {
-    public const string SelfPath = ".";
     public Binding() { }
     public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter? converter = null,
         object? converterParameter = null, string? stringFormat = null, object? source = null)

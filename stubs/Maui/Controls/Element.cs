@@ -13,7 +13,7 @@ public sealed class ContentPropertyAttribute : Attribute
     public string Name { get; }
 }
 
-public abstract class Element : BindableObject, IElement, IVisualTreeElement
+public abstract class Element : BindableObject, IElement
 {
     Element? _parent;
     IElementHandler? _handler;
@@ -53,7 +53,7 @@ public abstract class Element : BindableObject, IElement, IVisualTreeElement
     internal void SetHandlerTree(IMauiContext? context)
     {
         if (context == null) Handler = null;
-        else if (Handler?.MauiContext != context) Handler = new ElementHandler(context, this);
+        else if (Handler?.MauiContext != context) Handler = new ElementHandler(context);
         foreach (var c in LogicalChildrenCore.Concat(ExtraChildren.OfType<Element>())) c.SetHandlerTree(context);
     }
 
@@ -61,9 +61,6 @@ public abstract class Element : BindableObject, IElement, IVisualTreeElement
     internal virtual IEnumerable<Element> LogicalChildrenCore => Array.Empty<Element>();
 
     public IReadOnlyList<Element> LogicalChildren => LogicalChildrenCore.ToList();
-
-    IReadOnlyList<IVisualTreeElement> IVisualTreeElement.GetVisualChildren() => LogicalChildrenCore.Cast<IVisualTreeElement>().ToList();
-    IVisualTreeElement? IVisualTreeElement.GetVisualParent() => Parent;
 
     internal static IEnumerable<Element> Descendants(Element root)
     {
@@ -191,9 +188,6 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
             return _triggers;
         }
     }
-
-    public void BatchBegin() { }
-    public void BatchCommit() { }
 
     protected override void OnParentSet()
     {

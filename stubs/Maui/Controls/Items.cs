@@ -24,18 +24,9 @@ namespace Microsoft.Maui.Controls
 
         /// <summary>The type given to DataTemplate(Type) (Shell creates such pages through the app's services).</summary>
         internal Type? Type { get; }
-
-        internal DataTemplate SelectFor(object? item, BindableObject container)
-            => this is DataTemplateSelector s ? s.SelectTemplate(item!, container).SelectFor(item, container) : this;
     }
 
-    public abstract class DataTemplateSelector : DataTemplate
-    {
-        public DataTemplate SelectTemplate(object item, BindableObject container) => OnSelectTemplate(item, container);
-        protected abstract DataTemplate OnSelectTemplate(object item, BindableObject container);
-    }
-
-    public enum SelectionMode { None, Single, Multiple }
+    public enum SelectionMode { None }
 
     public abstract class ItemsView : View
     {
@@ -52,9 +43,6 @@ namespace Microsoft.Maui.Controls
         public IEnumerable? ItemsSource { get => (IEnumerable?)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate? ItemTemplate { get => (DataTemplate?)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public object? EmptyView { get => GetValue(EmptyViewProperty); set => SetValue(EmptyViewProperty, value); }
-
-        /// <summary>One element per item of ItemsSource, built from ItemTemplate with the item as BindingContext.</summary>
-        public IReadOnlyList<Element> RealizedItems => _realized;
 
         void OnCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e) => Realize();
 
@@ -73,7 +61,7 @@ namespace Microsoft.Maui.Controls
             _empty = null;
             foreach (var item in ItemsSource ?? Array.Empty<object>())
             {
-                var view = ItemTemplate?.SelectFor(item, this).CreateContent() as Element ?? new Label { Text = item?.ToString() };
+                var view = ItemTemplate?.CreateContent() as Element ?? new Label { Text = item?.ToString() };
                 view.BindingContext = item;
                 _realized.Add(view);
                 Adopt(view);
@@ -91,10 +79,8 @@ namespace Microsoft.Maui.Controls
     public class SelectableItemsView : ItemsView
     {
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(SelectionMode), typeof(SelectableItemsView), SelectionMode.None);
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(SelectableItemsView), null, BindingMode.TwoWay);
 
         public SelectionMode SelectionMode { get => (SelectionMode)GetValue(SelectionModeProperty)!; set => SetValue(SelectionModeProperty, value); }
-        public object? SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
     }
 
     public class CollectionView : SelectableItemsView { }
@@ -135,7 +121,6 @@ namespace Microsoft.Maui.Controls
         public event EventHandler? CanExecuteChanged;
         public bool CanExecute(object? parameter) => _canExecute?.Invoke(parameter) ?? true;
         public void Execute(object? parameter) => _execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class Command<T> : Command
@@ -180,11 +165,7 @@ namespace Microsoft.Maui.Controls
         public Color? Color { get; set; }
     }
 
-    public interface IAnimatable
-    {
-        void BatchBegin();
-        void BatchCommit();
-    }
+    public interface IAnimatable { }
 
     /// <summary>An animation runs to its end values at once when committed.</summary>
     public class Animation : IEnumerable

@@ -5,10 +5,8 @@ using System.Collections.Specialized;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 
-namespace Microsoft.Maui.Layouts
-{
-    public enum FlexDirection { Row, RowReverse, Column, ColumnReverse }
-}
+// A namespace the app imports but takes nothing from.
+namespace Microsoft.Maui.Layouts { internal static class None { } }
 
 namespace Microsoft.Maui.Controls
 {
@@ -23,10 +21,6 @@ namespace Microsoft.Maui.Controls
         public static readonly LayoutOptions Center = new(LayoutAlignment.Center, false);
         public static readonly LayoutOptions End = new(LayoutAlignment.End, false);
         public static readonly LayoutOptions Fill = new(LayoutAlignment.Fill, false);
-        public static readonly LayoutOptions StartAndExpand = new(LayoutAlignment.Start, true);
-        public static readonly LayoutOptions CenterAndExpand = new(LayoutAlignment.Center, true);
-        public static readonly LayoutOptions EndAndExpand = new(LayoutAlignment.End, true);
-        public static readonly LayoutOptions FillAndExpand = new(LayoutAlignment.Fill, true);
         public bool Equals(LayoutOptions o) => Alignment == o.Alignment && Expands == o.Expands;
         public override bool Equals(object? obj) => obj is LayoutOptions o && Equals(o);
         public override int GetHashCode() => HashCode.Combine(Alignment, Expands);
@@ -38,9 +32,6 @@ namespace Microsoft.Maui.Controls
         public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
         public static readonly GridLength Auto = new(1, GridUnitType.Auto);
         public static readonly GridLength Star = new(1, GridUnitType.Star);
         public static implicit operator GridLength(double absoluteValue) => new(absoluteValue);
@@ -131,14 +122,6 @@ namespace Microsoft.Maui.Controls
         public double Spacing { get => (double)GetValue(SpacingProperty)!; set => SetValue(SpacingProperty, value); }
     }
 
-    public enum StackOrientation { Vertical, Horizontal }
-
-    public class StackLayout : StackBase
-    {
-        public static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(StackOrientation), typeof(StackLayout), StackOrientation.Vertical);
-        public StackOrientation Orientation { get => (StackOrientation)GetValue(OrientationProperty)!; set => SetValue(OrientationProperty, value); }
-    }
-
     public class VerticalStackLayout : StackBase { }
     public class HorizontalStackLayout : StackBase { }
 
@@ -146,8 +129,6 @@ namespace Microsoft.Maui.Controls
     {
         public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid), 0);
         public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0);
-        public static readonly BindableProperty RowSpanProperty = BindableProperty.CreateAttached("RowSpan", typeof(int), typeof(Grid), 1);
-        public static readonly BindableProperty ColumnSpanProperty = BindableProperty.CreateAttached("ColumnSpan", typeof(int), typeof(Grid), 1);
         public static readonly BindableProperty RowSpacingProperty = BindableProperty.Create(nameof(RowSpacing), typeof(double), typeof(Grid), 0d);
         public static readonly BindableProperty ColumnSpacingProperty = BindableProperty.Create(nameof(ColumnSpacing), typeof(double), typeof(Grid), 0d);
         public static readonly BindableProperty RowDefinitionsProperty = BindableProperty.Create(nameof(RowDefinitions), typeof(RowDefinitionCollection), typeof(Grid), null,
@@ -162,12 +143,7 @@ namespace Microsoft.Maui.Controls
 
         public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty)!;
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty)!;
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty)!;
-        public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty)!;
-        public static void SetColumnSpan(BindableObject bindable, int value) => bindable.SetValue(ColumnSpanProperty, value);
 
         public void Add(IView view, int column = 0, int row = 0)
         {
@@ -182,15 +158,10 @@ namespace Microsoft.Maui.Controls
             propertyChanged: (b, o, n) => Watch((Layout)b, (IEnumerable?)o, (IEnumerable?)n));
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(BindableLayout), null,
             propertyChanged: (b, _, _) => Realize((Layout)b));
-        public static readonly BindableProperty EmptyViewProperty = BindableProperty.CreateAttached("EmptyView", typeof(object), typeof(BindableLayout), null,
-            propertyChanged: (b, _, _) => Realize((Layout)b));
 
         public static IEnumerable? GetItemsSource(BindableObject b) => (IEnumerable?)b.GetValue(ItemsSourceProperty);
-        public static void SetItemsSource(BindableObject b, IEnumerable? value) => b.SetValue(ItemsSourceProperty, value);
         public static DataTemplate? GetItemTemplate(BindableObject b) => (DataTemplate?)b.GetValue(ItemTemplateProperty);
         public static void SetItemTemplate(BindableObject b, DataTemplate? value) => b.SetValue(ItemTemplateProperty, value);
-        public static object? GetEmptyView(BindableObject b) => b.GetValue(EmptyViewProperty);
-        public static void SetEmptyView(BindableObject b, object? value) => b.SetValue(EmptyViewProperty, value);
 
         static readonly ConditionalWeakTable<Layout, NotifyCollectionChangedEventHandler> Handlers = new();
 
@@ -212,16 +183,12 @@ namespace Microsoft.Maui.Controls
             var source = GetItemsSource(layout);
             var template = GetItemTemplate(layout);
             if (source == null) return;
-            var any = false;
             foreach (var item in source)
             {
-                any = true;
-                var view = template?.SelectFor(item, layout).CreateContent() as View ?? new Label { Text = item?.ToString() };
+                var view = template?.CreateContent() as View ?? new Label { Text = item?.ToString() };
                 view.BindingContext = item;
                 layout.Children.Add(view);
             }
-            if (!any && GetEmptyView(layout) is { } empty)
-                layout.Children.Add(empty as View ?? new Label { Text = empty.ToString() });
         }
     }
 }

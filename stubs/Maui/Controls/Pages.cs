@@ -59,7 +59,7 @@ public class Application : Element, IApplication, IResourcesProvider
     IWindow IApplication.CreateWindow(IActivationState? activationState)
     {
         if (Handler == null && (activationState?.Context ?? (IPlatformApplication.Current?.Services is { } s ? new MauiContext(s) : null)) is { } ctx)
-            Handler = new ElementHandler(ctx, this);
+            Handler = new ElementHandler(ctx);
         var window = CreateWindow(activationState);
         OpenWindow(window);
         return window;

@@ -6,7 +6,7 @@ using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui.Controls;
 
-[Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+[Flags] public enum FontAttributes { None = 0, Bold = 1 }
 
 static class P
 {
@@ -113,18 +113,11 @@ public class Button : View
 
     public sealed class ButtonContentLayout
     {
-        public enum ImagePosition { Left, Top, Right, Bottom }
+        public enum ImagePosition { Left }
         public ButtonContentLayout(ImagePosition position, double spacing) { Position = position; Spacing = spacing; }
         public ImagePosition Position { get; }
         public double Spacing { get; }
     }
-}
-
-public class TextChangedEventArgs : EventArgs
-{
-    public TextChangedEventArgs(string? oldTextValue, string? newTextValue) { OldTextValue = oldTextValue; NewTextValue = newTextValue; }
-    public string? OldTextValue { get; }
-    public string? NewTextValue { get; }
 }
 
 public class Keyboard
@@ -132,20 +125,13 @@ public class Keyboard
     readonly string _name;
     Keyboard(string name) => _name = name;
     public static Keyboard Default { get; } = new("Default");
-    public static Keyboard Text { get; } = new("Text");
     public static Keyboard Numeric { get; } = new("Numeric");
-    public static Keyboard Email { get; } = new("Email");
-    public static Keyboard Telephone { get; } = new("Telephone");
-    public static Keyboard Url { get; } = new("Url");
-    public static Keyboard Chat { get; } = new("Chat");
-    public static Keyboard Plain { get; } = new("Plain");
     public override string ToString() => _name;
 }
 
 public abstract class InputView : View
 {
-    public static readonly BindableProperty TextProperty = P.Of<InputView, string>(nameof(Text), null, BindingMode.TwoWay,
-        (b, o, n) => ((InputView)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string?)o, (string?)n)));
+    public static readonly BindableProperty TextProperty = P.Of<InputView, string>(nameof(Text), null, BindingMode.TwoWay);
     public static readonly BindableProperty PlaceholderProperty = P.Of<InputView, string>(nameof(Placeholder));
     public static readonly BindableProperty TextColorProperty = P.Of<InputView, Color>(nameof(TextColor));
     public static readonly BindableProperty KeyboardProperty = P.Of<InputView, Keyboard>(nameof(Keyboard), Keyboard.Default);
@@ -164,20 +150,16 @@ public abstract class InputView : View
     public string? FontFamily { get => (string?)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
     public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty)!; set => SetValue(FontAttributesProperty, value); }
     public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty)!; set => SetValue(HorizontalTextAlignmentProperty, value); }
-
-    public event EventHandler<TextChangedEventArgs>? TextChanged;
 }
 
 public class Entry : InputView
 {
     public static readonly BindableProperty IsPasswordProperty = P.Of<Entry, bool>(nameof(IsPassword));
     public static readonly BindableProperty ReturnCommandProperty = P.Of<Entry, ICommand>(nameof(ReturnCommand));
-    public static readonly BindableProperty ReturnCommandParameterProperty = P.Of<Entry, object>(nameof(ReturnCommandParameter));
     public static readonly BindableProperty ReturnTypeProperty = P.Of<Entry, ReturnType>(nameof(ReturnType));
 
     public bool IsPassword { get => (bool)GetValue(IsPasswordProperty)!; set => SetValue(IsPasswordProperty, value); }
     public ICommand? ReturnCommand { get => (ICommand?)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
-    public object? ReturnCommandParameter { get => GetValue(ReturnCommandParameterProperty); set => SetValue(ReturnCommandParameterProperty, value); }
     public ReturnType ReturnType { get => (ReturnType)GetValue(ReturnTypeProperty)!; set => SetValue(ReturnTypeProperty, value); }
 
     public event EventHandler? Completed;
@@ -187,7 +169,7 @@ public class Entry : InputView
     {
         if (!IsEnabled) return;
         Completed?.Invoke(this, EventArgs.Empty);
-        if (ReturnCommand?.CanExecute(ReturnCommandParameter) == true) ReturnCommand.Execute(ReturnCommandParameter);
+        if (ReturnCommand?.CanExecute(null) == true) ReturnCommand.Execute(null);
     }
 }
 
@@ -208,7 +190,6 @@ public class Picker : View
     public static readonly BindableProperty SelectedItemProperty = P.Of<Picker, object>(nameof(SelectedItem), null, BindingMode.TwoWay, (b, _, n) => ((Picker)b).ItemChanged(n));
     public static readonly BindableProperty TitleProperty = P.Of<Picker, string>(nameof(Title));
     public static readonly BindableProperty TextColorProperty = P.Of<Picker, Color>(nameof(TextColor));
-    public static readonly BindableProperty TitleColorProperty = P.Of<Picker, Color>(nameof(TitleColor));
     public static readonly BindableProperty FontSizeProperty = P.Of<Picker, double>(nameof(FontSize), 14d);
 
     public IList? ItemsSource { get => (IList?)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
@@ -216,14 +197,11 @@ public class Picker : View
     public object? SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
     public string? Title { get => (string?)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
     public Color? TextColor { get => (Color?)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-    public Color? TitleColor { get => (Color?)GetValue(TitleColorProperty); set => SetValue(TitleColorProperty, value); }
     public double FontSize { get => (double)GetValue(FontSizeProperty)!; set => SetValue(FontSizeProperty, value); }
     public BindingBase? ItemDisplayBinding { get; set; }
 
     /// <summary>The texts the picker lists (from ItemsSource through ItemDisplayBinding).</summary>
     public IList<string> Items { get; } = new List<string>();
-
-    public event EventHandler? SelectedIndexChanged;
 
     void ItemsChanged()
     {
@@ -244,7 +222,6 @@ public class Picker : View
     {
         var list = ItemsSource;
         if (list != null) SelectedItem = index >= 0 && index < list.Count ? list[index] : null;
-        SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
     }
 
     void ItemChanged(object? item)
@@ -257,16 +234,12 @@ public class Picker : View
 public class DatePicker : View
 {
     public static readonly BindableProperty DateProperty = P.Of<DatePicker, DateTime>(nameof(Date), DateTime.Today, BindingMode.TwoWay);
-    public static readonly BindableProperty MinimumDateProperty = P.Of<DatePicker, DateTime>(nameof(MinimumDate), new DateTime(1900, 1, 1));
-    public static readonly BindableProperty MaximumDateProperty = P.Of<DatePicker, DateTime>(nameof(MaximumDate), new DateTime(2100, 12, 31));
-    public static readonly BindableProperty FormatProperty = P.Of<DatePicker, string>(nameof(Format), "d");
+    public static readonly BindableProperty MinimumDateProperty = P.Of<DatePicker, DateTime>("MinimumDate", new DateTime(1900, 1, 1));
+    public static readonly BindableProperty MaximumDateProperty = P.Of<DatePicker, DateTime>("MaximumDate", new DateTime(2100, 12, 31));
     public static readonly BindableProperty TextColorProperty = P.Of<DatePicker, Color>(nameof(TextColor));
     public static readonly BindableProperty FontSizeProperty = P.Of<DatePicker, double>(nameof(FontSize), 14d);
 
     public DateTime Date { get => (DateTime)GetValue(DateProperty)!; set => SetValue(DateProperty, value); }
-    public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty)!; set => SetValue(MinimumDateProperty, value); }
-    public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty)!; set => SetValue(MaximumDateProperty, value); }
-    public string Format { get => (string)GetValue(FormatProperty)!; set => SetValue(FormatProperty, value); }
     public Color? TextColor { get => (Color?)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
     public double FontSize { get => (double)GetValue(FontSizeProperty)!; set => SetValue(FontSizeProperty, value); }
 }
@@ -355,35 +328,21 @@ public class ScrollView : ContentView
 {
     public static readonly BindableProperty OrientationProperty = P.Of<ScrollView, ScrollOrientation>(nameof(Orientation));
     public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = P.Of<ScrollView, ScrollBarVisibility>(nameof(HorizontalScrollBarVisibility));
-    public static readonly BindableProperty VerticalScrollBarVisibilityProperty = P.Of<ScrollView, ScrollBarVisibility>(nameof(VerticalScrollBarVisibility));
     public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty)!; set => SetValue(OrientationProperty, value); }
     public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty)!; set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
-    public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty)!; set => SetValue(VerticalScrollBarVisibilityProperty, value); }
 }
 
 public class RefreshView : ContentView
 {
     public static readonly BindableProperty IsRefreshingProperty = P.Of<RefreshView, bool>(nameof(IsRefreshing), false, BindingMode.TwoWay);
     public static readonly BindableProperty CommandProperty = P.Of<RefreshView, ICommand>(nameof(Command));
-    public static readonly BindableProperty CommandParameterProperty = P.Of<RefreshView, object>(nameof(CommandParameter));
     public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty)!; set => SetValue(IsRefreshingProperty, value); }
     public ICommand? Command { get => (ICommand?)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-    public object? CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-    public event EventHandler? Refreshing;
-
-    /// <summary>The user pulled to refresh.</summary>
-    public void SendRefreshing()
-    {
-        IsRefreshing = true;
-        Refreshing?.Invoke(this, EventArgs.Empty);
-        if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
-    }
 }
 
 public static class ToolTipProperties
 {
     public static readonly BindableProperty TextProperty = BindableProperty.CreateAttached("Text", typeof(string), typeof(ToolTipProperties), null);
-    public static string? GetText(BindableObject b) => (string?)b.GetValue(TextProperty);
     public static void SetText(BindableObject b, string? value) => b.SetValue(TextProperty, value);
 }
 
@@ -391,5 +350,4 @@ public static class SemanticProperties
 {
     public static readonly BindableProperty DescriptionProperty = BindableProperty.CreateAttached("Description", typeof(string), typeof(SemanticProperties), null);
     public static string? GetDescription(BindableObject b) => (string?)b.GetValue(DescriptionProperty);
-    public static void SetDescription(BindableObject b, string? value) => b.SetValue(DescriptionProperty, value);
 }

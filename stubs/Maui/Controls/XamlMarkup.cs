@@ -1,7 +1,7 @@
 // Part of the .NET MAUI stand-in: the XAML markup-extension types the app code calls directly (XamlCompilation, AppThemeBindingExtension, XamlServiceProvider).
 namespace Microsoft.Maui.Controls.Xaml
 {
-    [Flags] public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+    [Flags] public enum XamlCompilationOptions { Compile = 2 }
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly | AttributeTargets.Module)]
     public sealed class XamlCompilationAttribute : Attribute { public XamlCompilationAttribute(XamlCompilationOptions o) => XamlCompilationOptions = o; public XamlCompilationOptions XamlCompilationOptions { get; set; } }
     public interface IMarkupExtension { object ProvideValue(IServiceProvider serviceProvider); }

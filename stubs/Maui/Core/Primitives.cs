@@ -16,8 +16,6 @@ public interface IMauiContext { IServiceProvider Services { get; } }
 public interface IElementHandler
 {
     IMauiContext? MauiContext { get; }
-    IElement? VirtualView { get; }
-    object? PlatformView { get; }
 }
 
 public interface IPlatformApplication
@@ -25,12 +23,6 @@ public interface IPlatformApplication
     static IPlatformApplication? Current { get; set; }
     IServiceProvider Services { get; }
     IApplication Application { get; }
-}
-
-public interface IVisualTreeElement
-{
-    IReadOnlyList<IVisualTreeElement> GetVisualChildren();
-    IVisualTreeElement? GetVisualParent();
 }
 
 public sealed class MauiContext : IMauiContext
@@ -41,10 +33,8 @@ public sealed class MauiContext : IMauiContext
 
 public sealed class ElementHandler : IElementHandler
 {
-    public ElementHandler(IMauiContext context, IElement view) { MauiContext = context; VirtualView = view; }
+    public ElementHandler(IMauiContext context) => MauiContext = context;
     public IMauiContext? MauiContext { get; }
-    public IElement? VirtualView { get; }
-    public object? PlatformView => null;
 }
 
 public readonly struct Thickness : IEquatable<Thickness>
@@ -91,11 +81,11 @@ public readonly struct CornerRadius : IEquatable<CornerRadius>
     }
 }
 
-public enum TextAlignment { Start, Center, End, Justify }
-public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
-public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-public enum ScrollBarVisibility { Default, Always, Never }
-public enum ReturnType { Default, Done, Go, Next, Search, Send }
-public enum Aspect { AspectFit, AspectFill, Fill, Center }
+public enum TextAlignment { Start, Center, End }
+public enum LineBreakMode { NoWrap, WordWrap, TailTruncation }
+public enum ScrollOrientation { Vertical, Horizontal }
+public enum ScrollBarVisibility { Default, Never }
+public enum ReturnType { Default, Go }
+public enum Aspect { AspectFit }
 public enum GridUnitType { Absolute, Star, Auto }
 

@@ -315,17 +315,12 @@ public sealed class TextScreen
                     Walk(row, depth + 1, s);
                     for (int i = from + 1; i < s.Nodes.Count; i++) s.Nodes[i] = s.Nodes[i] with { Join = true };
                     if (s.Nodes.Count > from)
-                    {
                         s.Nodes[from] = s.Nodes[from] with { Text = "• " + s.Nodes[from].Text };
-                        var r = row;
-                        if (!Tappable(row) && cv is SelectableItemsView sel && sel.SelectionMode != SelectionMode.None)
-                            s.Taps.Add((AllText(s, from), row, () => { sel.SelectedItem = r.BindingContext; return Task.CompletedTask; }));
-                    }
                 }
                 break;
             default:
                 var kids = e.LogicalChildren;
-                var horizontal = e is HorizontalStackLayout || e is StackLayout { Orientation: StackOrientation.Horizontal };
+                var horizontal = e is HorizontalStackLayout;
                 int lastRow = -1;
                 foreach (var c in kids)
                 {
