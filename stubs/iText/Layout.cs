@@ -134,9 +134,9 @@ namespace iText.Layout.Renderer
 
 namespace iText.Layout.Properties
 {
-    public enum TextAlignment { LEFT, CENTER, RIGHT, JUSTIFIED }
-    public enum HorizontalAlignment { LEFT, CENTER, RIGHT }
-    public enum AreaBreakType { NEXT_AREA, NEXT_PAGE, LAST_PAGE }
+    public enum TextAlignment { LEFT, CENTER, RIGHT }
+    public enum HorizontalAlignment { LEFT, CENTER }
+    public enum AreaBreakType { NEXT_PAGE }
 
     public class UnitValue
     {
@@ -302,7 +302,7 @@ namespace iText.Layout.Element
             double w = width ?? (height.HasValue ? nw * height.Value / nh : nw);
             double h = height ?? nh * w / nw;
             var (x, y, aw) = r.Take((float)h);
-            x += hAlign switch { HorizontalAlignment.CENTER => (aw - w) / 2, HorizontalAlignment.RIGHT => aw - w, _ => 0 };
+            x += hAlign switch { HorizontalAlignment.CENTER => (aw - w) / 2, _ => 0 };
             if (data != null) { r.G.DrawImage(data.X, x, y, w, h); return; }
             var m = form!.Modules;
             double mw = w / m.Length, mh = h / m.Length;

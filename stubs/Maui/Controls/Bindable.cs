@@ -102,7 +102,6 @@ public abstract class BindableObject : INotifyPropertyChanged
         return s;
     }
 
-    public bool IsSet(BindableProperty property) => _slots.TryGetValue(property, out var s) && s.Entries.Any(e => e.HasValue);
 
     public void SetValue(BindableProperty property, object? value)
     {

@@ -52,16 +52,13 @@ public sealed class AppThemeBinding : BindingBase
     internal object? Current => Application.Current?.RequestedTheme == AppTheme.Dark ? Dark ?? Default ?? Light : Light ?? Default;
 }
 
-public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestor, FindAncestorBindingContext }
+public enum RelativeBindingSourceMode { FindAncestorBindingContext }
 
+/// <summary>Only FindAncestorBindingContext: the nearest ancestor whose BindingContext is of AncestorType.</summary>
 public sealed class RelativeBindingSource
 {
-    public RelativeBindingSource(RelativeBindingSourceMode mode, Type? ancestorType = null, int ancestorLevel = 1)
-    { Mode = mode; AncestorType = ancestorType; AncestorLevel = ancestorLevel; }
-    public RelativeBindingSourceMode Mode { get; }
-    public Type? AncestorType { get; }
-    public int AncestorLevel { get; }
-    public static RelativeBindingSource Self { get; } = new(RelativeBindingSourceMode.Self);
+    public RelativeBindingSource(RelativeBindingSourceMode mode, Type ancestorType) => AncestorType = ancestorType;
+    public Type AncestorType { get; }
 }
 
 /// <summary>One live binding: reads the source path, follows INotifyPropertyChanged, writes back when two-way.</summary>
@@ -130,12 +127,8 @@ internal sealed class BindingExpression
         var explicitSource = Binding switch { Binding b => b.Source, _ => Binding.GetType().GetProperty("Source")?.GetValue(Binding) };
         if (explicitSource is RelativeBindingSource rel)
         {
-            if (rel.Mode == RelativeBindingSourceMode.Self) return _target;
             for (var e = (_target as Element)?.Parent; e != null; e = e.Parent)
-            {
-                if (rel.Mode == RelativeBindingSourceMode.FindAncestorBindingContext && rel.AncestorType!.IsInstanceOfType(e.BindingContext)) return e.BindingContext;
-                if (rel.Mode == RelativeBindingSourceMode.FindAncestor && rel.AncestorType!.IsInstanceOfType(e)) return e;
-            }
+                if (rel.AncestorType.IsInstanceOfType(e.BindingContext)) return e.BindingContext;
             ok = false;
             return null;
         }

@@ -29,12 +29,9 @@ public abstract class Element : BindableObject, IElement
             SetInheritedBindingContext(value?.BindingContext);
             if (value?.Handler?.MauiContext is { } ctx) SetHandlerTree(ctx);
             else if (value == null && hadHandler) SetHandlerTree(null);
-            OnParentSet();
             foreach (var e in Descendants(this)) e.ApplyRelativeBindings();
         }
     }
-
-    protected virtual void OnParentSet() { }
 
     public IElementHandler? Handler
     {
@@ -98,20 +95,6 @@ public abstract class Element : BindableObject, IElement
             if (NameScope.GetNameScope(e) is { } scope) return scope.FindByName(name);
         return null;
     }
-
-    internal object? FindResource(string key)
-    {
-        for (Element? e = this; e != null; e = e.Parent)
-            if (e is IResourcesProvider { IsResourcesCreated: true } r && r.Resources.TryGetValue(key, out var v)) return v;
-        if (Application.Current?.Resources.TryGetValue(key, out var app) == true) return app;
-        return null;
-    }
-}
-
-public interface IResourcesProvider
-{
-    bool IsResourcesCreated { get; }
-    ResourceDictionary Resources { get; set; }
 }
 
 public static class NameScopeExtensions
@@ -125,7 +108,7 @@ public abstract class NavigableElement : Element
     public INavigation Navigation => _navigation ??= new NavigationProxy(this);
 }
 
-public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnimatable
+public class VisualElement : NavigableElement, IView, IAnimatable
 {
     ResourceDictionary? _resources;
     ObservableCollection<TriggerBase>? _triggers;
@@ -145,8 +128,6 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
     public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
     public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
 
-    public VisualElement() => ApplyImplicitStyle();
-
     public bool IsVisible { get => (bool)GetValue(IsVisibleProperty)!; set => SetValue(IsVisibleProperty, value); }
     public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty)! && IsEnabledCore; set => SetValue(IsEnabledProperty, value); }
     protected virtual bool IsEnabledCore => true;
@@ -165,7 +146,6 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
     /// <summary>The laid-out width: the requested one (-1 when none), as there is no layout pass here.</summary>
     public double Width => WidthRequest;
 
-    public bool IsResourcesCreated => _resources != null;
     public ResourceDictionary Resources
     {
         get => _resources ??= new ResourceDictionary();
@@ -189,37 +169,10 @@ public class VisualElement : NavigableElement, IView, IResourcesProvider, IAnima
         }
     }
 
-    protected override void OnParentSet()
-    {
-        base.OnParentSet();
-        ApplyImplicitStyle();
-    }
-
-    Style? _implicitStyle;
-
-    void ApplyImplicitStyle()
-    {
-        if (IsSet(StyleProperty) || Application.Current == null) return;
-        var style = FindImplicitStyle();
-        if (style == _implicitStyle) return;
-        _implicitStyle?.UnapplyFrom(this);
-        _implicitStyle = style;
-        style?.ApplyTo(this);
-    }
-
-    Style? FindImplicitStyle()
-    {
-        for (var t = GetType(); t != null && t != typeof(BindableObject); t = t.BaseType)
-            if (FindResource(t.FullName!) is Style s && (t == GetType() || s.ApplyToDerivedTypes)) return s;
-        return null;
-    }
-
     void StyleChanged(Style? oldStyle, Style? newStyle)
     {
-        (oldStyle ?? _implicitStyle)?.UnapplyFrom(this);
-        _implicitStyle = null;
-        if (newStyle != null) newStyle.ApplyTo(this);
-        else ApplyImplicitStyle();
+        oldStyle?.UnapplyFrom(this);
+        newStyle?.ApplyTo(this);
     }
 
     internal virtual IEnumerable<BindableObject> Extras => Array.Empty<BindableObject>();

@@ -89,11 +89,7 @@ namespace Microsoft.Maui.Controls
 
     public class GestureRecognizer : Element, IGestureRecognizer { }
 
-    public class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object? parameter) => Parameter = parameter;
-        public object? Parameter { get; }
-    }
+    public class TappedEventArgs : EventArgs { }
 
     public sealed class TapGestureRecognizer : GestureRecognizer
     {
@@ -106,7 +102,7 @@ namespace Microsoft.Maui.Controls
         /// <summary>The user tapped the view this recognizer is on.</summary>
         public void SendTapped(View sender)
         {
-            Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+            Tapped?.Invoke(sender, new TappedEventArgs());
             if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
         }
     }
@@ -192,12 +188,7 @@ namespace Microsoft.Maui.Controls
 
 namespace Microsoft.Maui.Controls.Shapes
 {
-    public abstract class Shape : View
-    {
-        public Brush? Fill { get; set; }
-        public Brush? Stroke { get; set; }
-        public double StrokeThickness { get; set; } = 1;
-    }
+    public abstract class Shape : View { }
 
     public sealed class RoundRectangle : Shape
     {

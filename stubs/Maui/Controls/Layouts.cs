@@ -88,32 +88,18 @@ namespace Microsoft.Maui.Controls
     }
 
     [ContentProperty(nameof(Children))]
-    public abstract class Layout : View, IList<IView>
+    public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
 
         protected Layout() => Children = new LayoutChildren(this);
 
         public IList<IView> Children { get; }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty)!; set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty)!; set => SetValue(IsClippedToBoundsProperty, value); }
 
         internal override IEnumerable<Element> LogicalChildrenCore => Children.OfType<Element>();
 
-        public IView this[int index] { get => Children[index]; set => Children[index] = value; }
-        public int Count => Children.Count;
-        public bool IsReadOnly => false;
         public void Add(IView child) => Children.Add(child);
-        public void Clear() => Children.Clear();
-        public bool Contains(IView item) => Children.Contains(item);
-        public void CopyTo(IView[] array, int arrayIndex) => Children.CopyTo(array, arrayIndex);
-        public int IndexOf(IView item) => Children.IndexOf(item);
-        public void Insert(int index, IView item) => Children.Insert(index, item);
-        public bool Remove(IView item) => Children.Remove(item);
-        public void RemoveAt(int index) => Children.RemoveAt(index);
-        public IEnumerator<IView> GetEnumerator() => Children.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public abstract class StackBase : Layout

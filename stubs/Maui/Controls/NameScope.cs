@@ -5,7 +5,6 @@ public interface INameScope
 {
     object? FindByName(string name);
     void RegisterName(string name, object scopedElement);
-    void UnregisterName(string name);
 }
 
 public class NameScope : INameScope
@@ -21,5 +20,4 @@ public class NameScope : INameScope
     {
         if (!_names.TryAdd(name, scopedElement)) throw new ArgumentException($"An element with the name \"{name}\" already exists in this NameScope");
     }
-    public void UnregisterName(string name) => _names.Remove(name);
 }

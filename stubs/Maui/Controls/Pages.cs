@@ -11,7 +11,7 @@ public class AppThemeChangedEventArgs : EventArgs
     public AppTheme RequestedTheme { get; }
 }
 
-public class Application : Element, IApplication, IResourcesProvider
+public class Application : Element, IApplication
 {
     static Application? _current;
     readonly List<Window> _windows = new();
@@ -26,7 +26,6 @@ public class Application : Element, IApplication, IResourcesProvider
     internal static event Action? ThemeChanged;
 
     public IReadOnlyList<Window> Windows => _windows;
-    public bool IsResourcesCreated => _resources != null;
     public ResourceDictionary Resources { get => _resources ??= new ResourceDictionary(); set => _resources = value; }
 
     public AppTheme UserAppTheme

@@ -9,7 +9,6 @@ public sealed class Setter
 {
     public BindableProperty Property { get; set; } = null!;
     public object? Value { get; set; }
-    public string? TargetName { get; set; }
 
     internal void Apply(BindableObject target, int layer, object owner)
     {
@@ -34,31 +33,15 @@ public sealed class Style
     public Style(Type targetType) => TargetType = targetType;
     public Type TargetType { get; }
     public IList<Setter> Setters { get; } = new List<Setter>();
-    public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
-    public Style? BasedOn { get; set; }
-    public string? BaseResourceKey { get; set; }
-    public bool ApplyToDerivedTypes { get; set; }
-    public bool CanCascade { get; set; }
-    public IList<string> Class { get; set; } = new List<string>();
-
-    IEnumerable<Style> Chain() => BasedOn == null ? new[] { this } : BasedOn.Chain().Append(this);
 
     internal void ApplyTo(VisualElement target)
     {
-        foreach (var style in Chain())
-        {
-            foreach (var s in style.Setters) s.Apply(target, BindableObject.StyleLayer, StyleOwner);
-            foreach (var t in style.Triggers) t.AttachTo(target);
-        }
+        foreach (var s in Setters) s.Apply(target, BindableObject.StyleLayer, StyleOwner);
     }
 
     internal void UnapplyFrom(VisualElement target)
     {
-        foreach (var style in Chain())
-        {
-            foreach (var s in style.Setters) s.Unapply(target, BindableObject.StyleLayer, StyleOwner);
-            foreach (var t in style.Triggers) t.DetachFrom(target);
-        }
+        foreach (var s in Setters) s.Unapply(target, BindableObject.StyleLayer, StyleOwner);
     }
 }
 
@@ -67,7 +50,6 @@ public abstract class TriggerBase : BindableObject
     protected TriggerBase(Type targetType) => TargetType = targetType;
     public Type TargetType { get; }
     public IList<Setter> Setters { get; } = new List<Setter>();
-    public bool IsSealed { get; set; }
     internal abstract void AttachTo(VisualElement element);
     internal abstract void DetachFrom(VisualElement element);
 }
@@ -132,7 +114,6 @@ public class ResourceDictionary : IDictionary<string, object>
     }
 
     public void Add(string key, object value) => _own[key] = value;
-    public void Add(Style implicitStyle) => _own[implicitStyle.TargetType.FullName!] = implicitStyle;
     public void Add(ResourceDictionary mergedResourceDictionary) => MergedDictionaries.Add(mergedResourceDictionary);
 
     public bool TryGetValue(string key, [MaybeNullWhen(false)] out object value)

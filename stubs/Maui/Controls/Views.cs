@@ -24,7 +24,6 @@ public class Label : View
     public static readonly BindableProperty FontAttributesProperty = P.Of<Label, FontAttributes>(nameof(FontAttributes));
     public static readonly BindableProperty FontFamilyProperty = P.Of<Label, string>(nameof(FontFamily));
     public static readonly BindableProperty HorizontalTextAlignmentProperty = P.Of<Label, TextAlignment>(nameof(HorizontalTextAlignment));
-    public static readonly BindableProperty VerticalTextAlignmentProperty = P.Of<Label, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
     public static readonly BindableProperty LineBreakModeProperty = P.Of<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
     public static readonly BindableProperty PaddingProperty = P.Of<Label, Thickness>(nameof(Padding));
 
@@ -35,7 +34,7 @@ public class Label : View
     public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty)!; set => SetValue(FontAttributesProperty, value); }
     public string? FontFamily { get => (string?)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
     public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty)!; set => SetValue(HorizontalTextAlignmentProperty, value); }
-    public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty)!; set => SetValue(VerticalTextAlignmentProperty, value); }
+    public TextAlignment VerticalTextAlignment { get; set; } = TextAlignment.Center;
     public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty)!; set => SetValue(LineBreakModeProperty, value); }
     public Thickness Padding { get => (Thickness)GetValue(PaddingProperty)!; set => SetValue(PaddingProperty, value); }
 
@@ -198,24 +197,15 @@ public class Picker : View
     public string? Title { get => (string?)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
     public Color? TextColor { get => (Color?)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
     public double FontSize { get => (double)GetValue(FontSizeProperty)!; set => SetValue(FontSizeProperty, value); }
-    public BindingBase? ItemDisplayBinding { get; set; }
 
-    /// <summary>The texts the picker lists (from ItemsSource through ItemDisplayBinding).</summary>
+    /// <summary>The texts the picker lists (from ItemsSource).</summary>
     public IList<string> Items { get; } = new List<string>();
 
     void ItemsChanged()
     {
         Items.Clear();
-        foreach (var item in ItemsSource ?? Array.Empty<object>()) Items.Add(DisplayOf(item));
+        foreach (var item in ItemsSource ?? Array.Empty<object>()) Items.Add(item?.ToString() ?? "");
         ItemChanged(SelectedItem);
-    }
-
-    string DisplayOf(object? item)
-    {
-        if (item != null && ItemDisplayBinding is Binding b && !string.IsNullOrEmpty(b.Path) && b.Path != ".")
-            foreach (var part in b.Path.Split('.'))
-                item = item?.GetType().GetProperty(part)?.GetValue(item);
-        return item?.ToString() ?? "";
     }
 
     void IndexChanged(int index)

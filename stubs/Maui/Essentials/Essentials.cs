@@ -9,7 +9,6 @@ namespace Microsoft.Maui.ApplicationModel
     /// <summary>There is one logical UI thread here: the caller's. Work runs inline.</summary>
     public static class MainThread
     {
-        public static bool IsMainThread => true;
         public static void BeginInvokeOnMainThread(Action action) => action();
         public static Task InvokeOnMainThreadAsync(Action action) { action(); return Task.CompletedTask; }
         public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => funcTask();
@@ -17,11 +16,7 @@ namespace Microsoft.Maui.ApplicationModel
 
     public interface IAppInfo
     {
-        string Name { get; }
         string VersionString { get; }
-        Version Version { get; }
-        string BuildString { get; }
-        string PackageName { get; }
     }
 
     public static class AppInfo
@@ -31,11 +26,8 @@ namespace Microsoft.Maui.ApplicationModel
         sealed class AppInfoImpl : IAppInfo
         {
             static Assembly App => Microsoft.Maui.Controls.Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly()!;
-            public string Name => App.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? App.GetName().Name!;
             public Version Version => App.GetName().Version ?? new Version(1, 0);
             public string VersionString => App.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion.Split('+')[0] ?? Version.ToString(3);
-            public string BuildString => Version.Build.ToString(CultureInfo.InvariantCulture);
-            public string PackageName => App.GetName().Name!;
         }
     }
 
@@ -74,7 +66,6 @@ namespace Microsoft.Maui.ApplicationModel.DataTransfer
     {
         public ShareFile(string fullPath) => FullPath = fullPath;
         public string FullPath { get; }
-        public string FileName => Path.GetFileName(FullPath);
     }
 
     public class ShareFileRequest
@@ -140,14 +131,11 @@ namespace Microsoft.Maui.Storage
         public void Set(string key, string value) { lock (_lock) { var d = Load(); d[key] = value; Save(d); } }
         public bool Remove(string key) { lock (_lock) { var d = Load(); var r = d.Remove(key); Save(d); return r; } }
         public void Clear() { lock (_lock) Save(new()); }
-        public bool Contains(string key) { lock (_lock) return Load().ContainsKey(key); }
         void Save(Dictionary<string, string> d) => File.WriteAllText(Path, JsonSerializer.Serialize(d));
     }
 
     public interface IPreferences
     {
-        bool ContainsKey(string key, string? sharedName = null);
-        void Remove(string key, string? sharedName = null);
         void Clear(string? sharedName = null);
         void Set<T>(string key, T value, string? sharedName = null);
         T Get<T>(string key, T defaultValue, string? sharedName = null);
@@ -159,19 +147,14 @@ namespace Microsoft.Maui.Storage
 
         public static void Clear() => Default.Clear();
         public static string? Get(string key, string? defaultValue) => Default.Get(key, defaultValue);
-        public static bool Get(string key, bool defaultValue) => Default.Get(key, defaultValue);
         public static int Get(string key, int defaultValue) => Default.Get(key, defaultValue);
-        public static double Get(string key, double defaultValue) => Default.Get(key, defaultValue);
         public static void Set(string key, string? value) => Default.Set(key, value);
         public static void Set(string key, bool value) => Default.Set(key, value);
         public static void Set(string key, int value) => Default.Set(key, value);
-        public static void Set(string key, double value) => Default.Set(key, value);
 
         sealed class PreferencesImpl : IPreferences
         {
             readonly JsonStore _store = new("preferences.json");
-            public bool ContainsKey(string key, string? sharedName = null) => _store.Contains(key);
-            public void Remove(string key, string? sharedName = null) => _store.Remove(key);
             public void Clear(string? sharedName = null) => _store.Clear();
 
             public void Set<T>(string key, T value, string? sharedName = null)
@@ -219,13 +202,8 @@ namespace Microsoft.Maui.Storage
 
     public class FilePickerFileType
     {
-        public FilePickerFileType(IDictionary<DevicePlatformName, IEnumerable<string>> fileTypes) => Value = fileTypes.Values.SelectMany(v => v).ToList();
-        FilePickerFileType(params string[] types) => Value = types;
-        public IEnumerable<string> Value { get; }
-        public static FilePickerFileType Images { get; } = new("image/png", "image/jpeg");
+        public static FilePickerFileType Images { get; } = new();
     }
-
-    public enum DevicePlatformName { Android }
 
     public class PickOptions
     {
@@ -237,7 +215,6 @@ namespace Microsoft.Maui.Storage
     {
         public FileResult(string fullPath) => FullPath = fullPath;
         public string FullPath { get; }
-        public string FileName => Path.GetFileName(FullPath);
     }
 
     public interface IFilePicker
@@ -271,11 +248,7 @@ namespace Microsoft.Maui.Devices
         public double Density { get; }
     }
 
-    public class DisplayInfoChangedEventArgs : EventArgs
-    {
-        public DisplayInfoChangedEventArgs(DisplayInfo displayInfo) => DisplayInfo = displayInfo;
-        public DisplayInfo DisplayInfo { get; }
-    }
+    public class DisplayInfoChangedEventArgs : EventArgs { }
 
     public interface IDeviceDisplay
     {

@@ -158,7 +158,6 @@ sealed class XamlBuilder(object root, Assembly asm, string path, INameScope scop
         {
             var key = (string?)itemEl.Attribute(XamlLoader.X + "Key");
             if (key != null) rd.Add(key, item!);
-            else if (item is Style st) rd.Add(st);
             else if (item is ResourceDictionary m) rd.MergedDictionaries.Add(m);
             else throw new XamlParseException($"<{itemEl.Name.LocalName}> in a ResourceDictionary needs x:Key");
             return;
