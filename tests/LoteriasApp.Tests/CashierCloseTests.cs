@@ -4,7 +4,7 @@ namespace LoteriasApp.Tests;
 public class CashierCloseTests(AppFixture app)
 {
     [Fact]
-    public async Task Consulta_un_rango_con_ventas_y_lo_imprime()
+    public async Task A_range_with_sales_shows_its_totals_and_is_printed()
     {
         await app.LoginAsync();
         var impreso = await Preparar.ImpresoraAsync(app);

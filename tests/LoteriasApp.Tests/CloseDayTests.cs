@@ -4,7 +4,7 @@ namespace LoteriasApp.Tests;
 public class CloseDayTests(AppFixture app)
 {
     [Fact]
-    public async Task Abre_en_el_periodo_abierto_y_consulta_otro_rango()
+    public async Task Opens_on_the_open_period_and_consults_another_range()
     {
         await app.LoginAsync();
         // el ultimo cuadre fue hace tres dias: el periodo abierto va de anteayer a hoy

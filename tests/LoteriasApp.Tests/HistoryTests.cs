@@ -29,7 +29,7 @@ static class Preparar
 public class HistoryTests(AppFixture app)
 {
     [Fact]
-    public async Task Lista_los_de_hoy_busca_por_codigo_y_reimprime()
+    public async Task Lists_todays_tickets_finds_one_by_code_and_reprints_it()
     {
         await app.LoginAsync();
         var codigo = await SaleTests.SellAsync(app, 7, "31", 15);
@@ -50,7 +50,7 @@ public class HistoryTests(AppFixture app)
     }
 
     [Fact]
-    public async Task Anulados_no_suman_y_un_codigo_que_no_existe_se_avisa()
+    public async Task Cancelled_tickets_do_not_add_up_and_an_unknown_code_is_reported()
     {
         await app.LoginAsync();
         await app.Do("menu Historial de Tickets");

@@ -10,7 +10,7 @@ namespace LoteriasApp.Tests;
 public class LoteriasTests(AppFixture app)
 {
     [Fact]
-    public async Task SellerSeesLotteriesFiltersThemAndSeesResultsByDay()
+    public async Task The_seller_sees_the_lotteries_filters_them_and_sees_a_days_results()
     {
         await app.LoginAsync();
         var screen = await app.Do("menu Loterias y Resultados");
@@ -36,7 +36,7 @@ public class LoteriasTests(AppFixture app)
     static LotteryListDto L(int id, string name, string close) => new() { Id = id, Name = name, CloseHourOfDay = close };
 
     [Fact]
-    public async Task ClosedGamesFollowDominicanCloseHourAndPendingDrawsComeUpNext()
+    public async Task Closed_games_follow_the_Dominican_close_hour_and_pending_draws_come_next()
     {
         var vm = Vm(m => m switch
         {
@@ -66,7 +66,7 @@ public class LoteriasTests(AppFixture app)
     }
 
     [Fact]
-    public async Task ServerRefusalShowsItsMessage()
+    public async Task A_server_refusal_shows_its_message()
     {
         var vm = Vm(m => m switch
         {

@@ -4,7 +4,7 @@ namespace LoteriasApp.Tests;
 public class MisNumerosTests(AppFixture app)
 {
     [Fact]
-    public async Task Muestra_vendidos_restringidos_y_retiros_y_se_refresca()
+    public async Task Shows_numbers_sold_restricted_and_cash_movements_and_refreshes()
     {
         await app.LoginAsync();
         await SaleTests.SellAsync(app, 7, "07", 10);

@@ -15,7 +15,7 @@ public class SettingsTests(AppFixture app)
     static Task<Settings> Fila() => DatabaseService.GetConnection().Table<Settings>().FirstAsync();
 
     [Fact]
-    public async Task SellerSetsCompanyTextsThemeAndLogoKeepsThemAndPreviewShowsThem()
+    public async Task The_seller_sets_company_data_texts_theme_and_logo_keeps_them_and_the_preview_shows_them()
     {
         await app.LoginAsync();
         await app.Do("menu Configuracion");
@@ -53,7 +53,7 @@ public class SettingsTests(AppFixture app)
     }
 
     [Fact]
-    public async Task SellerFindsPairsTestsAndSelectsPrinter()
+    public async Task The_seller_finds_pairs_tests_and_selects_a_printer()
     {
         var carpeta = Path.Combine(app.DataDir, "printers");
         Directory.CreateDirectory(carpeta);
