@@ -35,7 +35,11 @@ public class HistoryTests(AppFixture app)
         var codigo = await SaleTests.SellAsync(app, 7, "31", 15);
         var impreso = await Preparar.ImpresoraAsync(app);
 
-        var pantalla = await app.Do("menu Historial de Tickets");
+        await app.Do("menu Historial de Tickets");
+        await app.Do("type Buscar por codigo = ");
+        await app.Do($"date DESDE = {Preparar.Dia(0)}");
+        await app.Do($"date HASTA = {Preparar.Dia(0)}");
+        var pantalla = await app.Do("tap icono");
         Assert.Contains(codigo, pantalla);
         Assert.Contains("ACTIVO", pantalla);
 
