@@ -1,4 +1,4 @@
-// Part of the .NET MAUI stand-in: Style, Setter, DataTrigger and ResourceDictionary (merged, implicit styles).
+// Part of the .NET MAUI stand-in: Style, Setter, DataTrigger and ResourceDictionary (merged).
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 
