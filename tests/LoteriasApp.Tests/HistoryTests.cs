@@ -28,6 +28,16 @@ static class Preparar
 [Collection("app")]
 public class HistoryTests(AppFixture app)
 {
+    // los tickets de un dia (el filtro y las fechas se ponen: la pagina guarda lo que dejo otra prueba)
+    async Task<string> DiaAsync(int dias)
+    {
+        await app.Do("menu Historial de Tickets");
+        await app.Do("type Buscar por codigo = ");
+        await app.Do($"date DESDE = {Preparar.Dia(dias)}");
+        await app.Do($"date HASTA = {Preparar.Dia(dias)}");
+        return await app.Do("tap icono");
+    }
+
     [Fact]
     public async Task Lists_todays_tickets_finds_one_by_code_and_reprints_it()
     {
@@ -35,11 +45,7 @@ public class HistoryTests(AppFixture app)
         var codigo = await SaleTests.SellAsync(app, 7, "31", 15);
         var impreso = await Preparar.ImpresoraAsync(app);
 
-        await app.Do("menu Historial de Tickets");
-        await app.Do("type Buscar por codigo = ");
-        await app.Do($"date DESDE = {Preparar.Dia(0)}");
-        await app.Do($"date HASTA = {Preparar.Dia(0)}");
-        var pantalla = await app.Do("tap icono");
+        var pantalla = await DiaAsync(0);
         Assert.Contains(codigo, pantalla);
         Assert.Contains("ACTIVO", pantalla);
 
@@ -57,11 +63,7 @@ public class HistoryTests(AppFixture app)
     public async Task Cancelled_tickets_do_not_add_up_and_an_unknown_code_is_reported()
     {
         await app.LoginAsync();
-        await app.Do("menu Historial de Tickets");
-        await app.Do("type Buscar por codigo = ");
-        await app.Do($"date DESDE = {Preparar.Dia(-1)}");
-        await app.Do($"date HASTA = {Preparar.Dia(-1)}");
-        var pantalla = await app.Do("tap icono");
+        var pantalla = await DiaAsync(-1);
         // ayer: 1000001 (60), 1000002 (100) y 1000003 anulado (20)
         Assert.Contains("ANULADO", pantalla);
         Assert.Contains("3 tickets · Vendido RD$160.00", pantalla);
