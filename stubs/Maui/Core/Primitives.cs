@@ -37,7 +37,7 @@ public sealed class ElementHandler : IElementHandler
     public IMauiContext? MauiContext { get; }
 }
 
-public readonly struct Thickness : IEquatable<Thickness>
+public readonly struct Thickness
 {
     public double Left { get; }
     public double Top { get; }
@@ -47,11 +47,6 @@ public readonly struct Thickness : IEquatable<Thickness>
     public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
     public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
     public static implicit operator Thickness(double uniformSize) => new(uniformSize);
-    public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
-    public override bool Equals(object? obj) => obj is Thickness t && Equals(t);
-    public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-    public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
-    public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
     public override string ToString() => FormattableString.Invariant($"{Left},{Top},{Right},{Bottom}");
 
     public static Thickness Parse(string text)
@@ -61,7 +56,7 @@ public readonly struct Thickness : IEquatable<Thickness>
     }
 }
 
-public readonly struct CornerRadius : IEquatable<CornerRadius>
+public readonly struct CornerRadius
 {
     public double TopLeft { get; }
     public double TopRight { get; }
@@ -71,9 +66,6 @@ public readonly struct CornerRadius : IEquatable<CornerRadius>
     public CornerRadius(double topLeft, double topRight, double bottomLeft, double bottomRight)
     { TopLeft = topLeft; TopRight = topRight; BottomLeft = bottomLeft; BottomRight = bottomRight; }
     public static implicit operator CornerRadius(double uniformRadius) => new(uniformRadius);
-    public bool Equals(CornerRadius o) => TopLeft == o.TopLeft && TopRight == o.TopRight && BottomLeft == o.BottomLeft && BottomRight == o.BottomRight;
-    public override bool Equals(object? obj) => obj is CornerRadius c && Equals(c);
-    public override int GetHashCode() => HashCode.Combine(TopLeft, TopRight, BottomLeft, BottomRight);
     public static CornerRadius Parse(string text)
     {
         var p = text.Split(',').Select(s => double.Parse(s.Trim(), CultureInfo.InvariantCulture)).ToArray();
