@@ -26,8 +26,7 @@ public class MisNumerosTests(AppFixture app)
 
         await SaleTests.SellAsync(app, 7, "58", 5);
         await app.Do("tap Vendidos");
-        await app.Do("menu Inicio");
-        pantalla = await app.Do("menu Mis Numeros");
+        pantalla = await app.Do("pull");
         Assert.Contains("58 Quiniela", pantalla);
     }
 }

@@ -324,7 +324,9 @@ public class ScrollView : ContentView
 
 public class RefreshView : ContentView
 {
-    public static readonly BindableProperty IsRefreshingProperty = P.Of<RefreshView, bool>(nameof(IsRefreshing), false, BindingMode.TwoWay);
+    // turning true (the user's pull, or the bound value) runs the Command
+    public static readonly BindableProperty IsRefreshingProperty = P.Of<RefreshView, bool>(nameof(IsRefreshing), false, BindingMode.TwoWay,
+        (b, _, n) => { if ((bool)n && ((RefreshView)b).Command is { } c && c.CanExecute(null)) c.Execute(null); });
     public static readonly BindableProperty CommandProperty = P.Of<RefreshView, ICommand>(nameof(Command));
     public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty)!; set => SetValue(IsRefreshingProperty, value); }
     public ICommand? Command { get => (ICommand?)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }

@@ -18,6 +18,7 @@ public sealed class TextScreen
         date <selector|n> = yyyy-MM-dd   pone una fecha
         menu <opción>           abre una opción del menú lateral
         back                    vuelve atrás
+        pull                    tira de la página hacia abajo para refrescarla
         answer <botón>          responde el aviso o la lista de opciones pendiente
         scan <código>           la cámara lee <código>
         file <ruta>             elige el archivo pedido
@@ -172,7 +173,7 @@ public sealed class TextScreen
             await Task.Delay(100);
             var (snap, now) = await _ui.Run(() => { var sn = TrySnap(); return Task.FromResult((sn, sn == null ? "" : Render(sn))); });
             if (now != last) { last = now; since = DateTime.UtcNow; continue; }
-            var busy = snap == null || snap.Nodes.Any(n => n.El is ActivityIndicator);
+            var busy = snap == null || snap.Nodes.Any(n => n.El is ActivityIndicator) || snap.Pulls.Any(r => r.IsRefreshing);
             if (!busy && DateTime.UtcNow - since >= TimeSpan.FromMilliseconds(300)) return;
         }
     }
@@ -187,6 +188,7 @@ public sealed class TextScreen
         public readonly List<Node> Nodes = new();
         public readonly List<(string Text, Element El, Func<Task> Act)> Taps = new();
         public readonly List<(string Title, Func<Task> Act)> Menu = new();
+        public readonly List<RefreshView> Pulls = new();
     }
 
     Page? CurrentPage()
@@ -272,6 +274,7 @@ public sealed class TextScreen
     void Walk(Element e, int depth, Snap s)
     {
         if (e is VisualElement { IsVisible: false }) return;
+        if (e is RefreshView rv) s.Pulls.Add(rv);
         void Add(string text) { s.Nodes.Add(new Node(e, text, depth, false)); }
         int first = s.Nodes.Count;
         switch (e)
@@ -435,6 +438,10 @@ public sealed class TextScreen
                 if (nav.ModalStack.Count > 0) await nav.PopModalAsync();
                 else if (nav.NavigationStack.Count > 1) await nav.PopAsync();
                 else return "nada para volver";
+                return null;
+            case "pull":
+                var refresh = s.Pulls.FirstOrDefault() ?? throw new InvalidOperationException("nada que refrescar");
+                refresh.IsRefreshing = true;
                 return null;
             case "answer":
                 (string Text, string[] Buttons, Action<string> Answer) d;
