@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using LoteriasApp.Services.Api;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 
@@ -54,6 +55,37 @@ public class LoginTests(AppFixture app)
         await LogoutAsync(app);
         Assert.False(await session.IsLoggedInAsync());
         await app.LoginAsync();
+    }
+
+    // la ventana que el anfitrion abre al arrancar (App.CreateWindow), cuando deja el splash
+    static async Task<Page?> StartPageAsync()
+    {
+        var window = (Window)((IApplication)Application.Current!).CreateWindow(null);
+        for (int i = 0; i < 100 && window.Page is not (Shell or NavigationPage); i++) await Task.Delay(50);
+        return window.Page;
+    }
+
+    [Fact]
+    public async Task The_start_opens_the_shell_while_the_saved_session_holds_in_dominican_time_and_the_login_once_it_expired()
+    {
+        await app.LoginAsync();
+        var (guardada, tz) = (Preferences.Get("token_expiration", string.Empty), Environment.GetEnvironmentVariable("TZ"));
+        Environment.SetEnvironmentVariable("TZ", "America/Santo_Domingo");
+        TimeZoneInfo.ClearCachedData();
+        try
+        {
+            Preferences.Set("token_expiration", DateTime.UtcNow.AddHours(2).ToString("O"));
+            Assert.IsAssignableFrom<Shell>(await StartPageAsync());
+
+            Preferences.Set("token_expiration", DateTime.UtcNow.AddMinutes(-1).ToString("O"));
+            Assert.IsType<NavigationPage>(await StartPageAsync());
+        }
+        finally
+        {
+            Preferences.Set("token_expiration", guardada);
+            Environment.SetEnvironmentVariable("TZ", tz);
+            TimeZoneInfo.ClearCachedData();
+        }
     }
 
     [Fact]

@@ -123,7 +123,7 @@ namespace LoteriasApp.Services.Api
             if (string.IsNullOrEmpty(expirationStr))
                 return false;
 
-            if (DateTime.TryParse(expirationStr, out var expiration))
+            if (DateTime.TryParse(expirationStr, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out var expiration))
                 return expiration > DateTime.UtcNow;
 
             return false;
