@@ -29,15 +29,6 @@ public partial class SalePage
         itemsView.SetBinding(ItemsView.ItemsSourceProperty, nameof(SaleViewModel.CurrentSaleItems));
 
         var keypadAndActions = CreateKeypadAndActions();
-        var lotteryList = Vistas(keypadAndActions).OfType<CollectionView>().First();
-        var plantilla = CreateLotteryItemTemplate();
-        lotteryList.ItemTemplate = new DataTemplate(() =>
-        {
-            var fila = (View)plantilla.CreateContent();
-            foreach (var tap in Vistas(fila).SelectMany(v => v.GestureRecognizers).OfType<TapGestureRecognizer>())
-                tap.SetBinding(TapGestureRecognizer.CommandProperty, ComandoDeLaVenta(nameof(SaleViewModel.ToggleLotteryCommand)));
-            return fila;
-        });
 
         var ticketLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = 16 };
         ticketLabel.SetBinding(Label.TextProperty, new Binding("LastTicketResult.Ticket", stringFormat: "Ticket guardado: {0}"));
@@ -114,18 +105,4 @@ public partial class SalePage
 
     private static Binding ComandoDeLaVenta(string comando)
         => new(comando, source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(SaleViewModel)));
-
-    private static IEnumerable<View> Vistas(View vista)
-    {
-        yield return vista;
-        var hijos = vista switch
-        {
-            Layout layout => layout.Children.OfType<View>(),
-            Border border when border.Content != null => new[] { border.Content },
-            _ => Enumerable.Empty<View>()
-        };
-        foreach (var hijo in hijos)
-            foreach (var v in Vistas(hijo))
-                yield return v;
-    }
 }

@@ -35,6 +35,14 @@ namespace LoteriasApp.Views
             addButton.SetBinding(Button.CommandProperty, nameof(SaleViewModel.AddSaleItemCommand));
             keypad.Add(addButton, 2, 3);
 
+            var clearButton = new Button { Text = "Limpiar" };
+            clearButton.SetBinding(Button.CommandProperty, nameof(SaleViewModel.LimpiarJugadaCommand));
+            keypad.Add(clearButton, 0, 4);
+
+            var randomButton = new Button { Text = "Al azar" };
+            randomButton.SetBinding(Button.CommandProperty, nameof(SaleViewModel.GenerateRandomPlayCommand));
+            keypad.Add(randomButton, 2, 4);
+
             var loadingIndicator = new ActivityIndicator();
             loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(SaleViewModel.IsLoading));
 
@@ -48,7 +56,7 @@ namespace LoteriasApp.Views
             printButton.SetBinding(Button.CommandProperty, nameof(SaleViewModel.SaveAndPrintCommand));
             printButton.SetBinding(VisualElement.IsEnabledProperty, nameof(SaleViewModel.PuedeVenderEImprimir));
 
-            var lotteryList = new CollectionView { SelectionMode = SelectionMode.None };
+            var lotteryList = new CollectionView { SelectionMode = SelectionMode.None, ItemTemplate = CreateLotteryItemTemplate() };
             lotteryList.SetBinding(ItemsView.ItemsSourceProperty, nameof(SaleViewModel.AvailableLotteries));
 
             var selectAllButton = new Button { Text = "Todas" };

@@ -48,9 +48,14 @@ public class SaleTests(AppFixture app)
         await app.Do("menu Nueva Venta");
         Assert.Contains("No hay jugadas para guardar", await app.Do("tap Guardar y compartir"));
 
+        // al azar da un numero de dos cifras con su modo; limpiar deja vacios numero y monto
+        var screen = await Taps("Loterias", "NYPM", "KING", "Al azar", "Monto", "5");
+        Assert.Matches(@"Numero\s+\d\d\s+» Monto\s+5\s+Quiniela", screen);
+        Assert.Contains("» Numero   » Monto\n[1]", await app.Do("tap Limpiar"));
+
         // 07 tiene tope de 500 en todas las loterias
-        await Taps("Loterias", "NYPM", "KING", "Numero", "0", "7", "Monto", "6", "0", "0");
-        var screen = await app.Do("tap Agregar");
+        await Taps("Numero", "0", "7", "Monto", "6", "0", "0");
+        screen = await app.Do("tap Agregar");
         Assert.Contains("solo tiene", screen);
         await app.Do("answer OK");
 

@@ -45,6 +45,7 @@ namespace LoteriasApp.Views
                 border.Triggers.Add(selectedTrigger);
 
                 var tap = new TapGestureRecognizer();
+                tap.SetBinding(TapGestureRecognizer.CommandProperty, ComandoDeLaVenta(nameof(ViewModels.SaleViewModel.ToggleLotteryCommand)));
                 tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
                 border.GestureRecognizers.Add(tap);
 
