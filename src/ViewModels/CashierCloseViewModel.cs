@@ -71,7 +71,7 @@ public partial class CashierCloseViewModel : CuadreViewModel
             sb.AppendLine("CUADRE DE CAJA");
             sb.AppendLine(VendorName);
             sb.AppendLine(DateRange);
-            sb.AppendLine(new string('=', TicketsHistoryViewModel.TicketWidth));
+            sb.AppendLine(new string('=', SaleViewModel.TicketWidth));
             sb.AppendLine(Fila("Ventas", Ventas));
             sb.AppendLine(Fila("Comision", Comision));
             sb.AppendLine(Fila("Premios", Premios));
@@ -82,7 +82,7 @@ public partial class CashierCloseViewModel : CuadreViewModel
             sb.AppendLine(Fila("Pagos realizados", PagosRealizados));
             sb.AppendLine(Fila("Balance", Balance));
             sb.AppendLine(Fila("TOTAL", Total));
-            sb.AppendLine(new string('=', TicketsHistoryViewModel.TicketWidth));
+            sb.AppendLine(new string('=', SaleViewModel.TicketWidth));
             foreach (var d in LotteryDetails)
             {
                 sb.AppendLine(Fila(d.LotteryName, d.Ventas));
@@ -99,5 +99,5 @@ public partial class CashierCloseViewModel : CuadreViewModel
         }
     }
 
-    private static string Fila(string izquierda, decimal monto) => TicketsHistoryViewModel.Fila(izquierda, monto.ToString("N2"));
+    private static string Fila(string izquierda, decimal monto) => SaleViewModel.TicketRow(izquierda, monto.ToString("N2"));
 }

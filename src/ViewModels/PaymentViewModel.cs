@@ -86,11 +86,11 @@ public partial class PaymentViewModel : TicketPorCodigoViewModel
         await ConsultarAsync(async () =>
         {
             var respuesta = await _ticketApi.PayTicketAsync(new AnulateTicketModel { Ticket = TicketConsultado });
+            HayTicketParaPagar = false;
             if (!Aceptado(respuesta, $"No se pudo pagar el ticket {TicketConsultado}.")) return;
 
             var monto = respuesta!.amount > 0 ? respuesta.amount : PremioTotal;
             MostrarResultado(true, $"Ticket {TicketConsultado} pagado. Entregue {Moneda.Fmt(monto)}.");
-            HayTicketParaPagar = false;
             TicketCodeToSearch = string.Empty;
         });
     }

@@ -19,8 +19,6 @@ public partial class TicketsHistoryViewModel : CargaViewModel
     private readonly ITicketEscPos _ticketEscPos;
     private readonly IMessageService _messageService;
 
-    internal const int TicketWidth = 32;
-
     [ObservableProperty]
     private DateTime _startDate = DominicanTime.Today;
 
@@ -138,26 +136,18 @@ public partial class TicketsHistoryViewModel : CargaViewModel
 
         foreach (var grupo in venta.LotterySaleItems.GroupBy(j => (j.LotteryLocal?.Name ?? j.Loteria ?? "LOTERIA").ToUpperInvariant()))
         {
-            sb.AppendLine(new string('=', TicketWidth));
-            sb.AppendLine(Fila(grupo.Key + ":", $"{grupo.Sum(j => j.PlayedAmount):N2}"));
-            sb.AppendLine(new string('=', TicketWidth));
+            sb.AppendLine(new string('=', SaleViewModel.TicketWidth));
+            sb.AppendLine(SaleViewModel.TicketRow(grupo.Key + ":", $"{grupo.Sum(j => j.PlayedAmount):N2}"));
+            sb.AppendLine(new string('=', SaleViewModel.TicketWidth));
             foreach (var j in grupo)
             {
                 var modo = j.LotteryMode?.ModeCode is { Length: > 0 } codigo ? codigo : j.LotteryMode?.Name ?? string.Empty;
-                sb.AppendLine(Fila((Jugadas.FormatoNumero(j.PlayedNumbers, j.LotteryModeId) + " " + modo).Trim(), $"{j.PlayedAmount:N2}"));
+                sb.AppendLine(SaleViewModel.TicketRow((Jugadas.FormatoNumero(j.PlayedNumbers, j.LotteryModeId) + " " + modo).Trim(), $"{j.PlayedAmount:N2}"));
             }
         }
 
-        sb.AppendLine(new string('-', TicketWidth));
-        sb.AppendLine(Fila("TOTAL", $"{venta.TotalAmount:N2}"));
+        sb.AppendLine(new string('-', SaleViewModel.TicketWidth));
+        sb.AppendLine(SaleViewModel.TicketRow("TOTAL", $"{venta.TotalAmount:N2}"));
         return sb.ToString();
-    }
-
-    // una linea del ticket: texto a la izquierda, monto a la derecha
-    internal static string Fila(string izquierda, string derecha)
-    {
-        int libre = Math.Max(1, TicketWidth - derecha.Length - 1);
-        if (izquierda.Length > libre) izquierda = izquierda.Substring(0, libre);
-        return izquierda.PadRight(TicketWidth - derecha.Length) + derecha;
     }
 }

@@ -77,12 +77,6 @@ public static class ApiServer
             return s == null ? Bad("PIN incorrecto") : Results.Ok(Profile(s));
         });
 
-        app.MapPost("api/account/CreateToken", (LoginModel m) =>
-        {
-            var s = st.D.Sellers.FirstOrDefault(x => string.Equals(x.UserName, m.userName?.Trim(), StringComparison.OrdinalIgnoreCase) && x.Pin == m.password);
-            return s == null ? Bad("Usuario o clave incorrectos") : Results.Ok(Profile(s));
-        });
-
         var api = app.MapGroup("api/Lotteries");
 
         api.MapPost("GetLotteries", (VendorModel _) => st.D.Lotteries.Select(l => Dto(st, l, true)).ToList());

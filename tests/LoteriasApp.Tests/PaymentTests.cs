@@ -1,3 +1,7 @@
+using LoteriasApp.Models.Api;
+using LoteriasApp.Services.Api;
+using Microsoft.Extensions.DependencyInjection;
+
 namespace LoteriasApp.Tests;
 
 [Collection("app")]
@@ -14,6 +18,12 @@ public class PaymentTests(AppFixture app)
         var screen = await app.Do("scan 1000004");
         Assert.Contains("Ticket 1000004", screen);
         Assert.Contains("RD$1,100.00", screen);
+
+        // otro vendedor lo paga mientras esta en pantalla: el rechazo quita el ticket y su boton
+        await app.Services.GetRequiredService<ITicketApiService>().PayTicketAsync(new AnulateTicketModel { Ticket = "1000004" });
+        screen = await app.Do("tap Pagar RD$1,100.00");
+        Assert.Contains("ya fue pagado", screen);
+        Assert.DoesNotContain("Pagar RD$", screen);
 
         // 1000001: quiniela 25 en 1ra de Nacional, 50 x 60
         await app.Do("type Ingrese o escanee el codigo = 1000001");

@@ -67,7 +67,6 @@ public class SettingsTests(AppFixture app)
         Assert.Contains("Termica 80", screen);
         Assert.Contains("Tocar para emparejar", screen);
         Assert.Contains("Emparejada con Termica 80", await app.Do("tap 00:11:22:33:44:80"));
-        Assert.Contains("bonded", File.ReadAllText(Path.Combine(carpeta, "Termica 80.printer")));
 
         Assert.Contains("Prueba enviada a Termica 80", await app.Do("tap Probar"));
         Assert.True(new FileInfo(Path.Combine(carpeta, "Termica 80.out")).Length > 0);

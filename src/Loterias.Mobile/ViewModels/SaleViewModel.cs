@@ -55,7 +55,7 @@ namespace LoteriasApp.ViewModels
         private CancellationTokenSource? _limpiezaAutomatica;
         private const int SegundosDelAviso = 8;
 
-        private const int TicketWidth = 32;
+        internal const int TicketWidth = 32;
 
         // en vez de un textbox con teclado del celular hay un cajon chiquito y un teclado
         // de numeros en la pagina. tocar una tecla mete el caracter en el cajon activo.
@@ -853,7 +853,7 @@ namespace LoteriasApp.ViewModels
             return "LOTERIA";
         }
 
-        private static string TicketRow(string left, string right)
+        internal static string TicketRow(string left, string right)
         {
             int libre = TicketWidth - right.Length - 1;
             if (libre < 1) libre = 1;

@@ -48,8 +48,7 @@ public sealed class AppThemeBinding : BindingBase
 {
     public object? Light { get; set; }
     public object? Dark { get; set; }
-    public object? Default { get; set; }
-    internal object? Current => Application.Current?.RequestedTheme == AppTheme.Dark ? Dark ?? Default ?? Light : Light ?? Default;
+    internal object? Current => Application.Current?.RequestedTheme == AppTheme.Dark ? Dark ?? Light : Light;
 }
 
 public enum RelativeBindingSourceMode { FindAncestorBindingContext }

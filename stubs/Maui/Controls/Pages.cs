@@ -247,7 +247,6 @@ public class NavigationPage : Page, IStackNavigator
     public NavigationPage(Page root) => Push(root);
 
     public Page? CurrentPage => _stack.LastOrDefault();
-    public Page? RootPage => _stack.FirstOrDefault();
     IReadOnlyList<Page> IStackNavigator.Stack => _stack;
     internal override Page? ShownChild => CurrentPage;
     internal override IEnumerable<Element> LogicalChildrenCore => CurrentPage is { } p ? new[] { p } : Array.Empty<Element>();

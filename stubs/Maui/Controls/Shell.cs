@@ -137,9 +137,6 @@ public class ShellItem : BaseShellItem
     ShellSection? _current;
     internal override IEnumerable<Element> LogicalChildrenCore => Items;
 
-    /// <summary>The menu text: the item's Title, else its first content's.</summary>
-    public string? DisplayTitle => Title ?? CurrentItem?.Title ?? CurrentItem?.CurrentItem?.Title;
-
     public static implicit operator ShellItem(ShellContent content) => new() { Items = { content } };
     public static implicit operator ShellItem(ShellSection section) => new() { Items = { section } };
 }
@@ -165,7 +162,6 @@ public class Shell : Page, IStackNavigator
 
     public static Shell? Current => Application.Current?.Windows.Select(w => w.Page).OfType<Shell>().FirstOrDefault();
 
-    public static bool GetNavBarIsVisible(BindableObject obj) => (bool)obj.GetValue(NavBarIsVisibleProperty)!;
     public static void SetNavBarIsVisible(BindableObject obj, bool value) => obj.SetValue(NavBarIsVisibleProperty, value);
 
     public IList<ShellItem> Items { get; }

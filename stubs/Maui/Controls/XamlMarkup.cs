@@ -9,8 +9,8 @@ namespace Microsoft.Maui.Controls.Xaml
     public interface IProvideValueTarget { object TargetObject { get; } object TargetProperty { get; } }
     public sealed class AppThemeBindingExtension : IMarkupExtension<BindingBase>
     {
-        public object? Light { get; set; } public object? Dark { get; set; } public object? Default { get; set; }
-        public BindingBase ProvideValue(IServiceProvider sp) => new AppThemeBinding { Light = Light, Dark = Dark, Default = Default };
+        public object? Light { get; set; } public object? Dark { get; set; }
+        public BindingBase ProvideValue(IServiceProvider sp) => new AppThemeBinding { Light = Light, Dark = Dark };
         object IMarkupExtension.ProvideValue(IServiceProvider sp) => ProvideValue(sp);
     }
 }

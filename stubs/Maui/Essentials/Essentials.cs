@@ -43,8 +43,6 @@ namespace Microsoft.Maui.ApplicationModel
         {
             public abstract Task<PermissionStatus> CheckStatusAsync();
             public abstract Task<PermissionStatus> RequestAsync();
-            public abstract void EnsureDeclared();
-            public abstract bool ShouldShowRationale();
         }
 
         public class BasePlatformPermission : BasePermission
@@ -52,8 +50,6 @@ namespace Microsoft.Maui.ApplicationModel
             public virtual (string androidPermission, bool isRuntime)[] RequiredPermissions => Array.Empty<(string, bool)>();
             public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
             public override Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
-            public override void EnsureDeclared() { }
-            public override bool ShouldShowRationale() => false;
         }
 
         public class Camera : BasePlatformPermission { }

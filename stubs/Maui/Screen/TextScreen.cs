@@ -27,7 +27,7 @@ public sealed class TextScreen
 
     readonly Window _window;
     readonly UiThread _ui;
-    readonly List<string> _toasts = new(), _shared = new(), _recent = new();
+    readonly List<string> _shared = new(), _recent = new();
     readonly List<(string Text, string[] Buttons, Action<string> Answer)> _dialogs = new();
     TaskCompletionSource<string?>? _filePick;
     string? _fileTitle;
@@ -52,7 +52,7 @@ public sealed class TextScreen
             AddDialog(title ?? "", all, b => tcs.TrySetResult(b));
             return tcs.Task;
         };
-        DeviceHost.Toast = t => { lock (_recent) { _toasts.Add(t); _recent.Add("aviso: " + t); } };
+        DeviceHost.Toast = t => { lock (_recent) _recent.Add("aviso: " + t); };
         DeviceHost.ShareFile = (title, path) => { lock (_recent) { _shared.Add(path); _recent.Add($"compartido: {title} {path}"); } return Task.CompletedTask; };
         DeviceHost.ShareText = (title, text) => { lock (_recent) { _shared.Add(text); _recent.Add($"compartido: {title} {text}"); } return Task.CompletedTask; };
         DeviceHost.PickFile = title =>
@@ -63,7 +63,6 @@ public sealed class TextScreen
         };
     }
 
-    public IReadOnlyList<string> Toasts { get { lock (_recent) return _toasts.ToList(); } }
     public IReadOnlyList<string> Shared { get { lock (_recent) return _shared.ToList(); } }
     public string? PendingAlert { get { lock (_dialogs) return _dialogs.Count == 0 ? null : DialogText(_dialogs[0]); } }
 

@@ -356,18 +356,15 @@ sealed class XamlBuilder(object root, Assembly asm, string path, INameScope scop
         switch (local)
         {
             case "Binding":
-                var b = new Binding((string?)(arg ?? V("Path")) ?? ".");
-                if (V("Mode") is string mode) b.Mode = Enum.Parse<BindingMode>(mode);
+                var b = new Binding((string?)arg ?? ".");
                 if (V("Converter") is IValueConverter conv) b.Converter = conv;
                 if (m.Named.ContainsKey("ConverterParameter")) b.ConverterParameter = V("ConverterParameter");
-                if (V("StringFormat") is string sf) b.StringFormat = sf;
-                if (m.Named.ContainsKey("Source")) b.Source = V("Source");
                 return b;
             case "StaticResource":
                 var key = (string)(arg ?? V("Key"))!;
                 return FindResource(key, out var r) ? r : throw new XamlParseException($"StaticResource not found for key {key}");
             case "AppThemeBinding":
-                return new AppThemeBinding { Light = V("Light") ?? V("Default"), Dark = V("Dark") ?? V("Default") };
+                return new AppThemeBinding { Light = V("Light"), Dark = V("Dark") };
             case "DataTemplate":
                 return new DataTemplate(ResolveTypeName((string)arg!, el));
         }
