@@ -1,3 +1,4 @@
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using LoteriasApp.Models.Api;
 using LoteriasApp.Services.Api;
@@ -44,8 +45,8 @@ public abstract partial class CuadreViewModel : CargaViewModel
         IsLoading = true;
         try
         {
-            var desde = inicio.ToString("dd/MM/yyyy");
-            var hasta = fin.ToString("dd/MM/yyyy");
+            var desde = inicio.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+            var hasta = fin.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             var cuadre = await _ticketApi.GetCuadreResponseAsync(new CuadreModel { fecha_desde = desde, fecha_hasta = hasta });
 
             if (cuadre == null || !string.IsNullOrWhiteSpace(cuadre.Error))

@@ -1,3 +1,4 @@
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using LoteriasApp.Models.Api;
@@ -60,7 +61,7 @@ public partial class MainViewModel : CargaViewModel
                 return;
             }
 
-            var fecha = hoy.ToString("dd/MM/yyyy");
+            var fecha = hoy.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             var cuadre = await _ticketApi.GetCuadreResponseAsync(new CuadreModel { fecha_desde = fecha, fecha_hasta = fecha });
 
             if (cuadre == null || !string.IsNullOrWhiteSpace(cuadre.Error))

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using LoteriasApp.Helpers;
@@ -47,7 +48,7 @@ public partial class MisNumerosViewModel : CargaViewModel
         IsLoading = true;
         try
         {
-            var hoy = DominicanTime.Today.ToString("dd/MM/yyyy");
+            var hoy = DominicanTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             var respuesta = await _ticketApi.GetSellerNumbersAsync(new CuadreModel { fecha_desde = hoy, fecha_hasta = hoy });
 
             if (respuesta == null || !string.IsNullOrWhiteSpace(respuesta.Error))

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Text;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -64,8 +65,8 @@ public partial class TicketsHistoryViewModel : CargaViewModel
         {
             var respuesta = await _ticketApi.GetTicketDetailsAsync(new TicketQueryModel
             {
-                date = codigo.Length > 0 ? string.Empty : StartDate.ToString("dd/MM/yyyy"),
-                dateEnd = codigo.Length > 0 ? string.Empty : EndDate.ToString("dd/MM/yyyy"),
+                date = codigo.Length > 0 ? string.Empty : StartDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture),
+                dateEnd = codigo.Length > 0 ? string.Empty : EndDate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture),
                 Ticket = codigo,
                 UserFilter = await _authSession.GetUserIdAsync()
             });

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace LoteriasApp.Tests;
 
 [Collection("app")]
@@ -22,5 +24,19 @@ public class CloseDayTests(AppFixture app)
         // una fila por loteria, de la plantilla de CloseDayPage.xaml
         Assert.Matches(@"Loteka\s+100\s+10\s+\d+\s+-?\d+", pantalla);
         Assert.Matches(@"Nacional\s+50\s+5", pantalla);
+
+        // un telefono que escribe las fechas con puntos igual manda el rango con barras
+        var antes = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            pantalla = await app.Do("tap Consultar");
+            Assert.DoesNotContain("No se pudo cargar el cuadre", pantalla);
+            Assert.Contains(DominicanTime.Today.AddDays(-1).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), pantalla);
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = antes;
+        }
     }
 }

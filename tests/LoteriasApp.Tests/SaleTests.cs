@@ -73,6 +73,10 @@ public class SaleTests(AppFixture app)
         var compartido = TicketCode(screen);
         Assert.NotEmpty(compartido);
         Assert.Contains(app.Screen.Shared, f => f.EndsWith(".pdf") && f.Contains(compartido) && File.Exists(f));
+        // lo que se empieza mientras se ve el aviso no lo borra la limpieza de los ocho segundos
+        await Taps("Numero", "7", "1");
+        await Task.Delay(TimeSpan.FromSeconds(9));
+        Assert.Matches(@"\[Loterias\]   [A-Z]+[^\n]*\n\s*» Numero\s+71\s", await app.Do("show"));
         await app.Do("tap Listo");
 
         await app.Do("tap Copiar ticket");

@@ -30,7 +30,7 @@ public class SettingsTests(AppFixture app)
         var logo = Path.Combine(app.DataDir, "mi-logo.png");
         File.WriteAllBytes(logo, Convert.FromBase64String(Png));
         Assert.Contains("elegir archivo", await app.Do("tap Seleccionar Logo"));
-        Assert.Contains("(imagen", await app.Do("file " + logo));
+        Assert.Matches(@"\(imagen [^\n]*\)\n\s*\[Seleccionar Logo\]", await app.Do("file " + logo));
         Assert.Contains("Configuración guardada", await app.Do("tap Guardar"));
         Assert.Equal(AppTheme.Dark, Application.Current!.UserAppTheme);
 

@@ -172,6 +172,7 @@ namespace LoteriasApp.ViewModels
         {
             if (lottery == null) return;
 
+            _limpiezaAutomatica?.Cancel();
             lottery.IsSelected = !lottery.IsSelected;
             UpdateSelectedLotteriesText();
             UpdateDetectedMode();
@@ -180,6 +181,7 @@ namespace LoteriasApp.ViewModels
         [RelayCommand]
         private void SelectAllLotteries()
         {
+            _limpiezaAutomatica?.Cancel();
             foreach (var lottery in AvailableLotteries)
             {
                 lottery.IsSelected = true;
@@ -444,6 +446,7 @@ namespace LoteriasApp.ViewModels
                     return;
                 }
 
+                _limpiezaAutomatica?.Cancel();
                 CurrentSaleItems.Clear();
                 foreach (var item in copiadas) CurrentSaleItems.Add(item);
                 CalculateTotalSale();
@@ -905,6 +908,7 @@ namespace LoteriasApp.ViewModels
 
         partial void OnNumberPlayedChanged(string value)
         {
+            _limpiezaAutomatica?.Cancel();
             UpdateDetectedMode();
         }
 
@@ -930,6 +934,7 @@ namespace LoteriasApp.ViewModels
 
         partial void OnMontoTextoChanged(string value)
         {
+            _limpiezaAutomatica?.Cancel();
             Amount = decimal.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var monto) ? monto : 0;
         }
 

@@ -160,7 +160,7 @@ namespace LoteriasApp.Services
             var dayEnd   = dayStart.AddDays(1);
 
             return await _conn.Table<CashierRecord>()
-                .Where(r => r.CloseDate >= dayStart && r.CloseDate < dayEnd)
+                .Where(r => r.CloseDate >= dayStart && r.CloseDate < dayEnd && r.Status == CashierRecordStatus.Active)
                 .FirstOrDefaultAsync();
         }
 

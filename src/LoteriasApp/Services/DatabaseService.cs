@@ -47,6 +47,7 @@ namespace LoteriasApp.Services
             catch (Exception ex)
             {
                 Console.WriteLine($"Error initializing database: {ex.Message}");
+                _database = null;
                 throw;
             }
         }

@@ -143,7 +143,7 @@ public class PrizeCalculationService : IPrizeCalculationService
                 throw new Exception($"Número inválido: {num}. Use números entre 00 y 99");
         }
 
-        if (numberList.Distinct().Count() != numberList.Count)
+        if (numberList.Select(int.Parse).Distinct().Count() != numberList.Count)
             throw new Exception("No se permiten números duplicados");
 
         if (mode.IsTripleta && numberList.Count == 3)

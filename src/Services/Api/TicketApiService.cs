@@ -92,9 +92,15 @@ namespace LoteriasApp.Services.Api
                     result = System.Text.Json.JsonSerializer.Deserialize<AnulateTicketResponse>(jsonRespuesta, _jsonOptions)
                              ?? new AnulateTicketResponse();
                 }
+                else
+                {
+                    result.Error = await ApiFailureText.DeRespuestaAsync(response);
+                    result.msg = $"Error: {response.StatusCode}";
+                }
             }
             catch (Exception ex)
             {
+                result.Error = ApiFailureText.DeExcepcion(ex);
                 result.msg = $"Error: {ex.Message}";
             }
             return result;
@@ -230,8 +236,8 @@ namespace LoteriasApp.Services.Api
                 var desdeStr = root.GetProperty("fecha_desde").GetString();
                 var hastaStr = root.GetProperty("fecha_hasta").GetString();
 
-                if (DateTime.TryParseExact(desdeStr, "dd/MM/yyyy", null, System.Globalization.DateTimeStyles.None, out var desde) &&
-                    DateTime.TryParseExact(hastaStr, "dd/MM/yyyy", null, System.Globalization.DateTimeStyles.None, out var hasta))
+                if (DateTime.TryParseExact(desdeStr, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var desde) &&
+                    DateTime.TryParseExact(hastaStr, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var hasta))
                     return (desde, hasta);
             }
             catch { }

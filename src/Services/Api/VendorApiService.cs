@@ -102,7 +102,7 @@ public class VendorApiService : IVendorApiService
             new Mode { ModeId = 5, Name = "Loto 3", ModeCode = "L3" },
             new Mode { ModeId = 6, Name = "Loto 4", ModeCode = "L4" },
             new Mode { ModeId = 7, Name = "Mariage", ModeCode = "Ma" },
-            new Mode { ModeId = 8, Name = "Super Pale", ModeCode = "L3+"  },
+            new Mode { ModeId = 8, Name = "Super Pale", ModeCode = "SP"  },
         };
     }
 
@@ -172,7 +172,7 @@ public class VendorApiService : IVendorApiService
             var body = await response.Content.ReadAsStringAsync();
             rechazo = LeerMsg(body);
         }
-        catch (Exception) { }
+        catch (Exception ex) { rechazo = ApiFailureText.DeExcepcion(ex); }
 
         if (!string.IsNullOrWhiteSpace(rechazo)) throw new InvalidOperationException(rechazo);
         return new List<LotteryListDto>();

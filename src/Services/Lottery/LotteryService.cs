@@ -23,7 +23,7 @@ namespace LoteriasApp.Services
         {
             var status = await _conn.Table<LotteryDayStatus>()
                         .Where(s => s.LotteryId == lottery.Id &&
-                               s.Date.Date == SelectedDate.Date)
+                               s.Date == SelectedDate.Date)
                         .FirstOrDefaultAsync();
 
             if (status == null)
@@ -44,7 +44,7 @@ namespace LoteriasApp.Services
         {
             return await _conn.Table<LotteryDayTickets>()
                 .Where(t => t.LotteryId == lotteryId &&
-                           t.Date.Date == date.Date)
+                           t.Date == date.Date)
                 .FirstOrDefaultAsync();
         }
 
@@ -53,7 +53,7 @@ namespace LoteriasApp.Services
             try
             {
                 var statuses = await _conn.Table<LotteryDayStatus>()
-                    .Where(s => s.Date.Date == date.Date)
+                    .Where(s => s.Date == date.Date)
                     .ToListAsync();
 
                 // Obtener todas las loterías activas
@@ -237,6 +237,7 @@ namespace LoteriasApp.Services
                 foreach (var ticket in tickets)
                 {
                     var ticketDetails = details.Where(d => d.TicketId == ticket.Id).ToList();
+                    if (ticketDetails.Count == 0) continue;
                     bool isWinner = false;
                     decimal ticketPrize = 0;
 
@@ -369,7 +370,7 @@ namespace LoteriasApp.Services
         private async Task<LotteryDayStatus> GetOrCreateStatusAsync(int lotteryId, DateTime date)
         {
             var status = await _conn.Table<LotteryDayStatus>()
-                .Where(s => s.LotteryId == lotteryId && s.Date.Date == date.Date)
+                .Where(s => s.LotteryId == lotteryId && s.Date == date.Date)
                 .FirstOrDefaultAsync();
 
             if (status == null)
@@ -408,7 +409,7 @@ namespace LoteriasApp.Services
             var dayEnd = dayStart.AddDays(1);
 
             var stats = await _conn.Table<LotteryDayTickets>()
-                .Where(t => t.LotteryId == lotteryId && t.Date.Date == date.Date)
+                .Where(t => t.LotteryId == lotteryId && t.Date == date.Date)
                 .FirstOrDefaultAsync();
 
             // Obtener tickets no cancelados de esta fecha

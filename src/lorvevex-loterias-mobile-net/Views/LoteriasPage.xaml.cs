@@ -356,9 +356,10 @@ public partial class LoteriasPage : ContentPage
                         {
                             Spacing = 8,
                             HorizontalOptions = LayoutOptions.Center,
-                            VerticalOptions = LayoutOptions.Center,
-                            Children = { drawViews[0] }
+                            VerticalOptions = LayoutOptions.Center
                         };
+                        foreach (var drawView in drawViews)
+                            badgeRow.Add(drawView);
                         horizontalRow.Add(badgeRow, 2, 0);
                     }
                 }

@@ -117,7 +117,7 @@ namespace LoteriasApp.Services
                 details = detailsData ?? new List<TicketDetail>();
             }
 
-            float headerHeight = (settings.ShowLogoInTickets ? settings.LogoHeight + 20 : 0) + 
+            float headerHeight = (settings.ShowLogoInReports ? settings.LogoHeight + 20 : 0) + 
                                 (settings.ShowCompanyInfo ? 100 : 0) + 
                                 150f;
             float detailRowHeight = 35f;
@@ -157,7 +157,7 @@ namespace LoteriasApp.Services
 
             foreach (var detail in details)
             {
-                var lottery = await _conn.GetAsync<Lottery>(detail.LotteryId);
+                var lottery = await _conn.FindAsync<Lottery>(detail.LotteryId);
                 if (lottery != null)
                 {
                     string line = $"Lotería: {lottery.Name}\n" +
@@ -245,7 +245,7 @@ namespace LoteriasApp.Services
             doc.Add(new Paragraph("DETALLE POR LOTERÍA").SimulateBold());
             foreach (var detail in details)
             {
-                var lottery = await _conn.GetAsync<Lottery>(detail.LotteryId);
+                var lottery = await _conn.FindAsync<Lottery>(detail.LotteryId);
                 if (lottery != null)
                 {
                     doc.Add(new Paragraph(lottery.Name).SimulateBold().SetFontSize(10));
@@ -297,7 +297,7 @@ namespace LoteriasApp.Services
 
         public async Task<byte[]> GenerateCashierClosurePdfAsync(int recordId)
         {
-            var record = await _conn.GetAsync<CashierRecord>(recordId);
+            var record = await _conn.FindAsync<CashierRecord>(recordId);
             if (record == null) return null;
 
             var settings = await _conn.Table<Settings>().FirstOrDefaultAsync();
@@ -428,12 +428,12 @@ namespace LoteriasApp.Services
                         thisCopyHeight += spacingBetweenCopies;
                     }
 
-                    if (thisCopyHeight > brakeSize)
+                    if (currentY > 0f && thisCopyHeight > brakeSize)
                     {
                         doc.Add(new AreaBreak(AreaBreakType.NEXT_PAGE));
                         currentY = 0f;
                     }
-                    else if (currentY + thisCopyHeight > brakeSize)
+                    else if (currentY > 0f && currentY + thisCopyHeight > brakeSize)
                     {
                         doc.Add(new AreaBreak(AreaBreakType.NEXT_PAGE));
                         currentY = 0f;
@@ -487,7 +487,7 @@ namespace LoteriasApp.Services
             foreach (var det in details)
             {
                 var lottery = await _conn.FindAsync<Lottery>(det.LotteryId);
-                doc.Add(new Paragraph($"Lotería: {lottery.Name}, " +
+                doc.Add(new Paragraph($"Lotería: {lottery?.Name}, " +
                                     $"Número: {det.NumberPlayed}, " +
                                     $"Monto: {Moneda.Fmt(det.Amount,2)}"));
                 doc.Add(new Paragraph("--------------------------------------"));
@@ -517,7 +517,7 @@ namespace LoteriasApp.Services
             var settings = await _conn.Table<Settings>().FirstOrDefaultAsync();
             if (settings == null) return null;
 
-            var record = await _conn.GetAsync<CashierRecord>(recordId);
+            var record = await _conn.FindAsync<CashierRecord>(recordId);
             if (record == null) return null;
 
             var details = await _conn.Table<CashierRecordDetail>()
@@ -571,7 +571,7 @@ namespace LoteriasApp.Services
             doc.Add(new Paragraph("DETALLE POR LOTERÍA").SimulateBold());
             foreach (var detail in details)
             {
-                var lottery = await _conn.GetAsync<Lottery>(detail.LotteryId);
+                var lottery = await _conn.FindAsync<Lottery>(detail.LotteryId);
                 if (lottery != null)
                 {
                     doc.Add(new Paragraph(lottery.Name).SimulateBold().SetFontSize(10));
@@ -660,7 +660,7 @@ namespace LoteriasApp.Services
 
             if (lotteryId.HasValue)
             {
-                var lottery = await _conn.GetAsync<Lottery>(lotteryId.Value);
+                var lottery = await _conn.FindAsync<Lottery>(lotteryId.Value);
                 if (lottery != null)
                 {
                     doc.Add(new Paragraph($"Lotería: {lottery.Name}")

@@ -85,6 +85,7 @@ public partial class SettingsPage
         logoImage.SetBinding(VisualElement.IsVisibleProperty, "HasLogo");
         logoSection.Children.Add(logoImage);
         var selectLogoButton = new Button { Text = "Seleccionar Logo" };
+        Grid.SetRow(selectLogoButton, 1);
         selectLogoButton.SetBinding(Button.CommandProperty, "SelectLogoCommand");
         selectLogoButton.ImageSource = new FontImageSource
         {
