@@ -1,264 +1,208 @@
-using System.Collections.Generic;
 using LoteriasApp.ViewModels;
-using Microsoft.Maui;
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.Internals;
-using Microsoft.Maui.Graphics;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace LoteriasApp.Views;
 
 public partial class TicketsHistoryPage : ContentPage
 {
-    private void InitializeComponent()
+    private TicketsHistoryViewModel ViewModel => (TicketsHistoryViewModel)BindingContext!;
+
+    public TicketsHistoryPage()
     {
-        var nameScope = (NameScope)(NameScope.GetNameScope(this) ?? new NameScope());
-        NameScope.SetNameScope(this, nameScope);
+        InitializeComponent();
+        BindingContext = AppServices.Services.GetRequiredService<TicketsHistoryViewModel>();
+    }
 
-        Title = "Historial de Tickets";
+    public TicketsHistoryPage(TicketsHistoryViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+    }
 
-        var rootGrid = new Grid
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ViewModel.LoadAsync();
+    }
+
+    internal DataTemplate CreateSaleItemTemplate() => new DataTemplate(() =>
+    {
+        var card = new Frame
         {
-            RowDefinitions = new RowDefinitionCollection(
-                new RowDefinition(GridLength.Auto),
-                new RowDefinition(GridLength.Auto),
-                new RowDefinition(GridLength.Auto),
-                new RowDefinition(GridLength.Star)),
-            Padding = new Thickness(12, 8),
-            RowSpacing = 8
+            Style = FindResource("ListItemCardStyle") as Style
         };
 
-        // Filter card: date range and ticket search
-        var filterCard = new Frame();
-        Grid.SetRow(filterCard, 0);
-        filterCard.SetValue(VisualElement.StyleProperty, FindStaticResource("CardContainerStyle"));
-        filterCard.Margin = new Thickness(0);
+        var content = new VerticalStackLayout { Spacing = 8 };
 
-        var filterStack = new VerticalStackLayout { Spacing = 10 };
-
-        var dateRangeGrid = new Grid
+        var row = new Grid
         {
-            ColumnDefinitions = new ColumnDefinitionCollection(
-                new ColumnDefinition(GridLength.Star),
+            ColumnDefinitions =
+            {
                 new ColumnDefinition(GridLength.Auto),
-                new ColumnDefinition(GridLength.Star)),
-            ColumnSpacing = 10
-        };
-
-        var startDateStack = new VerticalStackLayout { Spacing = 4 };
-        Grid.SetColumn(startDateStack, 0);
-
-        var startDateLabel = new Label { Text = "DESDE" };
-        startDateLabel.SetValue(VisualElement.StyleProperty, FindStaticResource("OverlineStyle"));
-        startDateStack.Children.Add(startDateLabel);
-
-        var startDateFrame = new Frame();
-        startDateFrame.SetValue(VisualElement.StyleProperty, FindStaticResource("InputFrameStyle"));
-        startDateFrame.Padding = new Thickness(10, 0);
-
-        var startDatePicker = new DatePicker();
-        startDatePicker.SetBinding(DatePicker.DateProperty, nameof(TicketsHistoryViewModel.StartDate));
-        startDatePicker.SetBinding(DatePicker.MaximumDateProperty, nameof(TicketsHistoryViewModel.EndDate));
-        startDateFrame.Content = startDatePicker;
-        startDateStack.Children.Add(startDateFrame);
-        dateRangeGrid.Children.Add(startDateStack);
-
-        var arrowLabel = new Label
-        {
-            Text = "\uF061",
-            FontFamily = "FontAwesomeSolid"
-        };
-        Grid.SetColumn(arrowLabel, 1);
-        arrowLabel.SetAppThemeColor(Label.TextColorProperty, (Color)FindStaticResource("Gray500"), (Color)FindStaticResource("Gray500"));
-        arrowLabel.VerticalOptions = LayoutOptions.End;
-        arrowLabel.Margin = new Thickness(0, 0, 0, 15);
-        dateRangeGrid.Children.Add(arrowLabel);
-
-        var endDateStack = new VerticalStackLayout { Spacing = 4 };
-        Grid.SetColumn(endDateStack, 2);
-
-        var endDateLabel = new Label { Text = "HASTA" };
-        endDateLabel.SetValue(VisualElement.StyleProperty, FindStaticResource("OverlineStyle"));
-        endDateStack.Children.Add(endDateLabel);
-
-        var endDateFrame = new Frame();
-        endDateFrame.SetValue(VisualElement.StyleProperty, FindStaticResource("InputFrameStyle"));
-        endDateFrame.Padding = new Thickness(10, 0);
-
-        var endDatePicker = new DatePicker();
-        endDatePicker.SetBinding(DatePicker.DateProperty, nameof(TicketsHistoryViewModel.EndDate));
-        endDatePicker.SetBinding(DatePicker.MinimumDateProperty, nameof(TicketsHistoryViewModel.StartDate));
-        endDateFrame.Content = endDatePicker;
-        endDateStack.Children.Add(endDateFrame);
-        dateRangeGrid.Children.Add(endDateStack);
-
-        filterStack.Children.Add(dateRangeGrid);
-
-        var searchGrid = new Grid
-        {
-            ColumnDefinitions = new ColumnDefinitionCollection(
                 new ColumnDefinition(GridLength.Star),
-                new ColumnDefinition(GridLength.Auto)),
+                new ColumnDefinition(GridLength.Auto)
+            },
+            ColumnSpacing = 12
+        };
+
+        // Barra de color del estado
+        var statusBar = new Frame
+        {
+            WidthRequest = 6,
+            HeightRequest = 42,
+            CornerRadius = 3,
+            Padding = new Thickness(0),
+            BorderColor = Colors.Transparent,
+            HasShadow = false,
+            VerticalOptions = LayoutOptions.Center
+        };
+        statusBar.SetBinding(VisualElement.BackgroundColorProperty, nameof(SaleView.StatusColor));
+        row.Children.Add(statusBar);
+
+        var info = new VerticalStackLayout
+        {
+            Spacing = 4,
+            VerticalOptions = LayoutOptions.Center
+        };
+        Grid.SetColumn(info, 1);
+
+        var header = new Grid
+        {
+            ColumnDefinitions =
+            {
+                new ColumnDefinition(GridLength.Star),
+                new ColumnDefinition(GridLength.Auto)
+            },
             ColumnSpacing = 8
         };
 
-        var searchFrame = new Frame();
-        Grid.SetColumn(searchFrame, 0);
-        searchFrame.SetValue(VisualElement.StyleProperty, FindStaticResource("InputFrameStyle"));
-
-        var ticketEntry = new Entry();
-        ticketEntry.SetBinding(Entry.TextProperty, nameof(TicketsHistoryViewModel.TicketFilter));
-        ticketEntry.Placeholder = "Buscar por codigo de ticket...";
-        ticketEntry.VerticalOptions = LayoutOptions.Center;
-        ticketEntry.SetBinding(Entry.ReturnCommandProperty, nameof(TicketsHistoryViewModel.SearchByTicketCommand));
-        searchFrame.Content = ticketEntry;
-        searchGrid.Children.Add(searchFrame);
-
-        var searchButton = new Button
+        var codeLabel = new Label
         {
-            WidthRequest = 48,
-            HeightRequest = 48,
-            CornerRadius = 12,
-            Padding = new Thickness(0)
+            FontAttributes = FontAttributes.Bold,
+            FontSize = 15,
+            LineBreakMode = LineBreakMode.TailTruncation,
+            VerticalOptions = LayoutOptions.Center
         };
-        Grid.SetColumn(searchButton, 1);
-        searchButton.SetBinding(Button.CommandProperty, nameof(TicketsHistoryViewModel.SearchByTicketCommand));
-        searchButton.ImageSource = new FontImageSource
+        codeLabel.SetBinding(Label.TextProperty, nameof(SaleView.TicketCode));
+        header.Children.Add(codeLabel);
+
+        var statusChip = new Frame
         {
-            FontFamily = "FontAwesomeSolid",
-            Glyph = "\uF002",
-            Color = Colors.White,
-            Size = 16
+            Style = FindResource("ChipFrameStyle") as Style,
+            BackgroundColor = Colors.Transparent,
+            Padding = new Thickness(10, 3)
         };
-        searchGrid.Children.Add(searchButton);
+        Grid.SetColumn(statusChip, 1);
+        statusChip.SetBinding(Frame.BorderColorProperty, nameof(SaleView.StatusColor));
 
-        filterStack.Children.Add(searchGrid);
-        filterCard.Content = filterStack;
-        rootGrid.Children.Add(filterCard);
-
-        // Summary line with loading indicator
-        var summaryGrid = new Grid
+        var statusLabel = new Label
         {
-            ColumnDefinitions = new ColumnDefinitionCollection(
-                new ColumnDefinition(GridLength.Star),
-                new ColumnDefinition(GridLength.Auto))
-        };
-        Grid.SetRow(summaryGrid, 1);
-
-        var summaryLabel = new Label();
-        summaryLabel.SetBinding(Label.TextProperty, nameof(TicketsHistoryViewModel.SummaryText));
-        summaryLabel.FontSize = 12;
-        summaryLabel.SetAppThemeColor(Label.TextColorProperty, (Color)FindStaticResource("LightTextSecondary"), (Color)FindStaticResource("DarkTextSecondary"));
-        summaryLabel.VerticalOptions = LayoutOptions.Center;
-        summaryLabel.Margin = new Thickness(4, 0, 0, 0);
-        summaryGrid.Children.Add(summaryLabel);
-
-        var loadingIndicator = new ActivityIndicator();
-        Grid.SetColumn(loadingIndicator, 1);
-        loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(TicketsHistoryViewModel.IsLoading));
-        loadingIndicator.SetBinding(VisualElement.IsVisibleProperty, nameof(TicketsHistoryViewModel.IsLoading));
-        loadingIndicator.SetValue(ActivityIndicator.ColorProperty, FindStaticResource("Primary"));
-        loadingIndicator.HeightRequest = 20;
-        loadingIndicator.WidthRequest = 20;
-        summaryGrid.Children.Add(loadingIndicator);
-
-        rootGrid.Children.Add(summaryGrid);
-
-        // Error card
-        var errorCard = new Frame();
-        Grid.SetRow(errorCard, 2);
-        errorCard.SetBinding(VisualElement.IsVisibleProperty, nameof(TicketsHistoryViewModel.HasError));
-        errorCard.SetValue(VisualElement.StyleProperty, FindStaticResource("CardContainerStyle"));
-        errorCard.Margin = new Thickness(0);
-
-        var errorStack = new VerticalStackLayout { Spacing = 10 };
-
-        var errorHeader = new HorizontalStackLayout { Spacing = 8 };
-
-        var errorIcon = new Label
-        {
-            Text = "\uF071",
-            FontFamily = "FontAwesomeSolid",
-            FontSize = 16
-        };
-        errorIcon.SetAppThemeColor(Label.TextColorProperty, (Color)FindStaticResource("DangerDark"), (Color)FindStaticResource("Danger"));
-        errorIcon.VerticalOptions = LayoutOptions.Center;
-        errorHeader.Children.Add(errorIcon);
-
-        var errorTitle = new Label
-        {
-            Text = "No se pudo cargar el historial",
-            FontSize = 14,
+            FontSize = 11,
             FontAttributes = FontAttributes.Bold
         };
-        errorTitle.SetAppThemeColor(Label.TextColorProperty, (Color)FindStaticResource("DangerDark"), (Color)FindStaticResource("Danger"));
-        errorTitle.VerticalOptions = LayoutOptions.Center;
-        errorHeader.Children.Add(errorTitle);
+        statusLabel.SetBinding(Label.TextProperty, nameof(SaleView.StatusText));
+        statusLabel.SetBinding(Label.TextColorProperty, nameof(SaleView.StatusColor));
+        statusChip.Content = statusLabel;
+        header.Children.Add(statusChip);
 
-        errorStack.Children.Add(errorHeader);
+        info.Children.Add(header);
 
-        var errorMessageLabel = new Label();
-        errorMessageLabel.SetBinding(Label.TextProperty, nameof(TicketsHistoryViewModel.ErrorMessage));
-        errorMessageLabel.FontSize = 13;
-        errorMessageLabel.SetAppThemeColor(Label.TextColorProperty, (Color)FindStaticResource("LightTextSecondary"), (Color)FindStaticResource("DarkTextSecondary"));
-        errorStack.Children.Add(errorMessageLabel);
+        var dateRow = new HorizontalStackLayout { Spacing = 5 };
 
-        var retryButton = new Button { Text = "Reintentar" };
-        retryButton.SetBinding(Button.CommandProperty, nameof(TicketsHistoryViewModel.LoadTicketsCommand));
-        retryButton.HeightRequest = 44;
-        retryButton.FontSize = 13;
-        retryButton.CornerRadius = 10;
-        retryButton.HorizontalOptions = LayoutOptions.Start;
-        retryButton.Padding = new Thickness(18, 0);
-        errorStack.Children.Add(retryButton);
-
-        errorCard.Content = errorStack;
-        rootGrid.Children.Add(errorCard);
-
-        // Tickets list
-        var ticketsView = new CollectionView();
-        Grid.SetRow(ticketsView, 3);
-        ticketsView.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(TicketsHistoryViewModel.HasError), converter: (IValueConverter)FindStaticResource("InverseBoolConverter")));
-        ticketsView.SetBinding(ItemsView.ItemsSourceProperty, nameof(TicketsHistoryViewModel.TicketsList));
-
-        var emptyStack = new VerticalStackLayout
+        var clockIcon = new Label
         {
-            HorizontalOptions = LayoutOptions.Center,
-            VerticalOptions = LayoutOptions.Center,
-            Spacing = 10
-        };
-
-        var emptyIcon = new Label
-        {
-            Text = "\uF3FF",
+            Text = "\uF017",
             FontFamily = "FontAwesomeSolid",
-            FontSize = 48
+            FontSize = 10,
+            VerticalOptions = LayoutOptions.Center
         };
-        emptyIcon.SetAppThemeColor(Label.TextColorProperty, (Color)FindStaticResource("Gray300"), (Color)FindStaticResource("Gray700"));
-        emptyIcon.HorizontalOptions = LayoutOptions.Center;
-        emptyStack.Children.Add(emptyIcon);
+        clockIcon.SetAppThemeColor(Label.TextColorProperty,
+            FindResource("LightTextSecondary") as Color,
+            FindResource("DarkTextSecondary") as Color);
+        dateRow.Children.Add(clockIcon);
 
-        var emptyLabel = new Label { Text = "No hay tickets en este periodo" };
-        emptyLabel.SetAppThemeColor(Label.TextColorProperty, (Color)FindStaticResource("Gray500"), (Color)FindStaticResource("Gray500"));
-        emptyLabel.HorizontalOptions = LayoutOptions.Center;
-        emptyStack.Children.Add(emptyLabel);
+        var dateLabel = new Label
+        {
+            FontSize = 12,
+            VerticalOptions = LayoutOptions.Center
+        };
+        dateLabel.SetBinding(Label.TextProperty, nameof(SaleView.DateFormatted));
+        dateLabel.SetAppThemeColor(Label.TextColorProperty,
+            FindResource("LightTextSecondary") as Color,
+            FindResource("DarkTextSecondary") as Color);
+        dateRow.Children.Add(dateLabel);
 
-        ticketsView.EmptyView = emptyStack;
+        info.Children.Add(dateRow);
+        row.Children.Add(info);
 
-        var itemTemplate = new DataTemplate();
-        itemTemplate.LoadTemplate = new cm { root = this }.LoadDataTemplate;
-        ticketsView.ItemTemplate = itemTemplate;
+        var amounts = new VerticalStackLayout
+        {
+            VerticalOptions = LayoutOptions.Center,
+            Spacing = 2
+        };
+        Grid.SetColumn(amounts, 2);
 
-        rootGrid.Children.Add(ticketsView);
+        var moneyConverter = FindResource("MoneyConverter") as IValueConverter;
 
-        Content = rootGrid;
-    }
+        var totalLabel = new Label
+        {
+            FontAttributes = FontAttributes.Bold,
+            FontSize = 15,
+            HorizontalTextAlignment = TextAlignment.End
+        };
+        totalLabel.SetBinding(Label.TextProperty, new Binding(nameof(SaleView.TotalAmount), converter: moneyConverter));
+        amounts.Children.Add(totalLabel);
 
-    private object FindStaticResource(string key)
+        var prizeLabel = new Label
+        {
+            FontSize = 11,
+            FontAttributes = FontAttributes.Bold,
+            HorizontalTextAlignment = TextAlignment.End
+        };
+        prizeLabel.SetBinding(Label.TextProperty, new Binding(nameof(SaleView.Prize), converter: moneyConverter, converterParameter: "Premio: {0}"));
+        prizeLabel.SetAppThemeColor(Label.TextColorProperty,
+            FindResource("WarningDark") as Color,
+            FindResource("Warning") as Color);
+        prizeLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(SaleView.IsWinner));
+        amounts.Children.Add(prizeLabel);
+
+        row.Children.Add(amounts);
+        content.Children.Add(row);
+
+        var reprintButton = new Button
+        {
+            Text = "Reimprimir",
+            Style = FindResource("OutlinePillButtonStyle") as Style,
+            HorizontalOptions = LayoutOptions.End,
+            ContentLayout = new Button.ButtonContentLayout(Button.ButtonContentLayout.ImagePosition.Left, 8)
+        };
+        reprintButton.SetBinding(Button.CommandProperty, new Binding(
+            nameof(TicketsHistoryViewModel.ReprintTicketCommand),
+            source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(TicketsHistoryViewModel))));
+        reprintButton.SetBinding(Button.CommandParameterProperty, ".");
+
+        var printIcon = new FontImageSource
+        {
+            FontFamily = "FontAwesomeSolid",
+            Glyph = "\uF02F",
+            Size = 14
+        };
+        printIcon.SetAppThemeColor(FontImageSource.ColorProperty,
+            FindResource("Primary") as Color,
+            FindResource("PrimaryLight") as Color);
+        reprintButton.ImageSource = printIcon;
+
+        content.Children.Add(reprintButton);
+        card.Content = content;
+        return card;
+    });
+
+    private object? FindResource(string key)
     {
         if (Resources.TryGetValue(key, out var value))
             return value;
         if (Application.Current?.Resources.TryGetValue(key, out value) == true)
             return value;
-        throw new KeyNotFoundException($"StaticResource not found for key {key}");
+        return null;
     }
 }
