@@ -15,7 +15,7 @@ namespace LoteriasApp.Services
         Task ProcessAutoClosuresAsync();
 
         Task CheckAutoOpeningsAsync();
-        Task<LotteryDayStatus> GetOrCreateLotteryStatusAsync(Lottery lottery, LotterySchedule schedule, DateTime SelectedDate);
+        Task<LotteryDayStatus> GetOrCreateLotteryStatusAsync(Lottery lottery, LotterySchedule schedule, DateTime selectedDate);
         Task<LotteryDayTickets> GetDayStatsAsync(int lotteryId, DateTime date);
     }
 }

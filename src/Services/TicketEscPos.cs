@@ -8,7 +8,7 @@ namespace LoteriasApp.Services;
 /// </summary>
 public class TicketEscPos : ITicketEscPos
 {
-    private readonly ESCPOS_NET.Emitters.EPSON _e = new();
+    private readonly ESCPOS_NET.Emitters.EPSON _epson = new();
 
     /// <summary>Líneas en blanco al final antes de cortar.</summary>
     private const int LineasAntesDeCortar = 4;
@@ -23,15 +23,15 @@ public class TicketEscPos : ITicketEscPos
     {
         var partes = new List<byte[]>
         {
-            _e.Initialize(),
-            _e.CenterAlign(),
+            _epson.Initialize(),
+            _epson.CenterAlign(),
         };
 
         if (logo != null && logo.Length > 0)
         {
             try
             {
-                partes.Add(_e.PrintImage(logo, true, true, -1, 1));
+                partes.Add(_epson.PrintImage(logo, true, true, -1, 1));
             }
             catch
             {
@@ -39,25 +39,25 @@ public class TicketEscPos : ITicketEscPos
             }
         }
 
-        partes.Add(_e.LeftAlign());
+        partes.Add(_epson.LeftAlign());
 
         foreach (var linea in (textoDelTicket ?? string.Empty).Replace("\r", string.Empty).Split('\n'))
         {
             foreach (var r in Ajustar(Limpiar(linea)))
-                partes.Add(_e.PrintLine(r));
+                partes.Add(_epson.PrintLine(r));
         }
 
         if (!string.IsNullOrWhiteSpace(qr))
         {
-            partes.Add(_e.CenterAlign());
-            partes.Add(_e.PrintLine(string.Empty));
+            partes.Add(_epson.CenterAlign());
+            partes.Add(_epson.PrintLine(string.Empty));
 
             var dibujo = DibujarQr(qr);
             if (dibujo != null)
             {
                 try
                 {
-                    partes.Add(_e.PrintImage(dibujo, true, true, -1, 1));
+                    partes.Add(_epson.PrintImage(dibujo, true, true, -1, 1));
                 }
                 catch
                 {
@@ -65,12 +65,12 @@ public class TicketEscPos : ITicketEscPos
                 }
             }
 
-            partes.Add(_e.PrintLine(qr));
+            partes.Add(_epson.PrintLine(qr));
         }
 
         for (var i = 0; i < LineasAntesDeCortar; i++)
-            partes.Add(_e.PrintLine(string.Empty));
-        partes.Add(_e.FullCutAfterFeed(1));
+            partes.Add(_epson.PrintLine(string.Empty));
+        partes.Add(_epson.FullCutAfterFeed(1));
 
         return ESCPOS_NET.Utilities.ByteSplicer.Combine(partes.ToArray());
     }

@@ -4,7 +4,7 @@ namespace LoteriasApp.Views;
 
 public partial class LoteriasPage : ContentPage
 {
-    private sealed partial class bw
+    private sealed partial class ResultTemplate
     {
         internal object LoadDataTemplate()
         {
@@ -21,39 +21,39 @@ public partial class LoteriasPage : ContentPage
                 Padding = new Thickness(2d, 5d)
             };
 
-            var lbl_lotName = new Label
+            var lotteryNameLabel = new Label
             {
                 FontAttributes = FontAttributes.Bold,
                 FontSize = 13d,
                 LineBreakMode = LineBreakMode.TailTruncation,
                 VerticalOptions = LayoutOptions.Center
             };
-            lbl_lotName.SetBinding(Label.TextProperty, static (ResultData data) => data.LotteryName);
-            grid.Add(lbl_lotName, 0);
+            lotteryNameLabel.SetBinding(Label.TextProperty, static (ResultData data) => data.LotteryName);
+            grid.Add(lotteryNameLabel, 0);
 
-            var lbl_primary = new Label();
-            lbl_primary.SetBinding(Label.TextProperty, static (ResultData data) => data.Primera);
-            var border_primary = CreateNumberFrame(lbl_primary,
+            var primeraLabel = new Label();
+            primeraLabel.SetBinding(Label.TextProperty, static (ResultData data) => data.Primera);
+            var primeraFrame = CreateNumberFrame(primeraLabel,
                 "SuccessSoft", "SuccessSoftDark",
                 "SuccessDark", "Primary",
                 "SuccessDark", "PrimaryLight");
-            grid.Add(border_primary, 1);
+            grid.Add(primeraFrame, 1);
 
-            var lbl_secondary = new Label();
-            lbl_secondary.SetBinding(Label.TextProperty, static (ResultData data) => data.Segunda);
-            var border_secondary = CreateNumberFrame(lbl_secondary,
+            var segundaLabel = new Label();
+            segundaLabel.SetBinding(Label.TextProperty, static (ResultData data) => data.Segunda);
+            var segundaFrame = CreateNumberFrame(segundaLabel,
                 "InfoSoft", "InfoSoftDark",
                 "InfoDark", "Info",
                 "InfoDark", "Info");
-            grid.Add(border_secondary, 2);
+            grid.Add(segundaFrame, 2);
 
-            var lbl_tertiary = new Label();
-            lbl_tertiary.SetBinding(Label.TextProperty, static (ResultData data) => data.Tercera);
-            var border_tertiary = CreateNumberFrame(lbl_tertiary,
+            var terceraLabel = new Label();
+            terceraLabel.SetBinding(Label.TextProperty, static (ResultData data) => data.Tercera);
+            var terceraFrame = CreateNumberFrame(terceraLabel,
                 "WarningSoft", "WarningSoftDark",
                 "WarningDark", "Warning",
                 "WarningDark", "Warning");
-            grid.Add(border_tertiary, 3);
+            grid.Add(terceraFrame, 3);
 
             return grid;
         }

@@ -42,11 +42,11 @@ public partial class LoteriasPage
             vm.ResultsUpdated += RenderClosedGames;
     }
 
-    private object LoadResultTemplate() => new bw { root = this }.LoadDataTemplate();
+    private object LoadResultTemplate() => new ResultTemplate { root = this }.LoadDataTemplate();
 
     private object LoadLotteryTemplate() => (_lotteryTemplate ??= CreateLotteryItemTemplate()).CreateContent();
 
-    private sealed partial class bw
+    private sealed partial class ResultTemplate
     {
         internal object? root;
     }

@@ -431,7 +431,7 @@ public partial class LoteriasPage : ContentPage
                     });
 
                     // Numbers colors: gold → orange → red
-                    var numberColor2 = drawResult.Position == 0 ? Color.FromArgb("#FFD700")! :
+                    var numberColor = drawResult.Position == 0 ? Color.FromArgb("#FFD700")! :
                                        drawResult.Position == 1 ? Color.FromArgb("#FFA500")! :
                                        drawResult.Position == 2 ? Color.FromArgb("#FF4444")! :
                                        Color.FromArgb("#FFFFFF");
@@ -448,7 +448,7 @@ public partial class LoteriasPage : ContentPage
                         resultRow.Add(new Label
                         {
                             Text = $"{hotIcon} {numberString0}      {numberString1}      {numberString2}",
-                            TextColor = numberColor2,
+                            TextColor = numberColor,
                             FontAttributes = FontAttributes.Bold,
                             FontSize = 20,
                             HorizontalTextAlignment = TextAlignment.End,
@@ -462,7 +462,7 @@ public partial class LoteriasPage : ContentPage
                         resultRow.Add(new Label
                         {
                             Text = $"  {padText}{hotIcon} {numberString0}      {numberString1}      {numberString2}",
-                            TextColor = numberColor2,
+                            TextColor = numberColor,
                             FontAttributes = FontAttributes.Bold,
                             FontSize = 20,
                             HorizontalTextAlignment = TextAlignment.End,

@@ -11,7 +11,9 @@ namespace LoteriasApp.Views {
     /// SettingsPage
     /// </summary>
     public partial class SettingsPage : global::Microsoft.Maui.Controls.ContentPage {
-        private sealed partial class ci {
+        private object LoadDataTemplate() => new ImpresoraTemplate().LoadDataTemplate();
+
+        private sealed partial class ImpresoraTemplate {
             internal object LoadDataTemplate() {
                 var frame = new Frame
                 {

@@ -245,7 +245,7 @@ public partial class TicketsHistoryPage : ContentPage
         ticketsView.EmptyView = emptyStack;
 
         var itemTemplate = new DataTemplate();
-        itemTemplate.LoadTemplate = new cm { root = this }.LoadDataTemplate;
+        itemTemplate.LoadTemplate = new SaleItemTemplate { root = this }.LoadDataTemplate;
         ticketsView.ItemTemplate = itemTemplate;
 
         rootGrid.Children.Add(ticketsView);

@@ -2,7 +2,7 @@ namespace LoteriasApp.Views;
 
 public partial class TicketsHistoryPage
 {
-    private sealed class cm
+    private sealed class SaleItemTemplate
     {
         public TicketsHistoryPage root = null!;
         private DataTemplate? _plantilla;

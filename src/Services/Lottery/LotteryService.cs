@@ -19,11 +19,11 @@ namespace LoteriasApp.Services
         public async Task<LotteryDayStatus> GetOrCreateLotteryStatusAsync(
         Lottery lottery,
         LotterySchedule schedule,
-        DateTime SelectedDate)
+        DateTime selectedDate)
         {
             var status = await _conn.Table<LotteryDayStatus>()
                         .Where(s => s.LotteryId == lottery.Id &&
-                               s.Date == SelectedDate.Date)
+                               s.Date == selectedDate.Date)
                         .FirstOrDefaultAsync();
 
             if (status == null)
@@ -31,7 +31,7 @@ namespace LoteriasApp.Services
                 status = new LotteryDayStatus
                 {
                     LotteryId = lottery.Id,
-                    Date = SelectedDate.Date,
+                    Date = selectedDate.Date,
                     Status = LotteryStatus.Open,
                     OpenTime = DateTime.Now
                 };
