@@ -37,7 +37,7 @@ namespace LoteriasApp.Services
                     Image logoImage = new Image(imageData)
                         .SetWidth(settings.LogoWidth) 
                         .SetHeight(settings.LogoHeight) 
-                        .SetHorizontalAlignment((iText.Layout.Properties.HorizontalAlignment)iText.Layout.Properties.HorizontalAlignment.CENTER);
+                        .SetHorizontalAlignment(iText.Layout.Properties.HorizontalAlignment.CENTER);
                     doc.Add(logoImage);
                 }
 
@@ -48,28 +48,28 @@ namespace LoteriasApp.Services
                         doc.Add(new Paragraph(settings.CompanyName)
                             .SetFontSize(12)
                             .SimulateBold()
-                            .SetTextAlignment((iText.Layout.Properties.TextAlignment)iText.Layout.Properties.TextAlignment.CENTER));
+                            .SetTextAlignment(TextAlignment.CENTER));
                     }
 
                     if (!string.IsNullOrEmpty(settings.CompanyAddress))
                     {
                         doc.Add(new Paragraph(settings.CompanyAddress)
                             .SetFontSize(10)
-                            .SetTextAlignment((iText.Layout.Properties.TextAlignment)iText.Layout.Properties.TextAlignment.CENTER));
+                            .SetTextAlignment(TextAlignment.CENTER));
                     }
 
                     if (!string.IsNullOrEmpty(settings.CompanyPhone))
                     {
                         doc.Add(new Paragraph(settings.CompanyPhone)
                             .SetFontSize(10)
-                            .SetTextAlignment((iText.Layout.Properties.TextAlignment)iText.Layout.Properties.TextAlignment.CENTER));
+                            .SetTextAlignment(TextAlignment.CENTER));
                     }
                 }
 
                 if (!string.IsNullOrEmpty(settings.TicketHeader))
                 {
                     doc.Add(new Paragraph(settings.TicketHeader)
-                        .SetTextAlignment((iText.Layout.Properties.TextAlignment)iText.Layout.Properties.TextAlignment.CENTER)
+                        .SetTextAlignment(TextAlignment.CENTER)
                         .SimulateBold());
                 }
 
@@ -89,7 +89,7 @@ namespace LoteriasApp.Services
                 if (!string.IsNullOrEmpty(settings.TicketFooter))
                 {
                     doc.Add(new Paragraph(settings.TicketFooter)
-                        .SetTextAlignment((iText.Layout.Properties.TextAlignment)iText.Layout.Properties.TextAlignment.CENTER)
+                        .SetTextAlignment(TextAlignment.CENTER)
                         .SetFontSize(10));
                 }
             }
@@ -135,7 +135,7 @@ namespace LoteriasApp.Services
 
             await AddHeaderToDocument(doc, settings);
             
-            doc.Add(new Paragraph("TICKET").SimulateBold().SetTextAlignment((iText.Layout.Properties.TextAlignment)iText.Layout.Properties.TextAlignment.CENTER));
+            doc.Add(new Paragraph("TICKET").SimulateBold().SetTextAlignment(TextAlignment.CENTER));
             doc.Add(new Paragraph($"Ticket: {ticket.UniqueCode}"));
             doc.Add(new Paragraph($"Fecha: {ticket.CreatedDate:dd/MM/yyyy HH:mm}"));
 
@@ -150,7 +150,7 @@ namespace LoteriasApp.Services
                     _ => ""
                 };
                 if (!string.IsNullOrEmpty(statusText))
-                    doc.Add(new Paragraph(statusText).SimulateBold().SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                    doc.Add(new Paragraph(statusText).SimulateBold().SetTextAlignment(TextAlignment.CENTER));
             }
 
             doc.Add(new Paragraph("----------------------------------------"));
@@ -172,18 +172,18 @@ namespace LoteriasApp.Services
                 }
             }
 
-            doc.Add(new Paragraph($"TOTAL: {Moneda.Fmt(ticket.TotalAmount,2)}").SimulateBold().SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.RIGHT));
+            doc.Add(new Paragraph($"TOTAL: {Moneda.Fmt(ticket.TotalAmount,2)}").SimulateBold().SetTextAlignment(TextAlignment.RIGHT));
 
             if (ticket.WinningAmount.HasValue && ticket.WinningAmount.Value > 0)
-                doc.Add(new Paragraph($"PREMIO: {Moneda.Fmt(ticket.WinningAmount.Value,2)}").SimulateBold().SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.RIGHT));
+                doc.Add(new Paragraph($"PREMIO: {Moneda.Fmt(ticket.WinningAmount.Value,2)}").SimulateBold().SetTextAlignment(TextAlignment.RIGHT));
 
             if (ticket.Status == TicketStatus.Cancelled)
             {
-                doc.Add(new Paragraph("\nTICKET ANULADO").SimulateBold().SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                doc.Add(new Paragraph("\nTICKET ANULADO").SimulateBold().SetTextAlignment(TextAlignment.CENTER));
                 if (ticket.CancelledDate.HasValue)
-                    doc.Add(new Paragraph($"Fecha: {ticket.CancelledDate.Value:dd/MM/yyyy HH:mm}").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                    doc.Add(new Paragraph($"Fecha: {ticket.CancelledDate.Value:dd/MM/yyyy HH:mm}").SetTextAlignment(TextAlignment.CENTER));
                 if (!string.IsNullOrEmpty(ticket.CancellationReason))
-                    doc.Add(new Paragraph($"Motivo: {ticket.CancellationReason}").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                    doc.Add(new Paragraph($"Motivo: {ticket.CancellationReason}").SetTextAlignment(TextAlignment.CENTER));
             }
 
             if (!string.IsNullOrWhiteSpace(ticket.UniqueCode))
@@ -191,7 +191,7 @@ namespace LoteriasApp.Services
                 var barcode = new BarcodeQRCode(ticket.UniqueCode);
                 var formXObject = barcode.CreateFormXObject(ColorConstants.BLACK, pdfDoc);
                 var qrImage = new Image(formXObject).SetWidth(80).SetHeight(80);
-                doc.Add(qrImage.SetHorizontalAlignment((iText.Layout.Properties.HorizontalAlignment)iText.Layout.Properties.HorizontalAlignment.CENTER));
+                doc.Add(qrImage.SetHorizontalAlignment(iText.Layout.Properties.HorizontalAlignment.CENTER));
             }
 
             await AddFooterToDocument(doc, settings);
@@ -232,8 +232,8 @@ namespace LoteriasApp.Services
             using var doc = new Document(pdfDoc, new iText.Kernel.Geom.PageSize(pageWidth, singleCopyHeight));
             doc.SetMargins(5, 5, 5, 5);
 
-            doc.Add(new Paragraph(header).SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER).SimulateBold());
-            doc.Add(new Paragraph("CIERRE DE CAJA").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER).SimulateBold().SetFontSize(14));
+            doc.Add(new Paragraph(header).SetTextAlignment(TextAlignment.CENTER).SimulateBold());
+            doc.Add(new Paragraph("CIERRE DE CAJA").SetTextAlignment(TextAlignment.CENTER).SimulateBold().SetFontSize(14));
             doc.Add(new Paragraph($"Fecha: {record.CloseDate:dd/MM/yyyy}").SetFontSize(10));
             doc.Add(new Paragraph($"Hora: {record.CloseDate:HH:mm}").SetFontSize(10));
             
@@ -286,10 +286,10 @@ namespace LoteriasApp.Services
             }
 
             doc.Add(new Paragraph("\n\n"));
-            doc.Add(new Paragraph("_________________").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
-            doc.Add(new Paragraph("Firma Responsable").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER).SetFontSize(10));
+            doc.Add(new Paragraph("_________________").SetTextAlignment(TextAlignment.CENTER));
+            doc.Add(new Paragraph("Firma Responsable").SetTextAlignment(TextAlignment.CENTER).SetFontSize(10));
             doc.Add(new Paragraph("\n"));
-            doc.Add(new Paragraph(footer).SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER).SetFontSize(10));
+            doc.Add(new Paragraph(footer).SetTextAlignment(TextAlignment.CENTER).SetFontSize(10));
 
             doc.Close();
             return ms.ToArray();
@@ -312,7 +312,7 @@ namespace LoteriasApp.Services
             try
             {
                 doc.Add(new Paragraph("CUADRE DE CAJA")
-                    .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER)
+                    .SetTextAlignment(TextAlignment.CENTER)
                     .SimulateBold()
                     .SetFontSize(14));
 
@@ -344,8 +344,8 @@ namespace LoteriasApp.Services
 
                 doc.Add(new Paragraph("\n\n"));
                 
-                doc.Add(new Paragraph("_________________").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
-                doc.Add(new Paragraph("Firma Responsable").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                doc.Add(new Paragraph("_________________").SetTextAlignment(TextAlignment.CENTER));
+                doc.Add(new Paragraph("Firma Responsable").SetTextAlignment(TextAlignment.CENTER));
 
                 doc.Close();
                 return ms.ToArray();
@@ -412,7 +412,7 @@ namespace LoteriasApp.Services
             float pageWidth = 226.77f;
 
             using var doc = new Document(pdfDoc, brake
-                ? new iText.Kernel.Geom.PageSize(pageWidth, (float)brakeSize)
+                ? new iText.Kernel.Geom.PageSize(pageWidth, brakeSize)
                 : new iText.Kernel.Geom.PageSize(pageWidth, pageHeight));
             doc.SetMargins(5, 5, 5, 5);
 
@@ -477,8 +477,8 @@ namespace LoteriasApp.Services
             string header,
             string footer)
         {
-            doc.Add(new Paragraph(header).SimulateBold().SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
-            doc.Add(new Paragraph("TICKET").SimulateBold().SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+            doc.Add(new Paragraph(header).SimulateBold().SetTextAlignment(TextAlignment.CENTER));
+            doc.Add(new Paragraph("TICKET").SimulateBold().SetTextAlignment(TextAlignment.CENTER));
             doc.Add(new Paragraph($"Ticket: {ticket.UniqueCode}"));
             doc.Add(new Paragraph($"Fecha: {ticket.CreatedDate:dd/MM/yyyy HH:mm}"));
             doc.Add(new Paragraph($"Código: {ticket.UniqueCode}"));
@@ -495,7 +495,7 @@ namespace LoteriasApp.Services
 
             doc.Add(new Paragraph($"TOTAL: {Moneda.Fmt(ticket.TotalAmount,2)}")
                 .SimulateBold()
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.RIGHT));
+                .SetTextAlignment(TextAlignment.RIGHT));
 
             if (!string.IsNullOrWhiteSpace(ticket.UniqueCode))
             {
@@ -504,12 +504,12 @@ namespace LoteriasApp.Services
                 var qrImage = new Image(formXObject)
                     .SetWidth(80)
                     .SetHeight(80)
-                    .SetHorizontalAlignment((iText.Layout.Properties.HorizontalAlignment)iText.Layout.Properties.HorizontalAlignment.CENTER);
+                    .SetHorizontalAlignment(iText.Layout.Properties.HorizontalAlignment.CENTER);
                 doc.Add(qrImage);
             }
 
             doc.Add(new Paragraph(footer).SimulateBold()
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                .SetTextAlignment(TextAlignment.CENTER));
         }
 
         public async Task<byte[]> GenerateCloseDayPdfAsync(int recordId)
@@ -541,7 +541,7 @@ namespace LoteriasApp.Services
 
             doc.Add(new Paragraph("CIERRE DE CAJA")
                 .SimulateBold()
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER)
+                .SetTextAlignment(TextAlignment.CENTER)
                 .SetFontSize(14));
 
             doc.Add(new Paragraph($"Fecha: {record.CloseDate:dd/MM/yyyy}").SetFontSize(10));
@@ -551,15 +551,15 @@ namespace LoteriasApp.Services
             {
                 doc.Add(new Paragraph("*** ANULADO ***")
                     .SimulateBold()
-                    .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER)
+                    .SetTextAlignment(TextAlignment.CENTER)
                     .SetFontSize(12));
                 if (record.CancelledDate.HasValue)
                 {
-                    doc.Add(new Paragraph($"Anulado el: {record.CancelledDate.Value:dd/MM/yyyy HH:mm}").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                    doc.Add(new Paragraph($"Anulado el: {record.CancelledDate.Value:dd/MM/yyyy HH:mm}").SetTextAlignment(TextAlignment.CENTER));
                 }
                 if (!string.IsNullOrEmpty(record.CancellationReason))
                 {
-                    doc.Add(new Paragraph($"Motivo: {record.CancellationReason}").SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                    doc.Add(new Paragraph($"Motivo: {record.CancellationReason}").SetTextAlignment(TextAlignment.CENTER));
                 }
             }
             doc.Add(new Paragraph("----------------------------------------"));
@@ -613,14 +613,14 @@ namespace LoteriasApp.Services
 
             doc.Add(new Paragraph("\n\n"));
             doc.Add(new Paragraph("_________________")
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                .SetTextAlignment(TextAlignment.CENTER));
             doc.Add(new Paragraph("Firma Responsable")
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER).SetFontSize(10));
+                .SetTextAlignment(TextAlignment.CENTER).SetFontSize(10));
             doc.Add(new Paragraph("\n\n"));
             doc.Add(new Paragraph("_________________")
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                .SetTextAlignment(TextAlignment.CENTER));
             doc.Add(new Paragraph("Supervisor")
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER).SetFontSize(10));
+                .SetTextAlignment(TextAlignment.CENTER).SetFontSize(10));
 
             await AddFooterToDocument(doc, settings);
             doc.Close();
@@ -651,11 +651,11 @@ namespace LoteriasApp.Services
 
             doc.Add(new Paragraph("REPORTE DE TICKETS")
                 .SimulateBold()
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER)
+                .SetTextAlignment(TextAlignment.CENTER)
                 .SetFontSize(14));
 
             doc.Add(new Paragraph($"Período: {startDate:dd/MM/yyyy} - {endDate:dd/MM/yyyy}")
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER)
+                .SetTextAlignment(TextAlignment.CENTER)
                 .SetFontSize(10));
 
             if (lotteryId.HasValue)
@@ -664,7 +664,7 @@ namespace LoteriasApp.Services
                 if (lottery != null)
                 {
                     doc.Add(new Paragraph($"Lotería: {lottery.Name}")
-                        .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER)
+                        .SetTextAlignment(TextAlignment.CENTER)
                         .SetFontSize(10));
                 }
             }
@@ -788,7 +788,7 @@ namespace LoteriasApp.Services
                     {
                         doc.Add(new Paragraph(new string('-', 30))
                             .SetFontSize(8)
-                            .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                            .SetTextAlignment(TextAlignment.CENTER));
                     }
                     else if (string.IsNullOrWhiteSpace(cleanLine))
                     {
@@ -807,12 +807,12 @@ namespace LoteriasApp.Services
                     var qrImage = new Image(formXObject)
                         .SetWidth(80)
                         .SetHeight(80)
-                        .SetHorizontalAlignment((iText.Layout.Properties.HorizontalAlignment)iText.Layout.Properties.HorizontalAlignment.CENTER);
+                        .SetHorizontalAlignment(iText.Layout.Properties.HorizontalAlignment.CENTER);
                     doc.Add(qrImage);
 
                     doc.Add(new Paragraph(qrContent)
                         .SetFontSize(8)
-                        .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                        .SetTextAlignment(TextAlignment.CENTER));
                 }
 
                 doc.Close();
@@ -828,7 +828,7 @@ namespace LoteriasApp.Services
         {
             doc.Add(new Paragraph("=== CIERRE DE DÍA ===")
                 .SimulateBold()
-                .SetTextAlignment((iText.Layout.Properties.TextAlignment)TextAlignment.CENTER));
+                .SetTextAlignment(TextAlignment.CENTER));
 
             doc.Add(new Paragraph($"ID Cierre: {rec.Id}"));
             doc.Add(new Paragraph($"Fecha de Cierre: {rec.DateClosed:dd/MM/yyyy}"));

@@ -292,7 +292,7 @@ public partial class LoteriasPage : ContentPage
                     {
                         var fmtNum = d.Number.ToString("00");
                         var winning = d.Position switch { 1 => "1er", 2 => "2do", 3 => "3er", _ => "" };
-                        var bg = d.IsLucky ? Color.FromArgb("#4CAF50") : (Color)Color.FromArgb("#FF9800");
+                        var bg = d.IsLucky ? Color.FromArgb("#4CAF50") : Color.FromArgb("#FF9800");
                         var label = new Label
                         {
                             Text = fmtNum,

@@ -11,8 +11,7 @@ public partial class TicketsHistoryPage : ContentPage
 {
     private void InitializeComponent()
     {
-        var nameScope = (NameScope)(NameScope.GetNameScope(this) ?? new NameScope());
-        NameScope.SetNameScope(this, nameScope);
+        NameScope.SetNameScope(this, NameScope.GetNameScope(this) ?? new NameScope());
 
         Title = "Historial de Tickets";
 

@@ -38,7 +38,7 @@ public class VendorApiService : IVendorApiService
 
         return muestrasPorDigitos[0]
             .Where(j => comunes.Contains(j.ModeId))
-            .Select(j => new Mode { ModeId = (int)j.ModeId, Name = j.Name, ModeCode = j.ModeCode })
+            .Select(j => new Mode { ModeId = j.ModeId, Name = j.Name, ModeCode = j.ModeCode })
             .ToList();
     }
 
