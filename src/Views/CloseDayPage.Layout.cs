@@ -1,3 +1,4 @@
+using LoteriasApp.Fonts;
 using LoteriasApp.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -83,7 +84,7 @@ public partial class CloseDayPage : ContentPage
 
         var arrow = new Label
         {
-            Text = "\uF061",
+            Text = FontAwesomeIcons.ArrowRight,
             FontFamily = "FontAwesomeSolid",
             VerticalOptions = LayoutOptions.End,
             Margin = new Thickness(0, 0, 0, 15),
@@ -112,7 +113,7 @@ public partial class CloseDayPage : ContentPage
             ImageSource = new FontImageSource
             {
                 FontFamily = "FontAwesomeSolid",
-                Glyph = "\uF002",
+                Glyph = FontAwesomeIcons.Search,
                 Color = Colors.White,
                 Size = 14,
             },
@@ -143,7 +144,7 @@ public partial class CloseDayPage : ContentPage
         var errorHeader = new HorizontalStackLayout { Spacing = 8 };
         var errorIcon = new Label
         {
-            Text = "\uF071",
+            Text = FontAwesomeIcons.ExclamationTriangle,
             FontFamily = "FontAwesomeSolid",
             FontSize = 16,
             VerticalOptions = LayoutOptions.Center,
@@ -210,7 +211,7 @@ public partial class CloseDayPage : ContentPage
         ThemeColor(iconFrame, VisualElement.BackgroundColorProperty, "PrimarySoft", "PrimarySoftDark");
         var lockIcon = new Label
         {
-            Text = "\uF023",
+            Text = FontAwesomeIcons.Lock,
             FontFamily = "FontAwesomeSolid",
             FontSize = 16,
             HorizontalOptions = LayoutOptions.Center,

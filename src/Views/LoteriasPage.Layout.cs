@@ -1,4 +1,5 @@
 using System.CodeDom.Compiler;
+using LoteriasApp.Fonts;
 using LoteriasApp.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -87,7 +88,7 @@ namespace LoteriasApp.Views
 
             var trophyIcon = new Label
             {
-                Text = "\uF091",
+                Text = FontAwesomeIcons.Trophy,
                 FontFamily = "FontAwesomeSolid",
                 FontSize = 15,
                 VerticalOptions = LayoutOptions.Center
@@ -122,7 +123,7 @@ namespace LoteriasApp.Views
                 ImageSource = new FontImageSource
                 {
                     FontFamily = "FontAwesomeSolid",
-                    Glyph = "\uF078",
+                    Glyph = FontAwesomeIcons.ChevronDown,
                     Color = Colors.White,
                     Size = 14
                 }
@@ -179,7 +180,7 @@ namespace LoteriasApp.Views
 
             var warningIcon = new Label
             {
-                Text = "\uF071",
+                Text = FontAwesomeIcons.ExclamationTriangle,
                 FontFamily = "FontAwesomeSolid",
                 FontSize = 16,
                 VerticalOptions = LayoutOptions.Center
@@ -242,7 +243,7 @@ namespace LoteriasApp.Views
 
             var emptyIcon = new Label
             {
-                Text = "\uF3FF",
+                Text = FontAwesomeIcons.Ticket,
                 FontFamily = "FontAwesomeSolid",
                 FontSize = 48,
                 HorizontalOptions = LayoutOptions.Center

@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Views;
+using LoteriasApp.Fonts;
 using LoteriasApp.Models.Api;
 using LoteriasApp.Services;
 using LoteriasApp.ViewModels;
@@ -594,7 +595,7 @@ public partial class LoteriasPage : ContentPage
 
             var clockIcon = new Label
             {
-                Text = "\uF017",
+                Text = FontAwesomeIcons.Clock,
                 FontFamily = "FontAwesomeSolid",
                 FontSize = 12,
                 HorizontalOptions = LayoutOptions.Center

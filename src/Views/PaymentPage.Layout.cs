@@ -7,6 +7,7 @@ using ZXing.Net.Maui;
 using ZXing.Net.Maui.Controls;
 using Colors = Microsoft.Maui.Graphics.Colors;
 using Color = Microsoft.Maui.Graphics.Color;
+using LoteriasApp.Fonts;
 using LoteriasApp.ViewModels;
 
 namespace LoteriasApp.Views;
@@ -60,7 +61,7 @@ public partial class PaymentPage : ContentPage
 
         var iconLabel = new Label
         {
-            Text = "\uF53A",
+            Text = FontAwesomeIcons.MoneyBillWave,
             FontFamily = "FontAwesomeSolid",
             FontSize = 16,
             HorizontalOptions = LayoutOptions.Center,
@@ -116,7 +117,7 @@ public partial class PaymentPage : ContentPage
             ImageSource = new FontImageSource
             {
                 FontFamily = "FontAwesomeSolid",
-                Glyph = "\uF53A",
+                Glyph = FontAwesomeIcons.MoneyBillWave,
                 Color = Colors.White,
                 Size = 14
             }
@@ -135,7 +136,7 @@ public partial class PaymentPage : ContentPage
             ImageSource = new FontImageSource
             {
                 FontFamily = "FontAwesomeSolid",
-                Glyph = "\uF029",
+                Glyph = FontAwesomeIcons.QrCode,
                 Color = Colors.White,
                 Size = 16
             }
@@ -183,7 +184,7 @@ public partial class PaymentPage : ContentPage
             ImageSource = new FontImageSource
             {
                 FontFamily = "FontAwesomeSolid",
-                Glyph = "\uF00D",
+                Glyph = FontAwesomeIcons.Times,
                 Color = Colors.White
             }
         };
@@ -347,7 +348,7 @@ public partial class PaymentPage : ContentPage
             Binding = new Binding(nameof(PaymentViewModel.ResultSuccess)),
             Value = "True"
         };
-        successIconTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = "\uF058" });
+        successIconTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = FontAwesomeIcons.CircleCheck });
         successIconTrigger.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Resource<object>("SuccessDark") });
         resultIcon.Triggers.Add(successIconTrigger);
 
@@ -356,7 +357,7 @@ public partial class PaymentPage : ContentPage
             Binding = new Binding(nameof(PaymentViewModel.ResultSuccess)),
             Value = "False"
         };
-        failureIconTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = "\uF057" });
+        failureIconTrigger.Setters.Add(new Setter { Property = Label.TextProperty, Value = FontAwesomeIcons.CircleXmark });
         failureIconTrigger.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = Resource<object>("Danger") });
         resultIcon.Triggers.Add(failureIconTrigger);
 

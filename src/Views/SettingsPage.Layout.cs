@@ -1,6 +1,7 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
+using LoteriasApp.Fonts;
 #nullable disable
 
 namespace LoteriasApp.Views;
@@ -29,7 +30,7 @@ public partial class SettingsPage
         themeCard.SetValue(VisualElement.StyleProperty, StaticResource("CardContainerStyle"));
         var themeStack = new VerticalStackLayout { Spacing = 10d };
         var themeTitleSection = new HorizontalStackLayout { Spacing = 8d };
-        var themeIcon = new Label { Text = "\uF1FC", FontFamily = "FontAwesomeSolid", FontSize = 14d };
+        var themeIcon = new Label { Text = FontAwesomeIcons.PaintBrush, FontFamily = "FontAwesomeSolid", FontSize = 14d };
         themeIcon.SetAppTheme(Label.TextColorProperty, StaticResource("Primary"), StaticResource("PrimaryLight"));
         themeIcon.VerticalOptions = LayoutOptions.Center;
         themeTitleSection.Children.Add(themeIcon);
@@ -44,7 +45,7 @@ public partial class SettingsPage
         {
             ColumnDefinitions = new ColumnDefinitionCollection(new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Star)),
         };
-        var themeIconLabel = new Label { Text = "\uF1FC", FontFamily = "FontAwesomeSolid", VerticalOptions = LayoutOptions.Center };
+        var themeIconLabel = new Label { Text = FontAwesomeIcons.PaintBrush, FontFamily = "FontAwesomeSolid", VerticalOptions = LayoutOptions.Center };
         Grid.SetColumn(themeIconLabel, 0);
         themeGrid.Children.Add(themeIconLabel);
         var themePicker = new Picker();
@@ -62,7 +63,7 @@ public partial class SettingsPage
         companyCard.SetValue(VisualElement.StyleProperty, StaticResource("CardContainerStyle"));
         var companyStack = new VerticalStackLayout { Spacing = 10d };
         var companyTitleSection = new HorizontalStackLayout { Spacing = 8d };
-        var companyIcon = new Label { Text = "\uF007", FontFamily = "FontAwesomeSolid", FontSize = 14d };
+        var companyIcon = new Label { Text = FontAwesomeIcons.User, FontFamily = "FontAwesomeSolid", FontSize = 14d };
         companyIcon.SetAppTheme(Label.TextColorProperty, StaticResource("Primary"), StaticResource("PrimaryLight"));
         companyIcon.VerticalOptions = LayoutOptions.Center;
         companyTitleSection.Children.Add(companyIcon);
@@ -90,7 +91,7 @@ public partial class SettingsPage
         selectLogoButton.ImageSource = new FontImageSource
         {
             FontFamily = "FontAwesomeSolid",
-            Glyph = "\uF03E",
+            Glyph = FontAwesomeIcons.Image,
             Color = Colors.White,
         };
         logoSection.Children.Add(selectLogoButton);
@@ -179,7 +180,7 @@ public partial class SettingsPage
         printingCard.SetValue(VisualElement.StyleProperty, StaticResource("CardContainerStyle"));
         var printingStack = new VerticalStackLayout { Spacing = 10d };
         var printerTitleSection = new HorizontalStackLayout { Spacing = 8d };
-        var printerIcon = new Label { Text = "\uF02F", FontFamily = "FontAwesomeSolid", FontSize = 14d };
+        var printerIcon = new Label { Text = FontAwesomeIcons.Print, FontFamily = "FontAwesomeSolid", FontSize = 14d };
         printerIcon.SetAppTheme(Label.TextColorProperty, StaticResource("Primary"), StaticResource("PrimaryLight"));
         printerIcon.VerticalOptions = LayoutOptions.Center;
         printerTitleSection.Children.Add(printerIcon);
@@ -204,7 +205,7 @@ public partial class SettingsPage
         var refreshButton = new Button();
         Grid.SetColumn(refreshButton, 1);
         refreshButton.SetValue(VisualElement.StyleProperty, StaticResource("IconButtonStyle"));
-        refreshButton.Text = "\uF021";
+        refreshButton.Text = FontAwesomeIcons.Sync;
         refreshButton.SetBinding(Button.CommandProperty, "LoadPrinterListCommand");
         printerGrid.Children.Add(refreshButton);
         printingStack.Children.Add(printerGrid);
@@ -267,7 +268,7 @@ public partial class SettingsPage
         textsCard.SetValue(VisualElement.StyleProperty, StaticResource("CardContainerStyle"));
         var textsStack = new VerticalStackLayout { Spacing = 10d };
         var textsTitleSection = new HorizontalStackLayout { Spacing = 8d };
-        var textsIcon = new Label { Text = "\uF022", FontFamily = "FontAwesomeSolid", FontSize = 14d };
+        var textsIcon = new Label { Text = FontAwesomeIcons.ListAlt, FontFamily = "FontAwesomeSolid", FontSize = 14d };
         textsIcon.SetAppTheme(Label.TextColorProperty, StaticResource("Primary"), StaticResource("PrimaryLight"));
         textsIcon.VerticalOptions = LayoutOptions.Center;
         textsTitleSection.Children.Add(textsIcon);
@@ -308,7 +309,7 @@ public partial class SettingsPage
         saveButton.ImageSource = new FontImageSource
         {
             FontFamily = "FontAwesomeSolid",
-            Glyph = "\uF0C7",
+            Glyph = FontAwesomeIcons.Save,
             Color = Colors.White,
         };
         buttonGrid.Children.Add(saveButton);
@@ -320,7 +321,7 @@ public partial class SettingsPage
         previewButton.ImageSource = new FontImageSource
         {
             FontFamily = "FontAwesomeSolid",
-            Glyph = "\uF06E",
+            Glyph = FontAwesomeIcons.Eye,
             Color = Colors.Black,
         };
         buttonGrid.Children.Add(previewButton);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LoteriasApp.Fonts;
 using LoteriasApp.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -63,7 +64,7 @@ public partial class TicketsHistoryPage : ContentPage
 
         var arrowLabel = new Label
         {
-            Text = "\uF061",
+            Text = FontAwesomeIcons.ArrowRight,
             FontFamily = "FontAwesomeSolid"
         };
         Grid.SetColumn(arrowLabel, 1);
@@ -124,7 +125,7 @@ public partial class TicketsHistoryPage : ContentPage
         searchButton.ImageSource = new FontImageSource
         {
             FontFamily = "FontAwesomeSolid",
-            Glyph = "\uF002",
+            Glyph = FontAwesomeIcons.Search,
             Color = Colors.White,
             Size = 16
         };
@@ -175,7 +176,7 @@ public partial class TicketsHistoryPage : ContentPage
 
         var errorIcon = new Label
         {
-            Text = "\uF071",
+            Text = FontAwesomeIcons.ExclamationTriangle,
             FontFamily = "FontAwesomeSolid",
             FontSize = 16
         };
@@ -228,7 +229,7 @@ public partial class TicketsHistoryPage : ContentPage
 
         var emptyIcon = new Label
         {
-            Text = "\uF3FF",
+            Text = FontAwesomeIcons.Ticket,
             FontFamily = "FontAwesomeSolid",
             FontSize = 48
         };

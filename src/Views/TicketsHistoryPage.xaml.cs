@@ -1,3 +1,4 @@
+using LoteriasApp.Fonts;
 using LoteriasApp.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -111,7 +112,7 @@ public partial class TicketsHistoryPage : ContentPage
 
         var clockIcon = new Label
         {
-            Text = "\uF017",
+            Text = FontAwesomeIcons.Clock,
             FontFamily = "FontAwesomeSolid",
             FontSize = 10,
             VerticalOptions = LayoutOptions.Center
@@ -184,7 +185,7 @@ public partial class TicketsHistoryPage : ContentPage
         var printIcon = new FontImageSource
         {
             FontFamily = "FontAwesomeSolid",
-            Glyph = "\uF02F",
+            Glyph = FontAwesomeIcons.Print,
             Size = 14
         };
         printIcon.SetAppThemeColor(FontImageSource.ColorProperty,
