@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using LoteriasApp.Fonts;
 using LoteriasApp.ViewModels;
 using Microsoft.Maui;
@@ -9,7 +8,6 @@ namespace LoteriasApp.Views
 {
     public partial class LoteriasPage : ContentPage
     {
-        [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
         private void InitializeComponent()
         {
             Title = "Loterias";

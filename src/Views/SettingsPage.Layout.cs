@@ -8,7 +8,6 @@ namespace LoteriasApp.Views;
 
 public partial class SettingsPage
 {
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
     private void InitializeComponent()
     {
         object StaticResource(string key)
