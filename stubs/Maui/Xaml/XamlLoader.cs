@@ -218,8 +218,6 @@ sealed class XamlBuilder(object root, Assembly asm, string path, INameScope scop
         var dir = path.Contains('/') ? path[..(path.LastIndexOf('/') + 1)] : "";
         var all = XamlLoader.Docs(asm);
         var hit = all.FirstOrDefault(d => d.Name == dir + rel);
-        if (hit.Doc == null) hit = all.FirstOrDefault(d => d.Name == rel);
-        if (hit.Doc == null) hit = all.FirstOrDefault(d => d.Name.EndsWith("/" + rel) || d.Name.EndsWith("." + rel.Replace('/', '.')));
         if (hit.Doc == null) throw new XamlParseException($"ResourceDictionary Source '{source}' is not an embedded XAML");
         new XamlBuilder(root, asm, hit.Name, scope, stack.ToList()).Fill(rd, hit.Doc.Root!);
     }
